@@ -1,0 +1,8 @@
+namespace DrateTec
+{
+    public enum StreamState
+    {
+        Online = 0,
+        Offline = 1
+    }
+}

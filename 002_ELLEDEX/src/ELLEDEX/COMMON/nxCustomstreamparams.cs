@@ -1,0 +1,9 @@
+namespace ELLEDEX.COMMON
+{
+    /// <summary>
+    /// Empty, so any keys inside customStreamParams are ignored during parsing.
+    /// </summary>
+    public class nxCustomstreamparams
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace LantaTec
+{
+    public class MultiCastID
+    {
+        public string mmResource;
+        public string mmCodes;
+        public string mmMultiCastAddr;
+        public uint Port;
+        public string IPAddr;
+    }
+}

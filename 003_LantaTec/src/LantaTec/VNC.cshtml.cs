@@ -1,0 +1,19 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+
+namespace LantaTec
+{
+    public class VNCModel : PageModel
+    {
+        public IActionResult OnGet()
+        {
+            bool isLocalAccount = HttpContext.User.HasClaim("mm_role", "Operator");
+            if (isLocalAccount)
+            {
+                return RedirectToPage("Index");
+            }
+
+            return Page();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.RazorPages;
+using Microsoft.Data.Sqlite;
+using AltaTec;
+using MM.Properties;
+using ELLEDEX.COMMON;
+using LantaTec.Properties;
+
+namespace LantaTec
+{
+    public class UpdateDevConfigModel : PageModel
+    {
+        public void OnGet()
+        {
+            Response.ContentType = "text/plain; charset=utf-8";
+            Response.Headers[ "X-Content-Type-Options" ] = "nosniff";
+            ViewData["message"] = ( String )HttpContext.Request.Query[ MMJsonHelper.JSON_OBJ ];
+        }
+    }
+}
