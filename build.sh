@@ -1,0 +1,24 @@
+#!/usr/bin/env bash
+# Builds Games.sln and lays out the install under out/core (see README).
+#   ./build.sh          build and install
+#   ./build.sh test     build, install, then run every test (under a virtual display if none is set)
+set -euo pipefail
+cd "$(dirname "$0")"
+CORE=${CORE:-$PWD/out/core}
+
+dotnet build Games.sln -c Release -nologo -v q
+
+# Install layout: svr/ (LantaTec), app/ (BrabeMex, BBIdentify, ZalmeRex), vnc/ (BBVNCServer), local/, script/, enc/.
+mkdir -p "$CORE"/{svr,app,vnc,local,script,enc}
+publish() { dotnet publish "$1" -c Release -nologo -v q --no-build -o "$CORE/$2"; }
+# A Mono program in app/ or vnc/ is started through a launcher of its name without extension.
+launcher() {
+  printf '#!/bin/sh\nexec mono "$(dirname "$0")/%s.exe" "$@"\n' "$2" > "$CORE/$1/$2"
+  chmod +x "$CORE/$1/$2"
+}
+publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
+
+if [ "${1:-}" = test ]; then
+  if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
+  "${run[@]}" dotnet test Games.sln -c Release --no-build -nologo
+fi
