@@ -84,8 +84,8 @@ namespace ELLEDEX.COMMON
             string data,
             string content,
             string url,
-            string user,
-            string pass,
+            string user = null,
+            string pass = null,
             string token = null)
         {
             try

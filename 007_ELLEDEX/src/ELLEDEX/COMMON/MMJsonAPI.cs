@@ -181,7 +181,7 @@ namespace ELLEDEX.COMMON
         /// <summary>
         /// Serialized as compact single-line JSON.
         /// </summary>
-        public static string WebResponse(int sts, string message, object result)
+        public static string WebResponse(int sts, string message, object result = null)
         {
             MM_MESSAGE msg = new MM_MESSAGE();
             msg.mmStatus = sts;
