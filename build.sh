@@ -17,6 +17,7 @@ launcher() {
   chmod +x "$CORE/$1/$2"
 }
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
+publish projects/BBVNCServer/BBVNCServer.csproj vnc && launcher vnc BBVNCServer
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi

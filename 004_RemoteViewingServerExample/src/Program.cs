@@ -113,7 +113,7 @@ namespace RemoteViewing.ServerExample
                 String cmdLine = $"--web ../svr/wwwroot/vnc {portSOCKET} localhost:{portVNC}";
                 // The websockify window is visible only in debug mode 1, and hidden otherwise.
                 _websockify_exec = new MMProcess(true, debug == 1 ? ProcessWindowStyle.Normal : ProcessWindowStyle.Hidden, PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS);
-                _websockify_exec.Load(cmdLine, "websockify.exe", true);
+                _websockify_exec.Load(cmdLine, PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS ? "websockify.exe" : "websockify", true);
 
                 // Blocking call to the host builder
                 args       = new string[0];

@@ -64,7 +64,7 @@ namespace LantaTec
                 /* Launch VNC Server with its port and the web socket port */
                 mux = string.Format("{0} {1} {2} {3}", vnc_port, web_socket_port, pid, Program._debug_mode_last_update);
                 MMDebug.ConsoleWriteLineDbg(0, ConsoleColor.Black, "Launching BBVNCServer " + mux);
-                Program._bbvnc_exec = new MMBBExec(mux, Program.DIR_CORE + "/vnc/BBVNCServer.exe", true, (Program._debug_mode_last_update == 1) ? ProcessWindowStyle.Hidden : ProcessWindowStyle.Normal, true, Program.PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS);
+                Program._bbvnc_exec = new MMBBExec(mux, Program.DIR_CORE + "/vnc/BBVNCServer" + (Program.PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS ? ".exe" : ""), true, (Program._debug_mode_last_update == 1) ? ProcessWindowStyle.Hidden : ProcessWindowStyle.Normal, true, Program.PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS);
                 /* Save port assignments to reuse in case of concurrent sessions */
                 Program._bbvnc_exec.SetUsrData(string.Format("{0} {1}", vnc_port, web_socket_port));
 
