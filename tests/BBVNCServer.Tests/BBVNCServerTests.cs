@@ -139,7 +139,7 @@ namespace BBVNCServer.Tests
         }
 
         [Fact]
-        public void ADisplayChangeEndsTheServerWithExitCode102()
+        public async Task ADisplayChangeEndsTheServerWithExitCode102()
         {
             // Mono raises no display-settings event; the test calls the handler Windows would.
             Type program = Assembly.LoadFrom(Exe).GetType("RemoteViewing.ServerExample.Program");
@@ -148,8 +148,8 @@ namespace BBVNCServer.Tests
             using (var vnc = RfbClient.Connect(port))
             {
                 program.GetMethod("DisplayChangedCallback", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
-                Assert.True(main.Wait(30000), "server still running");
-                Assert.Equal(102, main.Result);
+                Assert.Same(main, await Task.WhenAny(main, Task.Delay(30000)));
+                Assert.Equal(102, await main);
             }
         }
     }
