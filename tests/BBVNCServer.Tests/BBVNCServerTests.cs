@@ -227,13 +227,8 @@ namespace BBVNCServer.Tests
 
         byte[] Read(int count)
         {
-            var data = new byte[count];
-            for (int done = 0; done < count;)
-            {
-                int n = _stream.Read(data, done, count - done);
-                if (n <= 0) throw new EndOfStreamException();
-                done += n;
-            }
+            byte[] data = new BinaryReader(_stream).ReadBytes(count);
+            if (data.Length < count) throw new EndOfStreamException();
             return data;
         }
 
