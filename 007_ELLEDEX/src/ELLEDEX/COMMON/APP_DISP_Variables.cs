@@ -33,7 +33,8 @@ namespace ELLEDEX.COMMON
 		/// Explicit 7 keeps the group value fixed; MM_VNCCLIENT follows as 8.
 		/// </summary>
 		MM_GROUP = 7,
-		MM_VNCCLIENT
+		MM_VNCCLIENT,
+		MM_IMAGE
 	}
 
 	public enum APPLIANCE_MODEL

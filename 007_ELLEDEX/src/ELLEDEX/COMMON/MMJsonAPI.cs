@@ -129,6 +129,9 @@ namespace ELLEDEX.COMMON
         public MM_RAISE_ITEM mmRaised;
         public uint mmFlags;
         public uint mmReserved;
+
+        /// <summary>Deep copy (through JSON), so a changed copy leaves this item as it is.</summary>
+        public MM_ITEM Copy() { return JsonConvert.DeserializeObject<MM_ITEM>(JsonConvert.SerializeObject(this)); }
     }
     /// <summary>
     /// Holds four edges. MM_AREA instead holds an origin plus width and height, so the two are not

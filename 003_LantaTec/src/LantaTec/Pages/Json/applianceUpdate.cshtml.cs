@@ -9,7 +9,7 @@ using LantaTec.Properties;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
 
-using static MMComposer;
+using static LantaTec.MMComposer;
 
 namespace LantaTec.Pages.Json
 {

@@ -8,7 +8,7 @@ using System.IO;
 
 using ELLEDEX.COMMON;
 
-using static MMComposer;
+using static LantaTec.MMComposer;
 
 using LantaTec.Properties;
 using Newtonsoft.Json;

@@ -10,7 +10,7 @@ using LantaTec.Properties;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
 
-using static MMComposer;
+using static LantaTec.MMComposer;
 
 namespace LantaTec.Pages.quanomex
 {

@@ -9,7 +9,7 @@ using LantaTec.Properties;
 
 using ELLEDEX.COMMON;
 
-using static MMComposer;
+using static LantaTec.MMComposer;
 
 namespace LantaTec.Pages.quanomex
 {

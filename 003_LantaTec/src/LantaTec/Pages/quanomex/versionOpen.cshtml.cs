@@ -6,7 +6,7 @@ using LantaTec.Properties;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
 
-using static MMComposer;
+using static LantaTec.MMComposer;
 
 namespace LantaTec.Pages.quanomex
 {
