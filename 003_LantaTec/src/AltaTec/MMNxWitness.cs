@@ -35,7 +35,7 @@ namespace AltaTec
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = (uint)AccessGroupType.NXWITNESS,
+                    MM_CRD_ACCESS_GROUP = (int)AccessGroupType.NXWITNESS,
                     MM_CRD_FRIENDLY_NAME = "NX_EMULATED_" + ip,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)AccessGroupType.NXWITNESS].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
