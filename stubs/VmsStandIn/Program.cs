@@ -1,0 +1,45 @@
+// VmsStandIn (stand-in server, see README): started by hand or by tests.
+//   VmsStandIn <camera-list.json> [--port N] [--udp N]
+// --port: the port of every server kind, HTTP and HTTPS (default: a free one); --udp: the WS-Discovery
+// port (default 3702). Prints the ports, then serves until stopped (Ctrl-C).
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace VmsStandIn
+{
+    public static class Program
+    {
+        public static async Task<int> Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: VmsStandIn <camera-list.json> [--port N] [--udp N]");
+                return 2;
+            }
+            int port = 0, udp = 3702;
+            for (int i = 1; i + 1 < args.Length; i += 2)
+            {
+                if (args[i] == "--port")
+                    port = int.Parse(args[i + 1]);
+                else if (args[i] == "--udp")
+                    udp = int.Parse(args[i + 1]);
+            }
+            CameraList list = CameraList.Load(args[0]);
+            await using (StandIn s = await StandIn.StartAsync(list, port, udp))
+            {
+                Console.WriteLine($"VmsStandIn: servers on 127.0.0.1:{s.Port} (http and https), WS-Discovery on udp 127.0.0.1:{s.UdpPort}");
+                for (int i = 0; i < list.cameras.Count; i++)
+                    Console.WriteLine($"VmsStandIn: ONVIF camera '{list.cameras[i].name}' on 127.0.0.1:{s.CameraPorts[i]}");
+                Console.Out.Flush();
+                using (SemaphoreSlim stop = new SemaphoreSlim(0))
+                {
+                    Console.CancelKeyPress += (o, e) => { e.Cancel = true; stop.Release(); };
+                    AppDomain.CurrentDomain.ProcessExit += (o, e) => stop.Release();
+                    await stop.WaitAsync();
+                }
+            }
+            return 0;
+        }
+    }
+}
