@@ -45,7 +45,7 @@ namespace AltaTec
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = (uint)AccessGroupType.MILESTONE,
+                    MM_CRD_ACCESS_GROUP = (int)AccessGroupType.MILESTONE,
                     MM_CRD_FRIENDLY_NAME = "DF_EMULATED_" + ip,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)AccessGroupType.MILESTONE].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
@@ -65,8 +65,8 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            // QUERY mode only reports success and adds no sources.
-            if (mode == AltaTecHelper.MM_MODE.QUERY)
+            // MM_NONE only reports success and adds no sources.
+            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
             {
                 _status = "";
                 return true;

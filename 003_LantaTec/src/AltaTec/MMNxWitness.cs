@@ -35,7 +35,7 @@ namespace AltaTec
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = (uint)AccessGroupType.NXWITNESS,
+                    MM_CRD_ACCESS_GROUP = (int)AccessGroupType.NXWITNESS,
                     MM_CRD_FRIENDLY_NAME = "NX_EMULATED_" + ip,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)AccessGroupType.NXWITNESS].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
@@ -47,7 +47,7 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.QUERY)
+            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
             {
                 _status = "";
                 return true;
@@ -92,9 +92,8 @@ namespace AltaTec
                             {
                                 RootUserData tmp = new RootUserData();
                                 tmp.isHttpDigestEnabled = true;
-                                // This password is decoded from the stored value as Base64 and not
-                                // run through MMCipher.Decrypt as above, so the two can differ.
-                                tmp.password = MMIPHelper.DecodeBase64(_cred.MM_CRD_PASSWORD);
+                                // The user's own (decrypted) password is sent back unchanged.
+                                tmp.password = password;
                                 url = "https://" + _cred.MM_CRD_IPV4_ADDRESS + ":" + _cred.MM_CRD_PORT_ACCESS.ToString() + "/rest/v1/users/" + root.username;
                                 resp = MMWebReq.Patch(JsonConvert.SerializeObject(tmp, Formatting.None), "application/json; charset=utf-8", url, username, password, token);
                             }

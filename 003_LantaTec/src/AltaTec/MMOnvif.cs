@@ -48,7 +48,7 @@ namespace AltaTec
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = (UInt32)MM_CRED_GROUPS.MM_GROUP_ONVIF,
+                    MM_CRD_ACCESS_GROUP = (int)MM_CRED_GROUPS.MM_GROUP_ONVIF,
                     MM_CRD_FRIENDLY_NAME = "GT_EMULATED_" + ipv4_addr,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)MM_CRED_GROUPS.MM_GROUP_ONVIF].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID

@@ -37,7 +37,7 @@ namespace AltaTec
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = (UInt32)MM_CRED_GROUPS.MM_GROUP_APPLIANCE_WAVESTORE,
+                    MM_CRD_ACCESS_GROUP = (int)MM_CRED_GROUPS.MM_GROUP_APPLIANCE_WAVESTORE,
                     MM_CRD_FRIENDLY_NAME = "WS_EMULATED_" + ipv4_addr,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)MM_CRED_GROUPS.MM_GROUP_APPLIANCE_WAVESTORE].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
@@ -76,7 +76,7 @@ namespace AltaTec
                     List<KeyValuePair<string, string>> sources = new List<KeyValuePair<string, string>>();
                     // Each non-empty line is one camera. The first five characters are its number,
                     // a separator follows, and the name starts at index 6.
-                    string[] lines = resp.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lines = resp.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string line in lines)
                     {
