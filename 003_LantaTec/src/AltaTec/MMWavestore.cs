@@ -76,7 +76,7 @@ namespace AltaTec
                     List<KeyValuePair<string, string>> sources = new List<KeyValuePair<string, string>>();
                     // Each non-empty line is one camera. The first five characters are its number,
                     // a separator follows, and the name starts at index 6.
-                    string[] lines = resp.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lines = resp.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string line in lines)
                     {
