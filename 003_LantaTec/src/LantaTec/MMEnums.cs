@@ -26,6 +26,12 @@ namespace LantaTec
     }
 }
 
+// The debug level as the Support view names it (it imports LantaTec.Enums, not ELLEDEX.COMMON).
+namespace LantaTec.Enums
+{
+    public enum MM_DBG_LEVEL { MM_ERROR = ELLEDEX.COMMON.MM_DBG_LEVEL.MM_ERROR }
+}
+
 // Namespaces that files import but take no type from.
 namespace LantaTec.Code { }
 namespace LantaTec.Shared { }
@@ -35,3 +41,4 @@ namespace MM.GENERIC { }
 namespace MM.USBCAM { }
 namespace BBGLOBAL { }
 namespace ELLEDEX.COMMON.Onvif { }
+namespace OnvifDiscovery { }

@@ -53,7 +53,7 @@ namespace LantaTec
                 }
                 else
                 {
-                    File.Delete(Program.DIR_CORE + "//app//devconfigex.ini");
+                    System.IO.File.Delete(Program.DIR_CORE + "//app//devconfigex.ini");
                 }
 
                 /* Reload configuration */

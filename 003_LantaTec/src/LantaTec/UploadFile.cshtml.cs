@@ -61,7 +61,7 @@ namespace LantaTec {
 				}
 				finally 
 				{
-					File.Delete(path);
+					System.IO.File.Delete(path);
 				}
 
 			}

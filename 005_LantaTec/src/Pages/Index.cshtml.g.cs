@@ -43,7 +43,7 @@ namespace LantaTec.Pages
             {
                 foreach (var aux in mmComposer.mmApplianceList)
                 {
-                    appliance_ipaddr_list.Add((string)LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_REMOTE, aux.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_SCHEMA));
+                    appliance_ipaddr_list.Add((string)LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID, aux.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_IPADDRESS_PORT));
                     appliance_name_list.Add(aux.mmApplianceLabel);
                 }
             }
@@ -190,11 +190,11 @@ WriteAttributeValue("", 6824, i, 6824, 6, false);
                                                     <li class=""breadcrumb-item""><a");
             BeginWriteAttribute("href", " href=\"", 8391, "\"", 8560, 3);
 WriteAttributeValue("", 8398, LantaTec.Program.HTTP_S, 8398, 15, false);
-WriteAttributeValue("", 8413, LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_REMOTE, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_SCHEMA), 8413, 140, false);
+WriteAttributeValue("", 8413, LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_IPADDRESS_PORT), 8413, 140, false);
 WriteAttributeValue("", 8553, "/Layout", 8553, 7, true);
             EndWriteAttribute();
             WriteLiteral(">Address:&nbsp;");
-                                                                                                                                                                                                                                                                                                                                         Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_REMOTE, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_SCHEMA));
+                                                                                                                                                                                                                                                                                                                                         Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_IPADDRESS_PORT));
             WriteLiteral("/Layout</a></li>\r\n");
             WriteLiteral("\r\n");
             WriteLiteral("                                                    <li>");
@@ -208,12 +208,12 @@ WriteAttributeValue("", 8553, "/Layout", 8553, 7, true);
             WriteLiteral("&nbsp;");
                                                                                                                                                                                                                                Write(Html.Raw(LantaTec.Properties.strings.MM_LIST));
             WriteLiteral(":&nbsp;<strong>");
-                                                                                                                                                                                                                                                                                                                 Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_REMOTE, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_DISPLAY_LIST));
+                                                                                                                                                                                                                                                                                                                 Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_DISPLAY_COUNT));
             WriteLiteral("</strong></li> <!-- Model.devInfo.Hostname -->\r\n");
             WriteLiteral("                                                    <li>");
                                                    Write(Html.Raw(LantaTec.Properties.strings.MM_SOFTWARE));
             WriteLiteral(":&nbsp;<strong>");
-                                                                                                   Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_REMOTE, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_FIRMWARE_VERSION));
+                                                                                                   Write(LantaTec.MMComposer.ComposerWorkerGet(LantaTec.MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID, mmAppliance.mmApplianceID, LantaTec.MMComposer.MM_IDENTIFIER.MM_VERSION));
             WriteLiteral(@"</strong></li>
                                                 </ul>
                                             </div>

@@ -85,13 +85,13 @@ using static LantaTec.MMComposer;
 
     try
     {
-        LantaTec.MMComposer.NorraVan pComposer = (LantaTec.MMComposer.NorraVan)MMComposer.ComposerWorkerGet(MM_IDENTIFIER.MM_IDF_COMPOSER_APPLIANCE_GET);
+        LantaTec.MMComposer.NorraVan pComposer = (LantaTec.MMComposer.NorraVan)MMComposer.ComposerWorkerGet(MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MM_IDENTIFIER.MM_APPLIANCE);
         if (pComposer != null)
         {   
 		    strRegionList = MMComposer.GetRegionLists(pComposer);
 		    mmApplianceID = pComposer.mmApplianceReal.mmAppliance.mmApplianceID;
             mmApplianceLabel = pComposer.mmApplianceReal.mmAppliance.mmApplianceLabel;
-	        strCurrentVersion= (string)MMComposer.ComposerWorkerGet(MM_IDENTIFIER.MM_IDF_SOFTWARE_VERSION, mmApplianceID, MM_IDENTIFIER.MM_IDF_SOFTWARE_VERSION_CURRENT);
+	        strCurrentVersion= (string)MMComposer.ComposerWorkerGet(MM_IDENTIFIER.MM_APPLIANCE_ID, mmApplianceID, MM_IDENTIFIER.MM_VERSION);
 	        FHDCount = (int)pComposer.mmApplianceReal.mmLoadInfo.DisplayFHDCount;
         }
         
@@ -102,7 +102,7 @@ using static LantaTec.MMComposer;
             strLastError = null;
         }
 
-        if (System.IO.File.Exists(Path.Combine(LantaTec.Program.DIR_CORE, "enc\\dratetec.exe")))
+        if (System.IO.File.Exists(System.IO.Path.Combine(LantaTec.Program.DIR_CORE, "enc\\dratetec.exe")))
         {
             EncoderFolderExists = true;
         }

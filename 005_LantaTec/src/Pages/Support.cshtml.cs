@@ -106,7 +106,7 @@ using Microsoft.Data.Sqlite;
     {
         // The label is only shown in the breadcrumb. A null result is replaced with an empty
         // string so that nothing is written there.
-        mmApplianceLabel = (String)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_LABEL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE);
+        mmApplianceLabel = (String)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LABEL);
         if (mmApplianceLabel == null)
         {
             mmApplianceLabel = "";

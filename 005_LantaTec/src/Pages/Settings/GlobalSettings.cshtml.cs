@@ -52,7 +52,7 @@ namespace LantaTec.Pages.Settings
     {
         // The label is fetched before the database is opened. If this call throws, the config is
         // never read and the page shows the error alert.
-        mmApplianceLabel = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_LABEL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE);
+        mmApplianceLabel = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LABEL);
         // A null label becomes "" so the breadcrumb writes nothing instead of failing.
         if (mmApplianceLabel == null)
             mmApplianceLabel = "";
