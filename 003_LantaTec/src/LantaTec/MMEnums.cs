@@ -41,4 +41,3 @@ namespace MM.GENERIC { }
 namespace MM.USBCAM { }
 namespace BBGLOBAL { }
 namespace ELLEDEX.COMMON.Onvif { }
-namespace OnvifDiscovery { }
