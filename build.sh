@@ -6,6 +6,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 CORE=${CORE:-$PWD/out/core}
 
+# LantaTec's front-end libraries (npm) into its wwwroot before the build picks them up.
+003_LantaTec/src/LantaTec/wwwroot.sh
 dotnet build Games.sln -c Release -nologo -v q
 
 # Install layout: svr/ (LantaTec), app/ (BrabeMex, BBIdentify, ZalmeRex), vnc/ (BBVNCServer), local/, script/, enc/.
@@ -17,6 +19,11 @@ launcher() {
   chmod +x "$CORE/$1/$2"
 }
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
+# LantaTec (with wwwroot) into svr/; its database template bb_org.db from the schema, bb.db where missing.
+LT=003_LantaTec/src/LantaTec
+publish $LT/LantaTec.csproj svr && cp $LT/LantaTec "$CORE/svr/" && cp -r $LT/docs "$CORE/"
+rm -f "$CORE/svr/bb_org.db" && sqlite3 "$CORE/svr/bb_org.db" < $LT/bb_org.sql
+[ -f "$CORE/svr/bb.db" ] || cp "$CORE/svr/bb_org.db" "$CORE/svr/bb.db"
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi

@@ -1,0 +1,86 @@
+-- LantaTec database template: the build makes svr/bb_org.db from this text; the server copies
+-- bb_org.db to bb.db where that is missing or unreadable (reset). Tables and columns are the ones
+-- the code reads and writes; onvif_<guid> tables are made by the code itself (same columns as media).
+CREATE TABLE config (
+    MM_CFG_APPLIANCE_GUID TEXT,
+    MM_CFG_APPLIANCE_NAME TEXT,
+    MM_CFG_SERIAL_NUMBER TEXT,
+    MM_CFG_CORE_SERVER_PORT INTEGER,
+    MM_CFG_ENABLE_LOGIN INTEGER,
+    MM_CFG_STARTUP_FLAG INTEGER,
+    MM_CFG_INT_1 INTEGER,
+    MM_CFG_INT_2 INTEGER,
+    MM_CFG_INT_3 INTEGER,
+    MM_CFG_TXT_1 TEXT,
+    MM_CFG_TXT_2 TEXT,
+    MM_CFG_TXT_3 TEXT,
+    MM_CFG_RGB_THEME INTEGER,
+    MM_CFG_AR_ENFORCE_OFF INTEGER,
+    MM_CFG_TIMEOUT_MS INTEGER,
+    MM_CFG_DEBUG INTEGER,
+    MM_CFG_LOG_TO_DIR INTEGER,
+    MM_CFG_SINGLE_PROCESS INTEGER,
+    MM_CFG_ENABLE_OLED INTEGER,
+    MM_CFG_OEM_ID INTEGER,
+    MM_CFG_TASKBAR INTEGER
+);
+-- Port 9001, login off, BrabeMex started (startup flag 64 = MM_BBSERVER), LAN broadcast kept on
+-- this host (MM_CFG_TXT_2), no HTTPS certificate (MM_CFG_TXT_3), the English culture (LCID 0 = as is).
+INSERT INTO config VALUES (
+    '6F1C2B8E-3D4A-4E5F-9A7B-1C2D3E4F5A6B', 'VideoWall', '00000001',
+    9001, 0, 64,
+    0, 0, 0,
+    '', '127.0.0.1:8888', '',
+    0, 0, 5000,
+    0, 0, 0,
+    0, 0, 0
+);
+CREATE TABLE credentials (
+    MM_ROW_ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    MM_CRD_FRIENDLY_NAME TEXT,
+    MM_CRD_IPV4_ADDRESS TEXT,
+    MM_CRD_PORT_ACCESS INTEGER,
+    MM_CRD_USER_NAME TEXT,
+    MM_CRD_PASSWORD TEXT,
+    MM_CRD_VIDEO_CACHE INTEGER,
+    MM_CRD_PORT_STREAMING INTEGER,
+    MM_CRD_FLAGS INTEGER,
+    MM_CRD_ACCESS_GROUP INTEGER,
+    MM_CRD_GUID TEXT,
+    MM_CRD_INT_1 INTEGER
+);
+CREATE TABLE users (
+    MM_USR_ACCOUNTNAME TEXT,
+    MM_USR_USERNAME TEXT,
+    MM_USR_PASSWORD TEXT,
+    MM_USR_ROLE TEXT
+);
+CREATE TABLE layouts (
+    MM_LAY_GUID TEXT,
+    MM_LAY_LAYOUT TEXT,
+    MM_LAY_FLAGS INTEGER,
+    MM_LAY_RESERVED INTEGER
+);
+CREATE TABLE regions (
+    MM_REG_GUID TEXT,
+    MM_REG_REGION TEXT
+);
+CREATE TABLE schedule (
+    MM_SCH_GUID TEXT,
+    MM_SCH_SCHEDULE TEXT
+);
+CREATE TABLE media (
+    MM_ROW_ID INTEGER PRIMARY KEY AUTOINCREMENT,
+    MM_MDA_TYPE INTEGER,
+    MM_MDA_LABEL TEXT,
+    MM_MDA_SOURCE TEXT,
+    MM_MDA_UDP INTEGER,
+    MM_MDA_CACHE INTEGER,
+    MM_MDA_FLAGS INTEGER,
+    MM_MDA_RESERVED INTEGER,
+    MM_MDA_SECONDARY TEXT,
+    MM_MDA_ARGUMENTS TEXT,
+    MM_MDA_USERNAME TEXT,
+    MM_MDA_PASSWORD TEXT,
+    MM_MDA_GUID TEXT
+);
