@@ -4,8 +4,10 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -35,11 +37,15 @@ namespace BBVNCServer.Tests
             return Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\" " + args) { UseShellExecute = false });
         }
 
-        /// <summary>Ends the server and what it started (websockify).</summary>
+        /// <summary>Ends a process started here and what it started (BBVNCServer, websockify).</summary>
         static void End(Process p)
         {
-            Process.Start("pkill", "-KILL -P " + p.Id).WaitForExit();
-            if (!p.HasExited) p.Kill();
+            var children = Process.Start(new ProcessStartInfo("pgrep", "-P " + p.Id) { UseShellExecute = false, RedirectStandardOutput = true });
+            foreach (string child in children.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                try { End(Process.GetProcessById(int.Parse(child))); } catch (ArgumentException) { }
+            }
+            try { p.Kill(); } catch (InvalidOperationException) { }
             p.WaitForExit();
         }
 
@@ -64,6 +70,36 @@ namespace BBVNCServer.Tests
 
         static void Close(Form form) => form.Invoke(new Action(form.Close));
 
+        /// <summary>The viewer gets the rectangle's size and a frame whose centre has the window's colour.</summary>
+        static void AssertShows(RfbClient vnc, Rectangle bounds, Color colour)
+        {
+            Assert.Equal(bounds.Size, vnc.Size);
+            vnc.SetPixelFormatRgbx();       // as noVNC asks: bytes red, green, blue, unused
+            byte[] frame = vnc.RequestFrame(false);
+            Assert.Equal(bounds.Width * bounds.Height * 4, frame.Length);
+            int centre = (bounds.Height / 2 * bounds.Width + bounds.Width / 2) * 4;
+            Assert.Equal(new[] { colour.R, colour.G, colour.B }, new[] { frame[centre], frame[centre + 1], frame[centre + 2] });
+        }
+
+        static void Run(string file, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        /// <summary>The install ./build.sh made (CORE, else out/core of the repository).</summary>
+        static string Core()
+        {
+            string core = Environment.GetEnvironmentVariable("CORE");
+            if (!string.IsNullOrEmpty(core)) return core;
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Games.sln"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, "out", "core");
+        }
+
         [Fact]
         public void ClientGetsTheScreenSizeAndAFrameOfIt()
         {
@@ -73,20 +109,55 @@ namespace BBVNCServer.Tests
             Process p = Start($"{port} {FreePort()} {bounds.X} {bounds.Y} {bounds.Width} {bounds.Height} 100 0");
             try
             {
-                using (var vnc = RfbClient.Connect(port))
+                using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
-                    Assert.Equal(bounds.Size, vnc.Size);
-                    vnc.SetPixelFormatRgbx();       // as noVNC asks: bytes red, green, blue, unused
-                    byte[] frame = vnc.RequestFrame(false);
-                    Assert.Equal(bounds.Width * bounds.Height * 4, frame.Length);
-                    int centre = (bounds.Height / 2 * bounds.Width + bounds.Width / 2) * 4;
-                    Assert.Equal(new byte[] { 30, 144, 200 }, new[] { frame[centre], frame[centre + 1], frame[centre + 2] });
+                    AssertShows(vnc, bounds, form.BackColor);
                 }
             }
             finally
             {
                 End(p);
                 Close(form);
+            }
+        }
+
+        [Fact]
+        public void OpenVncThroughLantaTecShowsTheDisplayToTheBrowser()
+        {
+            // A copy of the install, with its own port, KVM allowed (startup flag MM_BBVNC) and no display host.
+            string core = Path.Combine(Path.GetTempPath(), "bbvnc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(core);
+            Run("cp", $"-a \"{Core()}/svr\" \"{Core()}/vnc\" \"{core}\"");
+            Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2\"");
+            var bounds = new Rectangle(700, 300, 240, 180);
+            Form form = Show(bounds, Color.FromArgb(200, 60, 90));
+            var lantaTec = new Process { StartInfo = new ProcessStartInfo("dotnet", "LantaTec.dll") { WorkingDirectory = core + "/svr", UseShellExecute = false, RedirectStandardOutput = true } };
+            int port = 0;
+            var listening = new ManualResetEventSlim();
+            lantaTec.OutputDataReceived += (s, e) =>
+            {
+                Match m = Regex.Match(e.Data ?? "", @"Now listening on: http://[^:]+:(\d+)");
+                if (m.Success && !listening.IsSet) { port = int.Parse(m.Groups[1].Value); listening.Set(); }
+            };
+            lantaTec.Start();
+            lantaTec.BeginOutputReadLine();
+            try
+            {
+                Assert.True(listening.Wait(60000), "LantaTec is not listening");
+                // The KVM page's request: the display is "x y w h scale".
+                string answer = new WebClient().DownloadString($"http://127.0.0.1:{port}/Ajax/OpenVNC?id={bounds.X}%20{bounds.Y}%20{bounds.Width}%20{bounds.Height}%20100");
+                Match ws = Regex.Match(answer, "\"mmStatus\":0,.*\"mmResult\":(\\d+)");
+                Assert.True(ws.Success, answer);
+                using (var vnc = RfbClient.Connect(() => RfbClient.WebSocket(int.Parse(ws.Groups[1].Value))))
+                {
+                    AssertShows(vnc, bounds, form.BackColor);
+                }
+            }
+            finally
+            {
+                End(lantaTec);
+                Close(form);
+                Directory.Delete(core, true);
             }
         }
 
@@ -100,7 +171,7 @@ namespace BBVNCServer.Tests
             Process p = Start($"{port} {FreePort()} {bounds.X} {bounds.Y} {bounds.Width} {bounds.Height} 100 0");
             try
             {
-                using (var vnc = RfbClient.Connect(port))
+                using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
                     vnc.Pointer(10, 8, 1);              // click into the text box
                     vnc.Pointer(10, 8, 0);
@@ -127,7 +198,7 @@ namespace BBVNCServer.Tests
             Process p = Start($"{port} {FreePort()} {rectangle} 100 0");
             try
             {
-                using (var vnc = RfbClient.Connect(port))
+                using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
                     Assert.Equal(new Size(width, height), vnc.Size);
                 }
@@ -145,7 +216,7 @@ namespace BBVNCServer.Tests
             Type program = Assembly.LoadFrom(Exe).GetType("RemoteViewing.ServerExample.Program");
             int port = FreePort();
             var main = Task.Run(() => (int)program.GetMethod("Main").Invoke(null, new object[] { new[] { port.ToString(), FreePort().ToString(), "0", "0", "64", "48", "100", "0" } }));
-            using (var vnc = RfbClient.Connect(port))
+            using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
             {
                 program.GetMethod("DisplayChangedCallback", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
                 Assert.Same(main, await Task.WhenAny(main, Task.Delay(30000)));
@@ -157,39 +228,53 @@ namespace BBVNCServer.Tests
     /// <summary>A small RFB 3.8 viewer: no authentication, Raw rectangles.</summary>
     sealed class RfbClient : IDisposable
     {
-        readonly TcpClient _client;
-        readonly NetworkStream _stream;
+        readonly Stream _stream;
         int _bytesPerPixel = 4;
 
         public Size Size { get; private set; }
 
-        RfbClient(TcpClient client)
+        RfbClient(Stream stream)
         {
-            _client = client;
-            _stream = client.GetStream();
-            _stream.ReadTimeout = 20000;
+            _stream = stream;
         }
 
         /// <summary>Connects (retrying while the server starts) and goes through the handshake.</summary>
-        public static RfbClient Connect(int port)
+        public static RfbClient Connect(Func<Stream> open)
         {
             var watch = Stopwatch.StartNew();
             while (true)
             {
-                var client = new TcpClient();
+                Stream stream = null;
                 try
                 {
-                    client.Connect(IPAddress.Loopback, port);
-                    var rfb = new RfbClient(client);
+                    stream = open();
+                    var rfb = new RfbClient(stream);
                     rfb.Handshake();
                     return rfb;
                 }
-                catch (SocketException) when (watch.ElapsedMilliseconds < 30000)
+                catch (Exception e) when ((e is IOException || e is SocketException || e is WebSocketException || e is AggregateException) && watch.ElapsedMilliseconds < 30000)
                 {
-                    client.Close();
+                    stream?.Dispose();
                     Thread.Sleep(250);
                 }
             }
+        }
+
+        /// <summary>A VNC viewer's connection.</summary>
+        public static Stream Tcp(int port)
+        {
+            var client = new TcpClient();
+            client.Connect(IPAddress.Loopback, port);
+            return new NetworkStream(client.Client, true) { ReadTimeout = 20000 };
+        }
+
+        /// <summary>A browser's (noVNC's) connection, through websockify.</summary>
+        public static Stream WebSocket(int port)
+        {
+            var ws = new ClientWebSocket();
+            ws.Options.AddSubProtocol("binary");
+            ws.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/"), CancellationToken.None).Wait(20000);
+            return new WebSocketStream(ws);
         }
 
         void Handshake()
@@ -236,6 +321,45 @@ namespace BBVNCServer.Tests
 
         static int U32(byte[] b, int at = 0) => b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
 
-        public void Dispose() => _client.Close();
+        public void Dispose() => _stream.Dispose();
+    }
+
+    /// <summary>The binary messages of a WebSocket as a byte stream.</summary>
+    sealed class WebSocketStream : Stream
+    {
+        readonly ClientWebSocket _ws;
+        readonly byte[] _buffer = new byte[65536];
+        int _at, _length;
+
+        public WebSocketStream(ClientWebSocket ws) => _ws = ws;
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            if (_at == _length)
+            {
+                var receive = _ws.ReceiveAsync(new ArraySegment<byte>(_buffer), CancellationToken.None);
+                if (!receive.Wait(20000) || receive.Result.MessageType == WebSocketMessageType.Close) return 0;
+                _at = 0;
+                _length = receive.Result.Count;
+            }
+            int n = Math.Min(count, _length - _at);
+            Buffer.BlockCopy(_buffer, _at, buffer, offset, n);
+            _at += n;
+            return n;
+        }
+
+        public override void Write(byte[] buffer, int offset, int count) =>
+            _ws.SendAsync(new ArraySegment<byte>(buffer, offset, count), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
+
+        protected override void Dispose(bool disposing) => _ws.Dispose();
+
+        public override bool CanRead => true;
+        public override bool CanSeek => false;
+        public override bool CanWrite => true;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override void Flush() { }
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
     }
 }
