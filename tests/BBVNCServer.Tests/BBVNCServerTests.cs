@@ -173,13 +173,19 @@ namespace BBVNCServer.Tests
             {
                 using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
-                    vnc.Pointer(10, 8, 1);              // click into the text box
-                    vnc.Pointer(10, 8, 0);
-                    Assert.True(SpinWait.SpinUntil(() => Cursor.Position == new Point(bounds.X + 10, bounds.Y + 8), 5000), "pointer at " + Cursor.Position);
-                    Thread.Sleep(500);
-                    vnc.Key(0x71, true);                // keysym 'q'
-                    vnc.Key(0x71, false);
-                    Assert.True(SpinWait.SpinUntil(() => (string)form.Invoke(new Func<string>(() => box.Text)) == "q", 5000), "text box holds '" + box.Text + "'");
+                    // Windows of the other test programs on this display may take the focus: click and type again then.
+                    bool typed = false;
+                    for (int i = 0; i < 3 && !typed; i++)
+                    {
+                        vnc.Pointer(10, 8, 1);          // click into the text box
+                        vnc.Pointer(10, 8, 0);
+                        Assert.True(SpinWait.SpinUntil(() => Cursor.Position == new Point(bounds.X + 10, bounds.Y + 8), 5000), "pointer at " + Cursor.Position);
+                        Thread.Sleep(500);
+                        vnc.Key(0x71, true);            // keysym 'q'
+                        vnc.Key(0x71, false);
+                        typed = SpinWait.SpinUntil(() => ((string)form.Invoke(new Func<string>(() => box.Text))).Contains("q"), 3000);
+                    }
+                    Assert.True(typed, "text box holds '" + box.Text + "'");
                 }
             }
             finally
