@@ -83,11 +83,11 @@ namespace LantaTec {
                     // Configure JWT Bearer Auth to expect our security key
                     options.TokenValidationParameters = new TokenValidationParameters {
                         ValidateIssuer = true,
-                        ValidIssuer = "https://videowall.example",
+                        ValidIssuer = "https://appliance.example",
                         ValidateAudience = true,
-                        ValidAudience = "https://videowall.example",
+                        ValidAudience = "https://appliance.example",
                         ValidateIssuerSigningKey = true,
-                        IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("YOUR_JWT_SIGNING_KEY"))
+                        IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("YOUR_JWT_SIGNING_KEY_PLACEHOLDER"))
                     };
                 })
                 .AddPolicyScheme("JWT_OR_COOKIE", "JWT_OR_COOKIE", options => {
