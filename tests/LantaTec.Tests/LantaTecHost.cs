@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using ELLEDEX.COMMON;
+using Microsoft.Data.Sqlite;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace LantaTec.Tests
+{
+    /// <summary>
+    /// The installed LantaTec started from a temp copy of &lt;core&gt;/svr, on a free 127.0.0.1 port, with
+    /// BrabeMex off and the LAN broadcast kept on a free local UDP port.
+    /// </summary>
+    public sealed class LantaTecHost : IDisposable
+    {
+        public readonly string Core;
+        public readonly int Port;
+        public readonly HttpClient Http;
+        public string Guid { get; private set; }
+        readonly Process _process;
+        readonly StringBuilder _log = new StringBuilder();
+
+        public static string InstalledCore
+        {
+            get
+            {
+                string core = Environment.GetEnvironmentVariable("CORE");
+                if (!string.IsNullOrEmpty(core))
+                    return core;
+                string dir = AppContext.BaseDirectory;
+                while (dir != null && !File.Exists(Path.Combine(dir, "Games.sln")))
+                    dir = Path.GetDirectoryName(dir);
+                return Path.Combine(dir, "out", "core");
+            }
+        }
+
+        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null)
+        {
+            Core = Path.Combine(Directory.CreateTempSubdirectory("lantatec").FullName, "core");
+            foreach (string d in new[] { "svr", "local", "app", "enc", "vnc", "docs" })
+                Directory.CreateDirectory(Path.Combine(Core, d));
+            foreach (string f in Directory.GetFiles(Path.Combine(InstalledCore, "svr"), "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(Core, "svr", Path.GetRelativePath(Path.Combine(InstalledCore, "svr"), f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            foreach (string f in Directory.GetFiles(Path.Combine(InstalledCore, "docs")))
+                File.Copy(f, Path.Combine(Core, "docs", Path.GetFileName(f)));
+
+            Port = FreeTcpPort();
+            Guid = guid ?? System.Guid.NewGuid().ToString().ToUpper();
+            Sql("UPDATE config SET MM_CFG_CORE_SERVER_PORT=$p, MM_CFG_STARTUP_FLAG=0, MM_CFG_ENABLE_LOGIN=$l, MM_CFG_TXT_2=$t, MM_CFG_APPLIANCE_GUID=$g",
+                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + FreeUdpPort()), ("$g", Guid));
+            if (setup != null)
+                using (var c = Open()) setup(c);
+
+            var psi = new ProcessStartInfo("dotnet", "LantaTec.dll")
+            {
+                WorkingDirectory = Path.Combine(Core, "svr"),
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            _process = Process.Start(psi);
+            _process.OutputDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
+            _process.ErrorDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+
+            Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false })
+            {
+                BaseAddress = new Uri("http://127.0.0.1:" + Port),
+                Timeout = TimeSpan.FromSeconds(60),
+            };
+            // Ready once the composer answers (it is set up after the host has started).
+            DateTime until = DateTime.Now.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    string r = Http.GetStringAsync("/quanomex/version").Result;
+                    if (!r.Contains("not initialised"))
+                        break;
+                }
+                catch (Exception) { }
+                if (DateTime.Now > until || _process.HasExited)
+                    throw new InvalidOperationException("LantaTec did not start:\n" + Log);
+                Thread.Sleep(200);
+            }
+        }
+
+        public string Log { get { lock (_log) return _log.ToString(); } }
+
+        public bool WaitForExit(int ms, out int code)
+        {
+            bool exited = _process.WaitForExit(ms);
+            code = exited ? _process.ExitCode : -1;
+            return exited;
+        }
+
+        public SqliteConnection Open()
+        {
+            var c = new SqliteConnection("Data Source=" + Path.Combine(Core, "svr", "bb.db") + ";Pooling=False");
+            c.Open();
+            return c;
+        }
+
+        public int Sql(string sql, params (string, object)[] args)
+        {
+            using (var c = Open())
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                foreach (var (n, v) in args)
+                    cmd.Parameters.AddWithValue(n, v);
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
+        public object Scalar(string sql, params (string, object)[] args)
+        {
+            using (var c = Open())
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                foreach (var (n, v) in args)
+                    cmd.Parameters.AddWithValue(n, v);
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        public HttpResponseMessage Get(string url) => Http.GetAsync(url).Result;
+
+        public string GetString(string url) => Get(url).Content.ReadAsStringAsync().Result;
+
+        public MM_MESSAGE GetJson(string url) => JsonConvert.DeserializeObject<MM_MESSAGE>(GetString(url));
+
+        public string PostString(string url, string body)
+        {
+            var r = Http.PostAsync(url, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+            return r.Content.ReadAsStringAsync().Result;
+        }
+
+        public MM_MESSAGE PostJson(string url, object body) =>
+            JsonConvert.DeserializeObject<MM_MESSAGE>(PostString(url, body as string ?? JsonConvert.SerializeObject(body)));
+
+        public JObject Composition() => (JObject)JObject.Parse(GetString("/quanomex/compositionList"))["mmResult"];
+
+        public static int FreeTcpPort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int p = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return p;
+        }
+
+        static int FreeUdpPort()
+        {
+            using (var u = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)u.Client.LocalEndPoint).Port;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (!_process.HasExited)
+                {
+                    _process.Kill(true);
+                    _process.WaitForExit(10000);
+                }
+            }
+            catch (Exception) { }
+            Http.Dispose();
+            try { Directory.Delete(Path.GetDirectoryName(Core), true); } catch (Exception) { }
+        }
+    }
+
+    /// <summary>
+    /// Stands in for BrabeMex: a TCP listener that records each command (-AWP_B= blocking, -AWP_NB=
+    /// fire and forget) and answers the blocking ones, and the registration with /Json/saveVideowall.
+    /// </summary>
+    public sealed class FakeDisplayHost : IDisposable
+    {
+        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly LantaTecHost _host;
+        public readonly BlockingCollection<MM_MESSAGE> Received = new BlockingCollection<MM_MESSAGE>();
+        public Func<MM_MESSAGE, object> Answer = m => null;
+        public uint ActivationCount = 99;
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public FakeDisplayHost(LantaTecHost host)
+        {
+            _host = host;
+            _listener.Start();
+            Task.Run(Serve);
+        }
+
+        async Task Serve()
+        {
+            while (true)
+            {
+                TcpClient c;
+                try { c = await _listener.AcceptTcpClientAsync(); } catch (Exception) { return; }
+                _ = Task.Run(() => Handle(c));
+            }
+        }
+
+        void Handle(TcpClient c)
+        {
+            using (c)
+            {
+                var s = c.GetStream();
+                var buf = new byte[1 << 16];
+                var text = new StringBuilder();
+                s.ReadTimeout = 300;
+                try
+                {
+                    while (true)
+                    {
+                        int n = s.Read(buf, 0, buf.Length);
+                        if (n <= 0) break;
+                        text.Append(Encoding.UTF8.GetString(buf, 0, n));
+                    }
+                }
+                catch (IOException) { }
+                string t = text.ToString();
+                bool blocking = t.StartsWith("-AWP_B=");
+                int eq = t.IndexOf('=');
+                if (!t.StartsWith("-AWP_") || eq < 0)
+                    return;
+                var m = JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1));
+                Received.Add(m);
+                if (blocking)
+                {
+                    string reply = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage, mmResult = Answer(m) });
+                    byte[] b = Encoding.UTF8.GetBytes(reply);
+                    s.Write(b, 0, b.Length);
+                }
+            }
+        }
+
+        public APPLIANCE_REAL Real(string label = "VideoWall")
+        {
+            var app = new MM_APPLIANCE { mmApplianceID = _host.Guid, mmApplianceLabel = label, mmApplianceSerial = "00000001" };
+            app.mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 };
+            app.mmRegionList.Add(new MM_REGION { mmRegionID = "R1", mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 } });
+            var real = new APPLIANCE_REAL
+            {
+                mmAppliance = app,
+                BrabeMexPort = Port,
+                RalvaRioPort = _host.Port.ToString(),
+                BrabeMexLocalIPAddr = "127.0.0.1",
+                bLocalConnection = true,
+                BrabeMexPublicIPAddr = "",
+                mmLoadInfo = new APPLIANCE_LOAD_INFO { VersionMMAPI = "1.0.0", ActivationCount = ActivationCount, DisplayCount = 1, DisplayFHDCount = 1 },
+            };
+            real.mmLoadInfo.DisplayListScaled.Add(new APPLIANCE_DISPLAY_OUTPUT { Width = 1920, Height = 1080, PercentScaleFactor = 100, DeviceName = "D1" });
+            return real;
+        }
+
+        /// <summary>Registers as BrabeMex does (status -2, the real appliance as a JSON string).</summary>
+        public MM_MESSAGE Register(string label = "VideoWall")
+        {
+            var msg = new MM_MESSAGE { mmStatus = -2, mmMessage = _host.Guid, mmResult = JsonConvert.SerializeObject(Real(label)) };
+            return _host.PostJson("/Json/saveVideoWall", msg);
+        }
+
+        /// <summary>The next command received of that name (waits up to 10 s).</summary>
+        public MM_MESSAGE Next(string name)
+        {
+            DateTime until = DateTime.Now.AddSeconds(10);
+            while (DateTime.Now < until)
+                if (Received.TryTake(out var m, 500) && m.mmMessage == name)
+                    return m;
+            return null;
+        }
+
+        public void Dispose() => _listener.Stop();
+    }
+}
