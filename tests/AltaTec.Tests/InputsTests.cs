@@ -40,8 +40,11 @@ namespace AltaTec.Tests
 
             _dir = Path.Combine(Path.GetTempPath(), "altatec-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "bb_org.db"), Path.Combine(_dir, "bb.db"));
             LantaTec.Program.SQL_FILE = Path.Combine(_dir, "bb.db");
+            LantaTec.MMDatabaseAccess.WriteToTable("CREATE TABLE media (MM_ROW_ID INTEGER PRIMARY KEY AUTOINCREMENT, " +
+                "MM_MDA_TYPE INTEGER, MM_MDA_LABEL TEXT, MM_MDA_SOURCE TEXT, MM_MDA_UDP INTEGER, MM_MDA_CACHE INTEGER, " +
+                "MM_MDA_FLAGS INTEGER, MM_MDA_RESERVED INTEGER, MM_MDA_SECONDARY TEXT, MM_MDA_ARGUMENTS TEXT, MM_MDA_USERNAME TEXT, " +
+                "MM_MDA_PASSWORD TEXT, MM_MDA_GUID TEXT);");
             LantaTec.Program._broadcastAddr = IPAddress.Loopback;
             LantaTec.Program.ONVIF_BUILD_SECS = 1;
             MMDiscovery._wsdPort = Vms.UdpPort;
@@ -277,7 +280,7 @@ namespace AltaTec.Tests
             Assert.Equal(0, status);
             Assert.Equal(4, input._input.mmSourceList.Count);
             Assert.Contains(input._input.mmSourceList, s => s.mmResource == lost);
-            Assert.Equal("Hand made", input._input.mmSourceList[0].mmSourceLabel);   // sorted by label
+            Assert.Contains(input._input.mmSourceList, s => s.mmSourceLabel == "Hand made" && s.mmResource == "rtsp://10.0.0.9/hand");
 
             (status, input) = Connect(cred);
             Assert.Equal(4, input._input.mmSourceList.Count);

@@ -20,7 +20,7 @@ namespace AltaTec
     {
         public static readonly object _accessLock = new object();
 
-        public enum MM_MODE { MM_NONE, MM_START, MM_ADD, MM_UPDATE, NEW = MM_NONE, QUERY = MM_NONE, REGISTERED = MM_NONE };
+        public enum MM_MODE { MM_NONE, MM_START, MM_ADD, MM_UPDATE, NEW = MM_NONE, QUERY = MM_NONE, REGISTERED = MM_UPDATE };
         /// <summary>
         /// Picks the input module for the credential's access group and asks it for its status; an
         /// unmatched group leaves input null and returns the unknown error. The caller gets the
