@@ -299,13 +299,15 @@ namespace AltaTec.Tests
         public void Stored_sources_are_listed_after_add_and_gone_after_remove(MM_CREDENTIALS cred, MM_INPUT_TYPE type, string resource)
         {
             string id = Guid.NewGuid().ToString();
-            MM_SOURCE src = new MM_SOURCE() { mmType = type, mmSourceLabel = "Stored " + type, mmResource = resource, mmSourceID = id, mmSourceGroupID = cred.MM_CRD_GUID };
+            MM_SOURCE src = new MM_SOURCE() { mmType = type, mmSourceLabel = "Stored " + type, mmResource = resource, mmSourceID = id, mmSourceGroupID = cred.MM_CRD_GUID,
+                                          mmSecondary = resource + "/2" };
             Assert.Equal(0, MMJsonHelper.WebResponse(AddDataBaseSource(src, "media")).mmStatus);
 
             var (status, input) = Connect(cred);
             Assert.Equal(0, status);
             Assert.Equal(new[] { (resource, "Stored " + type) }, Sources(input));
             Assert.Equal(cred.MM_CRD_GUID, input._input.mmSourceList[0].mmSourceGroupID);
+            Assert.Equal(resource + "/2", input._input.mmSourceList[0].mmSecondary);
 
             Assert.Equal(0, MMJsonHelper.WebResponse(RemDataBaseSource(id, "media")).mmStatus);
             (status, input) = Connect(cred);

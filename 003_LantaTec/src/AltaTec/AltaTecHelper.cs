@@ -315,6 +315,11 @@ namespace AltaTec
                                                     if (!rdr.IsDBNull(r))
                                                         mmSource.mmResource = rdr.GetString(r);
                                                 }
+                                                else if (FieldValue == "MM_MDA_SECONDARY")
+                                                {
+                                                    if (!rdr.IsDBNull(r))
+                                                        mmSource.mmSecondary = rdr.GetString(r);
+                                                }
                                                 else if (FieldValue == "MM_MDA_ARGUMENTS")
                                                 {
                                                     if (!rdr.IsDBNull(r))
