@@ -15,7 +15,7 @@ namespace AltaTec.Tests
 {
     /// <summary>
     /// VmsStandIn on 127.0.0.1 with two cameras (three profiles), and a database made from LantaTec's
-    /// template; ONVIF discovery probes the stand-in.
+    /// schema (bb_org.sql); ONVIF discovery probes the stand-in.
     /// </summary>
     public sealed class VmsFixture : IAsyncLifetime
     {
@@ -41,10 +41,13 @@ namespace AltaTec.Tests
             _dir = Path.Combine(Path.GetTempPath(), "altatec-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
             LantaTec.Program.SQL_FILE = Path.Combine(_dir, "bb.db");
-            LantaTec.MMDatabaseAccess.WriteToTable("CREATE TABLE media (MM_ROW_ID INTEGER PRIMARY KEY AUTOINCREMENT, " +
-                "MM_MDA_TYPE INTEGER, MM_MDA_LABEL TEXT, MM_MDA_SOURCE TEXT, MM_MDA_UDP INTEGER, MM_MDA_CACHE INTEGER, " +
-                "MM_MDA_FLAGS INTEGER, MM_MDA_RESERVED INTEGER, MM_MDA_SECONDARY TEXT, MM_MDA_ARGUMENTS TEXT, MM_MDA_USERNAME TEXT, " +
-                "MM_MDA_PASSWORD TEXT, MM_MDA_GUID TEXT);");
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + LantaTec.Program.SQL_FILE))
+            {
+                db.Open();
+                SqliteCommand cmd = db.CreateCommand();
+                cmd.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "bb_org.sql"));
+                cmd.ExecuteNonQuery();
+            }
             LantaTec.Program._broadcastAddr = IPAddress.Loopback;
             LantaTec.Program.ONVIF_BUILD_SECS = 1;
             MMDiscovery._wsdPort = Vms.UdpPort;
