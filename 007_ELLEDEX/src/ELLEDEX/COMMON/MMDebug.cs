@@ -33,7 +33,7 @@ namespace ELLEDEX.COMMON
 
         public static int _forceDebug = 0;
         public static int _forceLogs = 0;
-        public static string _forceLogDir = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/', '\\')), "logs");
+        public static string _forceLogDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "logs"));
 
         static readonly object _lock = new object();
         static string _app = "ELLEDEX";
