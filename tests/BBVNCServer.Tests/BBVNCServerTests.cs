@@ -124,11 +124,15 @@ namespace BBVNCServer.Tests
         [Fact]
         public void OpenVncThroughLantaTecShowsTheDisplayToTheBrowser()
         {
-            // A copy of the install, with its own port, KVM allowed (startup flag MM_BBVNC) and no display host.
+            // A copy of the install: its own port, appliance id and LAN broadcast port (UDP, on 127.0.0.1),
+            // KVM allowed (startup flag MM_BBVNC) and no display host.
             string core = Path.Combine(Path.GetTempPath(), "bbvnc-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(core);
             Run("cp", $"-a \"{Core()}/svr\" \"{Core()}/vnc\" \"{core}\"");
-            Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2\"");
+            int broadcast;
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) broadcast = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2, " +
+                $"MM_CFG_APPLIANCE_GUID='{Guid.NewGuid().ToString().ToUpper()}', MM_CFG_TXT_2='127.0.0.1:{broadcast}'\"");
             var bounds = new Rectangle(700, 300, 240, 180);
             Form form = Show(bounds, Color.FromArgb(200, 60, 90));
             var lantaTec = new Process { StartInfo = new ProcessStartInfo("dotnet", "LantaTec.dll") { WorkingDirectory = core + "/svr", UseShellExecute = false, RedirectStandardOutput = true } };
