@@ -27,13 +27,13 @@ namespace ZalmeRex {
 		public static bool _restart = true;
 		public static MM_CREDENTIALS _cred = null;
 
-		private static NxInterop.ConsoleEventDelegate _closeHandler;
+		private static MMInterop.ConsoleEventDelegate _closeHandler;
 		/// <summary>
 		/// Returning false lets the next console handler, and finally the default one, run after
 		/// cleanup.
 		/// </summary>
 		private static bool ConsoleEventCallback(int eventType) {
-			if (eventType == NxInterop.CTRL_CLOSE_EVENT || eventType == NxInterop.CTRL_SHUTDOWN_EVENT) {
+			if (eventType == MMInterop.CTRL_CLOSE_EVENT || eventType == MMInterop.CTRL_SHUTDOWN_EVENT) {
 				CloseApp();
 			}
 			return false;
@@ -94,17 +94,14 @@ namespace ZalmeRex {
 				Environment.Exit(STATUS_CONTROL_C_EXIT);
 			}
 			_closeHandler += ConsoleEventCallback;
-			NxInterop.SetConsoleCtrlHandler(_closeHandler, true);
+			MMInterop.SetConsoleCtrlHandler(_closeHandler, true);
 
-			// build command line string with two embedded quotes up to device name
-			var cmdLine = Environment.CommandLine;
+			// The credentials JSON comes as the arguments (the launcher escapes its quotes).
+			var cmdLine = string.Join(" ", args);
 			try {
-				// Everything after the first `.exe" ` is parsed as the credentials JSON, so the
-				// executable path must be quoted.
-				cmdLine = cmdLine.Split(new string[] { ".exe\" " }, StringSplitOptions.None)[1];
 				_cred = JsonConvert.DeserializeObject<MM_CREDENTIALS>(cmdLine);
 			} catch {
-				NxInterop.ShowConsoleWindow(NxInterop.SW_SHOW);
+				MMInterop.ShowConsoleWindow(MMInterop.SW_SHOW);
 				MMDebug.ConsoleWriteLine(string.Format("Invalid command line: {0}", cmdLine));
 				// Exit code 666 marks credentials that could not be parsed.
 				_exitCode = 666;
