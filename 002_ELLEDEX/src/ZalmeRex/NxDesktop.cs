@@ -267,6 +267,8 @@ namespace ZalmeRex
             // One grid cell per pixel: item positions are pixels inside the region.
             mmLayout.mmMinGridSizeX = (uint)width;
             mmLayout.mmMinGridSizeY = (uint)height;
+            // A cleared region keeps one id, so it is cleared once.
+            mmLayout.mmLayoutID = "";
             List<CurrentNX> current = new List<CurrentNX>();
             if (layout != null)
             {
