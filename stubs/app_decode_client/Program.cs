@@ -1,0 +1,136 @@
+// Stand-in for the native decoder app_decode_client, a video renderer that can't be had here.
+// The display layer (MMCommsExternal) starts it with the command line ParmsToCmdlne builds:
+//   -url=<escaped url> -x= -y= -w= -h= [-window=<SHOWSTATE>] [-top] ... (other keys are taken and ignored)
+// It opens a borderless window at that place and shows the URL (without credentials) and the OSD
+// text. It decodes nothing. Later changes arrive as lines key=value (url, osd, title, x, y, w, h,
+// window, top) in the file <temp>/app_decode_client.<process id>, read whenever it changes.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+
+namespace AppDecodeClient
+{
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            Dictionary<string, string> keys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string arg in args)
+            {
+                string a = arg.TrimStart('-');
+                int eq = a.IndexOf('=');
+                keys[eq < 0 ? a : a.Substring(0, eq)] = eq < 0 ? "1" : a.Substring(eq + 1).Trim('"');
+            }
+            if (keys.ContainsKey("url"))
+            {
+                keys["url"] = Uri.UnescapeDataString(keys["url"]);
+            }
+            Application.EnableVisualStyles();
+            Application.Run(new DecoderWindow(keys));
+        }
+    }
+
+    internal class DecoderWindow : Form
+    {
+        private readonly string _updateFile = Path.Combine(Path.GetTempPath(), "app_decode_client." + System.Diagnostics.Process.GetCurrentProcess().Id);
+        private readonly Timer _poll = new Timer { Interval = 250 };
+        private DateTime _updateTime = DateTime.MinValue;
+        private string _url = "";
+        private string _osd = "";
+
+        public DecoderWindow(Dictionary<string, string> keys)
+        {
+            FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.Manual;
+            ShowInTaskbar = false;
+            BackColor = Color.Black;
+            ForeColor = Color.White;
+            Font = new Font(FontFamily.GenericSansSerif, 12f);
+            DoubleBuffered = true;
+            Apply(keys);
+            _poll.Tick += (s, e) => ReadUpdates();
+            _poll.Start();
+            FormClosed += (s, e) => File.Delete(_updateFile);
+        }
+
+        private void Apply(Dictionary<string, string> keys)
+        {
+            string v;
+            if (keys.TryGetValue("url", out v))
+            {
+                _url = Regex.Replace(v, "://[^/@]*@", "://");
+            }
+            if (keys.TryGetValue("osd", out v))
+            {
+                _osd = v;
+            }
+            Text = keys.TryGetValue("title", out v) ? v : "app_decode_client " + _url;
+            Rectangle place = Bounds;
+            place = new Rectangle(Number(keys, "x", place.X), Number(keys, "y", place.Y), Number(keys, "w", place.Width), Number(keys, "h", place.Height));
+            if (place.Width > 0 && place.Height > 0)
+            {
+                Bounds = place;
+            }
+            if (keys.TryGetValue("top", out v))
+            {
+                TopMost = v != "0";
+            }
+            if (keys.TryGetValue("window", out v))
+            {
+                // SHOWSTATE: 0 minimize, 1 maximize, 2 restore, 3 show, 4 hide.
+                Opacity = v == "4" ? 0 : 1;
+                WindowState = v == "0" ? FormWindowState.Minimized : v == "1" ? FormWindowState.Maximized : FormWindowState.Normal;
+            }
+            Invalidate();
+        }
+
+        private static int Number(Dictionary<string, string> keys, string key, int current)
+        {
+            string v;
+            int n;
+            return keys.TryGetValue(key, out v) && int.TryParse(v, out n) ? n : current;
+        }
+
+        private void ReadUpdates()
+        {
+            try
+            {
+                if (!File.Exists(_updateFile) || File.GetLastWriteTimeUtc(_updateFile) == _updateTime)
+                {
+                    return;
+                }
+                _updateTime = File.GetLastWriteTimeUtc(_updateFile);
+                Dictionary<string, string> keys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                foreach (string line in File.ReadAllLines(_updateFile))
+                {
+                    int eq = line.IndexOf('=');
+                    if (eq > 0)
+                    {
+                        keys[line.Substring(0, eq).Trim()] = line.Substring(eq + 1);
+                    }
+                }
+                Apply(keys);
+            }
+            catch (IOException)
+            {
+                // Being written: read on the next tick.
+                _updateTime = DateTime.MinValue;
+            }
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            using (Pen frame = new Pen(Color.DimGray))
+            {
+                e.Graphics.DrawRectangle(frame, 0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
+            }
+            TextRenderer.DrawText(e.Graphics, _url, Font, new Rectangle(6, 6, ClientSize.Width - 12, ClientSize.Height / 2), ForeColor, TextFormatFlags.WordBreak);
+            TextRenderer.DrawText(e.Graphics, _osd, Font, new Rectangle(6, 6, ClientSize.Width - 12, ClientSize.Height - 12), Color.Yellow, TextFormatFlags.Bottom | TextFormatFlags.WordBreak);
+        }
+    }
+}
