@@ -3756,11 +3756,11 @@ namespace LantaTec
                         MMDebug.ConsoleWriteLine("Launching ZalmeRex.exe for " + mmApplianceID);
 
                         _privateWorkerNxClientList.Add(new ELLEDEX.COMMON.MMBBExec(
-                                        json, Program.DIR_CORE + "//app//ZalmeRex.exe", true,
+                                        json, Program.DIR_CORE + "//app//ZalmeRex" + (Program.PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS ? ".exe" : ""), true,
                                         _db._config.MM_CFG_DEBUG == 0 ? ProcessWindowStyle.Hidden :
                                                                          ProcessWindowStyle.Normal,
-                                        false,
-                                        true)
+                                        true, // the JSON's quotes escaped: it reaches Main whole as its argument
+                                        (Program.PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS))
                         {
                             _id = mmApplianceID
                         });
