@@ -103,7 +103,7 @@ namespace ELLEDEX.COMMON
                 _browser = new MMEdge();
 
                 //request object to start async browser process.  Must come after parms are assigned
-                status = _browser.Open(parms.Open.URL, parms.Open.UserName, parms.Open.PassWord);
+                status = _browser.Open(parms.Open.URL, parms.Open.UserName, parms.Open.PassWord, parms.Window.WindowParms.Placement);
             }
             else if (_webView != null)
             {

@@ -129,6 +129,8 @@ namespace ELLEDEX.COMMON
         public MM_RAISE_ITEM mmRaised;
         public uint mmFlags;
         public uint mmReserved;
+        // LantaTec sets bits 1, 2 and 4 of mmFlags; the display host marks served items on its own bit.
+        public enum BBItemFlags : uint { MMITEM_F_CREATED = 0x100 }
     }
     /// <summary>
     /// Holds four edges. MM_AREA instead holds an origin plus width and height, so the two are not

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using BrabeMex.MMWinSettings;
 
 using ELLEDEX.COMMON;
 
@@ -28,7 +27,9 @@ namespace ELLEDEX.SDK
 		MAXIMIZE = 1,
 		RESTORE  = 2,
 		SHOW = 3,
-		HIDE = 4
+		HIDE = 4,
+		MM_SHOW_NORMAL = SHOW,
+		MM_SHOW_HOLD = HIDE
 	}
 
 	public enum MM_TASK_ITEM

@@ -177,7 +177,7 @@ namespace ELLEDEX.WebView
       {
         string x = await this.webView21.ExecuteScriptAsync("document.body.scrollWidth");
         int width = 0;
-        if (ELLEDEX.COMMON.MMJsonHelper.ParseInt(x, out width))
+        if (ELLEDEX.COMMON.MMJsonHelper.ParseInt(x, ref width))
         {
           // Example: Left 25 on a page 2000 wide scrolls to x 500.
           xcoord = (int)((float)(zoomParms.Left) / (float)100.0 * (float)width);
@@ -187,7 +187,7 @@ namespace ELLEDEX.WebView
       {
         string y = await this.webView21.ExecuteScriptAsync("document.body.scrollHeight");
         int height = 0;
-        if (ELLEDEX.COMMON.MMJsonHelper.ParseInt(y, out height))
+        if (ELLEDEX.COMMON.MMJsonHelper.ParseInt(y, ref height))
         {
           ycoord = (int)((float)(zoomParms.Top) / (float)100.0 * (float)height);
         }
