@@ -1,7 +1,6 @@
 using System;
 
 using MultiMedia;
-using Newtonsoft.Json;
 
 namespace ELLEDEX.SDK
 {
@@ -83,26 +82,5 @@ namespace ELLEDEX.SDK
 	{
 		public string SourceID;
 		public MM_CLIENT_SOURCE SourceParms;
-	}
-
-	/// <summary>
-	/// Writes a window or data handle as its number, so a saved layout keeps it.
-	/// </summary>
-	public class MMIntPtrConverter : JsonConverter
-	{
-		public override bool CanConvert(Type objectType)
-		{
-			return objectType == typeof(IntPtr);
-		}
-
-		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-		{
-			writer.WriteValue(((IntPtr)value).ToInt64());
-		}
-
-		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-		{
-			return reader.Value == null ? IntPtr.Zero : new IntPtr(Convert.ToInt64(reader.Value));
-		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using ELLEDEX.COMMON;
-using ELLEDEX.SDK;
 
 namespace MultiMedia
 {
@@ -126,19 +125,12 @@ namespace MultiMedia
 		public uint BRepeat;
 		public uint BNetTCP;
 		public uint CacheVideo;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr HWnd;
-		[Newtonsoft.Json.JsonIgnore]
 		public MM_STATUS_CBKFN PStatusCBKFN;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PStatusUserData;
-		[Newtonsoft.Json.JsonIgnore]
 		public MM_DATA_CBKFN PDataCBKFN;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PDataUserData;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PURL;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PReserved;
 	}
 
@@ -148,9 +140,7 @@ namespace MultiMedia
 	{
 		public uint BReverse;
 		public MM_SPEED Speed;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PStartTime;
-		[Newtonsoft.Json.JsonConverter(typeof(MMIntPtrConverter))]
 		public IntPtr PEndTime;
 	}
 
