@@ -131,6 +131,9 @@ namespace ELLEDEX.COMMON
         public uint mmReserved;
         // LantaTec sets bits 1, 2 and 4 of mmFlags; the display host marks served items on its own bit.
         public enum BBItemFlags : uint { MMITEM_F_CREATED = 0x100 }
+
+        /// <summary>Deep copy (through JSON), so a changed copy leaves this item as it is.</summary>
+        public MM_ITEM Copy() { return JsonConvert.DeserializeObject<MM_ITEM>(JsonConvert.SerializeObject(this)); }
     }
     /// <summary>
     /// Holds four edges. MM_AREA instead holds an origin plus width and height, so the two are not
