@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using ELLEDEX.COMMON;
+using ELLEDEX.SDK;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -90,9 +91,6 @@ namespace ZalmeRex {
 
 		static int Main(string[] args) {
 			Console.Title = "ZalmeRex";
-			if (MMDebug.ExistingInstance()) {
-				Environment.Exit(STATUS_CONTROL_C_EXIT);
-			}
 			_closeHandler += ConsoleEventCallback;
 			MMInterop.SetConsoleCtrlHandler(_closeHandler, true);
 
@@ -106,6 +104,10 @@ namespace ZalmeRex {
 				// Exit code 666 marks credentials that could not be parsed.
 				_exitCode = 666;
 				return CloseApp();
+			}
+			// LantaTec starts one client per appliance.
+			if (MMDebug.ExistingInstance(_cred.MM_CRD_FRIENDLY_NAME)) {
+				Environment.Exit(STATUS_CONTROL_C_EXIT);
 			}
 			_coreAddress = _coreAddress + _cred.MM_ROW_ID.ToString();
 

@@ -1,9 +1,11 @@
 namespace ELLEDEX.COMMON
 {
     /// <summary>
-    /// Record of the server's full info that is received but not read.
+    /// Server record of the server's full info; ZalmeRex keeps the ids (an item showing a server
+    /// becomes the resource monitor).
     /// </summary>
     public class nxServer
     {
+        public string id { get; set; }
     }
 }

@@ -66,9 +66,10 @@ namespace ELLEDEX.COMMON
 
         /// <summary>
         /// True when another process of this install runs the same program: the first one holds a
-        /// lock on the file next to its executable until it exits.
+        /// lock on the file next to its executable until it exits. A program run once per
+        /// instance name (ZalmeRex: per appliance) locks a file of that name.
         /// </summary>
-        public static bool ExistingInstance()
+        public static bool ExistingInstance(string instanceName = null)
         {
             lock (_lock)
             {
@@ -80,7 +81,7 @@ namespace ELLEDEX.COMMON
                 FileStream fs = null;
                 try
                 {
-                    fs = new FileStream(exe + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    fs = new FileStream(exe + (instanceName != null ? "." + instanceName : "") + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                     fs.Lock(0, 1);
                     _instanceLock = fs;
                     return false;
