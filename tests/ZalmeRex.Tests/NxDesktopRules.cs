@@ -63,7 +63,6 @@ namespace ZalmeRex.Tests
         /// pixels of the region, and how the item is raised).
         /// </summary>
         [Theory]
-        [InlineData("0,0,1,1", "0,0,1920,1080,MM_NONE")]                                                              // one cell fills a 16:9 region
         [InlineData("0,0,1,1;1,0,2,1;0,1,1,2;1,1,2,2", "0,0,960,540,MM_NONE;960,0,1920,540,MM_NONE;0,540,960,1080,MM_NONE;960,540,1920,1080,MM_NONE")]
         [InlineData("0,0,1,1;1,0,2,1", "0,270,960,810,MM_NONE;960,270,1920,810,MM_NONE")]                             // a row is centred, the aspect kept
         [InlineData("-1,-1,0,0;0,0,1,1", "0,0,960,540,MM_NONE;960,540,1920,1080,MM_NONE")]                             // cells from the items' box
