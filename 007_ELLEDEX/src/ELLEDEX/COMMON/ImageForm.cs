@@ -29,6 +29,8 @@ namespace ELLEDEX.COMMON
       _fileName = fileName;
       this.FormBorderStyle = FormBorderStyle.None;
       this.Activated += Form_Activated;
+      // Without a window manager (Linux, Xvfb) the form is never activated: being shown places it too.
+      this.Shown += Form_Activated;
     }
 
     private void Form_Activated(object sender, EventArgs e)
@@ -65,6 +67,8 @@ namespace ELLEDEX.COMMON
       {
         _thread = new Thread(() => { Application.EnableVisualStyles(); Application.Run(this); });
         _thread.SetApartmentState(ApartmentState.STA);
+        // The image does not keep the program running once it ends.
+        _thread.IsBackground = true;
 
         // Wait is entered before the thread can activate the form, so the pulse is not missed.
         lock (_openLock)
