@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MM;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
+using SDK = ELLEDEX.SDK;
 
 namespace BrabeMex
 {
@@ -542,12 +543,16 @@ namespace BrabeMex
         {
             // Unlike SetDewarp and SetZoom, force is ignored here. On a new session it only
             // matters that the fields are copied whenever they differ.
-            if (prev.Top != current.mmTop || prev.Left != current.mmLeft || prev.Bottom != current.mmBottom || prev.Right != current.mmRight)
+            // The core sends the item's edges in user coordinates; the back ends read Left/Top on
+            // the virtual screen and Right/Bottom as width and height.
+            int left = MMWinSettings.MMDisplay.userToRealX(current.mmLeft), top = MMWinSettings.MMDisplay.userToRealY(current.mmTop);
+            int width = current.mmRight - current.mmLeft, height = current.mmBottom - current.mmTop;
+            if (prev.Top != top || prev.Left != left || prev.Bottom != height || prev.Right != width)
             {
-                prev.Top = current.mmTop;
-                prev.Left = current.mmLeft;
-                prev.Bottom = current.mmBottom;
-                prev.Right = current.mmRight;
+                prev.Top = top;
+                prev.Left = left;
+                prev.Bottom = height;
+                prev.Right = width;
                 return true;
             }
 

@@ -133,7 +133,7 @@ namespace BrabeMex
             string mmArgs = $"-txt=\"{mmMessage}\" -argb={Program.mmApplianceVirtual.MM_CFG_RGB_THEME}" +
                 $" -x={userToRealX(mmRegion.mmArea.mmLeft)} -y={userToRealY(mmRegion.mmArea.mmTop)} -w={mmRegion.mmArea.mmWidth} -h={mmRegion.mmArea.mmHeight}";
             MMProcess mmProc = new MMProcess(true, ProcessWindowStyle.Normal, true);
-            mmProc.Load(mmArgs, $"{Environment.CurrentDirectory}\\BBIdentify.exe", false);
+            mmProc.Load(mmArgs, Path.Combine(Environment.CurrentDirectory, "BBIdentify.exe"), false);
             return WebResponse(0, "Success", null);
         }
         static string IdentifyDisplaysEx(MM_REGION mmRegion, Int32 argb)
@@ -144,7 +144,7 @@ namespace BrabeMex
                 $" -x={userToRealX(mmRegion.mmArea.mmLeft)} -y={userToRealY(mmRegion.mmArea.mmTop)} -w={mmRegion.mmArea.mmWidth} -h={mmRegion.mmArea.mmHeight}";
 
             MMProcess mmProc = new MMProcess(true, ProcessWindowStyle.Normal, true);
-            mmProc.Load(mmArgs, $"{Environment.CurrentDirectory}\\BBIdentify.exe", false);
+            mmProc.Load(mmArgs, Path.Combine(Environment.CurrentDirectory, "BBIdentify.exe"), false);
 
             return WebResponse(0, "Success", null);
         }
@@ -167,7 +167,7 @@ namespace BrabeMex
                             $" -x={screen.Bounds.X} -y={screen.Bounds.Y} -w={screen.Bounds.Width} -h={screen.Bounds.Height}";
 
                         MMProcess mmProc = new MMProcess(true, ProcessWindowStyle.Normal, true);
-                        mmProc.Load(mmArgs, $"{Environment.CurrentDirectory}\\BBIdentify.exe", false);
+                        mmProc.Load(mmArgs, Path.Combine(Environment.CurrentDirectory, "BBIdentify.exe"), false);
                         break;
                     }
                 }

@@ -1518,8 +1518,8 @@ namespace BrabeMex
                     }
                 }
 #endregion Layout
-            }
             return addResult(result, onError(status));
+            }
         }
 #endregion TCPInteraction
     }
