@@ -17,6 +17,11 @@ launcher() {
   chmod +x "$CORE/$1/$2"
 }
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
+# BrabeMex's launcher puts app/host (stand-ins for the Windows shutdown and procdump) first on PATH
+# and keeps Mono's HKLM registry under <core>/registry.
+publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
+printf '#!/bin/sh\nd="$(dirname "$0")"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
+chmod +x "$CORE/app/BrabeMex"
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
