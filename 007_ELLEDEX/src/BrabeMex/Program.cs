@@ -130,14 +130,12 @@ namespace BrabeMex
       CloseApp(0);
 
       _closeHandler += ConsoleEventCallback;
-      // The Win32 console handler has no Mono entry point; on Linux Ctrl+C runs the same cleanup before the process ends.
-      if (PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS) MMInterop.SetConsoleCtrlHandler(_closeHandler, true);
-      else Console.CancelKeyPress += (s, e) => ConsoleEventCallback(2 /* CTRL_CLOSE_EVENT */);
+      MMInterop.SetConsoleCtrlHandler(_closeHandler, true);
       // Exactly four non-empty arguments are required; args[0] is used as the core service port on
       // 127.0.0.1.
       if (args.Length != 4 || string.IsNullOrEmpty(args[0]) || string.IsNullOrEmpty(args[1]) || string.IsNullOrEmpty(args[2]) || string.IsNullOrEmpty(args[3]))
       {
-        if (PLATFORM == MMConst.MM_PLATFORM.MM_WINDOWS) MMInterop.ShowConsoleWindow(MMInterop.SW_SHOW);
+        MMInterop.ShowConsoleWindow(MMInterop.SW_SHOW);
         MMDebug.ConsoleWriteLine("Invalid command line: [AWP Address] [Appliance GUID] [Appliance Name] [Appliance Serial]");
         return CloseApp(101);
       }
