@@ -1,0 +1,234 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MultiMedia;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BrabeMex.Tests
+{
+    /// <summary>
+    /// BrabeMex's jobs through its TCP port (TCPHandlerV1) and its settings jobs (MMSettings, via
+    /// -AWP_B/-AWP_NB), as the running program joins them.
+    /// </summary>
+    [Collection("BrabeMex")]
+    public class BrabeMexTests
+    {
+        readonly BrabeMexHost _host;
+
+        public BrabeMexTests(BrabeMexHost host)
+        {
+            _host = host;
+            _host.Send("-CLEAR");
+        }
+
+        static string Error(mmStatus status) => string.Format("error=0x{0:X}\r\n", status);
+
+        BrabeMexHost.Window DecoderWindow(string url) => BrabeMexHost.Windows().FirstOrDefault(w => w.Name == "app_decode_client " + url);
+
+        [Fact]
+        public void Registration_sends_the_real_appliance_and_keeps_the_core_settings()
+        {
+            JObject msg = _host.Registration;
+            Assert.Equal(-2, (int)msg["mmStatus"]);
+            Assert.Equal(BrabeMexHost.Guid, (string)msg["mmMessage"]);
+            JObject real = JObject.Parse((string)msg["mmResult"]);
+            Assert.Equal(BrabeMexHost.Serial, (string)real["mmAppliance"]["mmApplianceSerial"]);
+            Assert.Equal(new[] { BrabeMexHost.Guid.Substring(0, 33) + "101", BrabeMexHost.Guid.Substring(0, 33) + "102" },
+                real["mmAppliance"]["mmRegionList"].Select(r => (string)r["mmRegionID"]));
+            Assert.Equal(_host.TcpPort, (int)real["BrabeMexPort"]);
+            Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "rtsp://127.0.0.1:8554/cam1" && (string)s["mmSourceLabel"] == "Camera 1");
+            Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "clips/a.mp4");
+            Assert.True(File.Exists(Path.Combine(_host.App, "devconfig.ini")));
+        }
+
+        [Fact]
+        public void Info_desktop_gives_the_virtual_screen()
+        {
+            Assert.Equal($"x=0\r\ny=0\r\nw={BrabeMexHost.ScreenWidth}\r\nh={BrabeMexHost.ScreenHeight}\r\n", _host.Send("-INFO=-desktop"));
+        }
+
+        [Fact]
+        public void Input_lists_the_local_sources()
+        {
+            string reply = _host.Send("-INPUT=1");
+            Assert.Contains("url=rtsp://127.0.0.1:8554/cam1\r\nlabel=Camera 1\r\n", reply);
+            Assert.Contains("url=clips/a.mp4\r\nlabel=clips/a.mp4\r\n", reply);
+            Assert.Equal("a1977993-6e3a-fe06-ccc5-fe323d70d67d", _host.Send("-INPUT=setup=1"));
+        }
+
+        [Fact]
+        public void Open_shows_a_decoder_window_at_the_place_and_position_moves_it()
+        {
+            Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-url=rtsp://user:pw@127.0.0.1:8554/cam1?a=1 -x=100 -y=50 -w=320 -h=240"));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam1?a=1")?.Place == new System.Drawing.Rectangle(100, 50, 320, 240), "the decoder window");
+
+            Assert.Equal("id=1001\r\n", _host.Send("-POSITION=-id=1001 -x=200 -y=60 -w=400 -h=300"));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam1?a=1")?.Place == new System.Drawing.Rectangle(200, 60, 400, 300), "the window moved");
+        }
+
+        [Theory]
+        [InlineData("-PLAY=-id=1001 -speed=1 -start_time=0 -end_time=10")]
+        [InlineData("-PAUSE=-id=1001")]
+        [InlineData("-WINDOW=-id=1001 -borders=0 -top")]
+        [InlineData("-DEWARP=-id=1001 -ceiling")]
+        [InlineData("-ZOOM=-id=1001 -l=10 -t=10 -r=60 -b=70")]
+        [InlineData("-SOURCE=-id=1001 -aspect_ratio=0 -render=1")]
+        public void Session_commands_reply_with_the_session_id(string command)
+        {
+            Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam2 -x=0 -y=0 -w=320 -h=240"));
+            Assert.Equal("id=1001\r\n", _host.Send(command));
+        }
+
+        [Fact]
+        public void Child_opens_a_second_window_close_and_clear_remove_them()
+        {
+            _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam3 -x=0 -y=0 -w=320 -h=240");
+            Assert.Equal("id=1002\r\n", _host.Send("-CHILD=-id=1001 -x=400 -y=0 -w=200 -h=100"));
+            Assert.Equal("id=1002\r\n", _host.Send("-CLOSE=-id=1002"));
+            Assert.Equal("id=1001\r\n", _host.Send("-CLEAR"));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam3") == null, "the windows closed");
+        }
+
+        [Theory]
+        [InlineData("-PLAY=-id=999", mmStatus.MM_STS_ERR_CLIENT_ID)]
+        [InlineData("-CLOSE=-id=999", mmStatus.MM_STS_ERR_CLIENT_ID)]
+        [InlineData("-OPEN=-url=rtsp://127.0.0.1/x", mmStatus.MM_STS_ERR_INTERNAL)]
+        [InlineData("-OPEN=-url=rtsp://127.0.0.1/x -x=0 -y=0 -w=9 -h=9 -seperateprocess=0", mmStatus.MM_STS_ERR_INIT)]
+        [InlineData("-ZOOM=-id=1001 -l=80 -t=0 -r=20 -b=100", mmStatus.MM_STS_ERR_INTERNAL)]
+        [InlineData("-INFO=-other", mmStatus.MM_STS_ERR_PARM)]
+        [InlineData("-NOSUCHCOMMAND", mmStatus.MM_STS_ERR_INTERNAL)]
+        public void Bad_commands_reply_with_an_error(string command, mmStatus status)
+        {
+            _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam4 -x=0 -y=0 -w=320 -h=240");
+            Assert.Equal(Error(status), _host.Send(command));
+        }
+
+        [Fact]
+        public void Layout_save_and_open_give_back_the_windows()
+        {
+            string file = Path.Combine(_host.Core, "layout.json");
+            _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/left -x=10 -y=20 -w=300 -h=200");
+            _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/right -x=400 -y=20 -w=300 -h=200");
+            Assert.Equal("id=1001\r\nid=1002\r\n", _host.Send("-LAYOUT=-save=" + file));
+            JArray saved = JArray.Parse(File.ReadAllText(file));
+            Assert.Equal(new[] { 10, 400 }, saved.Select(p => (int)p["Window"]["WindowParms"]["Placement"]["Left"]));
+
+            _host.Send("-CLEAR");
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/left") == null, "the windows closed");
+            Assert.Equal("id=1001\r\nid=1002\r\n", _host.Send("-LAYOUT=-open=" + file));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/left")?.Place == new System.Drawing.Rectangle(10, 20, 300, 200)
+                                  && DecoderWindow("rtsp://127.0.0.1:8554/right")?.Place == new System.Drawing.Rectangle(400, 20, 300, 200), "the layout's windows");
+        }
+
+        [Fact]
+        public void Callback_clients_get_the_commands()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            try
+            {
+                Assert.Equal("id=0\r\n", _host.Send($"-CALLBACK=-server=1 -address=127.0.0.1 -port={port}"));
+                Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+                _host.Send("-INFO=-desktop");
+                Assert.True(accept.Wait(20000), "no callback");
+                Assert.Equal("-INFO=-desktop", new StreamReader(accept.Result.GetStream()).ReadToEnd());
+            }
+            finally
+            {
+                _host.Send($"-CALLBACK=-server=0 -address=127.0.0.1 -port={port}");
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void Web_get_returns_the_page()
+        {
+            Assert.Equal("hello from the core\r\n", _host.Send($"-WEB=-get=http://127.0.0.1:{_host.CorePort}/hello"));
+        }
+
+        [Theory]
+        [InlineData(false, "-DEVICE=-power=shutdown", "shutdown /s /t 0")]
+        [InlineData(false, "-DEVICE=-power=restart", "shutdown /r /t 0")]
+        [InlineData(true, "1", "shutdown /r /t 10")]
+        [InlineData(true, "2", "shutdown /s /t 10")]
+        public void Power_jobs_reach_the_shutdown_stand_in(bool settings, string command, string logged)
+        {
+            string log = Path.Combine(_host.App, "host", "shutdown.log");
+            File.Delete(log);
+            if (settings)
+                Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, "MM_POWER", command))["mmStatus"]);
+            else
+                Assert.Equal("id=0\r\n", _host.Send(command));
+            BrabeMexHost.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains(logged), logged);
+        }
+
+        [Fact]
+        public void Device_dump_writes_a_dump_into_the_log_folder()
+        {
+            Assert.Equal("id=0\r\n", _host.Send("-DEVICE=-dump=BrabeMex"));
+            Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f) == $"dump_{_host.Process.Id}_BrabeMex.dmp");
+        }
+
+        [Theory]
+        [InlineData("MM_APPLIANCE_IDENTIFY", 0, "-txt=Lobby Wall Region 1 -argb=16711935 -x=0 -y=0 -w=960 -h=1080")]
+        [InlineData("MM_DISPLAY_IDENTIFY_EX", 255, "-txt=Region 2 -argb=255 -x=960 -y=0 -w=960 -h=1080")]
+        public void Identify_shows_BBIdentify_over_the_region(string message, int status, string args)
+        {
+            JObject region = JObject.FromObject(JObject.Parse(_host.Registration["mmResult"].ToString())["mmAppliance"]["mmRegionList"][message == "MM_APPLIANCE_IDENTIFY" ? 0 : 1]);
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, message, region.ToString(), status))["mmStatus"]);
+            args = args.Replace("960", (BrabeMexHost.ScreenWidth / 2).ToString()).Replace("1080", BrabeMexHost.ScreenHeight.ToString());
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("BBIdentify.exe") && c.EndsWith(args)), "BBIdentify " + args);
+        }
+
+        [Fact]
+        public void Rename_through_a_non_blocking_message_reaches_the_settings()
+        {
+            JObject appliance = JObject.Parse(_host.Registration["mmResult"].ToString())["mmAppliance"] as JObject;
+            appliance["mmApplianceLabel"] = "Renamed Wall";
+            Assert.Equal("", _host.SendJson(false, "MM_APPLIANCE_RENAME", appliance.ToString()));
+            BrabeMexHost.WaitFor(() => File.ReadAllText(Path.Combine(_host.App, "devconfig.ini")).Contains("Renamed Wall"), "devconfig.ini renamed");
+        }
+
+        [Fact]
+        public void Script_instance_starts_the_script()
+        {
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "touch", mmScriptArgs = "hello", mmExecute = true })));
+            Assert.Equal(0, (int)reply["mmStatus"]);
+            Assert.True((bool)reply["mmResult"][0]["mmExecute"]);
+            BrabeMexHost.WaitFor(() => File.Exists(Path.Combine(_host.Core, "script.out")), "the script's output");
+        }
+
+        [Fact]
+        public void Usb_config_sets_the_hub_start_value()
+        {
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, "MM_USB_CONFIG", "0"))["mmStatus"]);
+            Assert.Contains(">4<", File.ReadAllText(Path.Combine(_host.Core, "registry", "LocalMachine", "system", "currentcontrolset", "services", "usbhub", "values.xml")));
+        }
+
+        /// <summary>
+        /// Windows-only hosts (WMI, display settings, the licence server) are absent: each job
+        /// answers with the error of the code's own path, and activation is refused.
+        /// </summary>
+        [Theory]
+        [InlineData("MM_GET_NIC_CONFIG", null, -1)]
+        [InlineData("MM_SET_NIC_CONFIG", "{\"ID\":\"x\",\"DHCPEnabled\":true}", -1)]
+        [InlineData("MM_GET_DISPLAY_CONFIG", null, 0)]
+        [InlineData("MM_GET_DISPLAY_CONFIG_LIST", null, -1)]
+        [InlineData("MM_SET_DISPLAY_CONFIG", "{\"mmDisplayFormat\":{\"Width\":1920,\"Height\":1080,\"MatrixCode\":11}}", -1)]
+        [InlineData("MM_RESET_DISPLAY", null, -1)]
+        [InlineData("MM_ACTIVATE_REQUEST", "{\"OEM\":\"x\",\"Product\":\"y\",\"Email\":\"a@b\",\"Count\":\"1\"}", -1)]
+        [InlineData("MM_ACTIVATE", "KEY-1234", -1)]
+        [InlineData("MM_NO_SUCH_MESSAGE", null, -1)]
+        public void Settings_jobs_without_their_Windows_host_answer_from_the_code(string message, string result, int status)
+        {
+            Assert.Equal(status, (int)JObject.Parse(_host.SendJson(true, message, result ?? ""))["mmStatus"]);
+        }
+    }
+}
