@@ -60,7 +60,7 @@ namespace ELLEDEX.COMMON
       try
       {
         string url = @"https://downloads.vendor.example/cgi-bin/452activate.pl" + message;
-        string responseString = ELLEDEX.COMMON.MMWebReq.Post(null, "text/html; charset=utf-8", url, null, null);
+        string responseString = ELLEDEX.COMMON.MMWebReq.Post(null, "text/html; charset=utf-8", url);
         if (String.IsNullOrEmpty(responseString))
         {
           return ELLEDEX.COMMON.MMJsonHelper.WebResponse(-1, "Error: network communication");
@@ -109,7 +109,7 @@ namespace ELLEDEX.COMMON
             mac, g, activate.OEM, activate.Product, activate.Email, activate.Count);
 
           String url = @"https://downloads.vendor.example/cgi-bin/452invoice.pl" + message;
-          string responseString = ELLEDEX.COMMON.MMWebReq.Post(null, "text/html; charset=utf-8", url, null, null);
+          string responseString = ELLEDEX.COMMON.MMWebReq.Post(null, "text/html; charset=utf-8", url);
           if (String.IsNullOrEmpty(responseString))
           {
             return ELLEDEX.COMMON.MMJsonHelper.WebResponse(-1, "Error: network communication");
