@@ -131,7 +131,7 @@ namespace BrabeMex
         void PostCore(MM_MESSAGE mmMessage)
         {
             MM_MESSAGE mmHeartbeat = new MM_MESSAGE();
-            mmHeartbeat.mmStatus = (int)MMConst.MM_STATUS.PLAYLIST_HEARTBEAT;
+            mmHeartbeat.mmStatus = (int)MM_STATUS.PLAYLIST_HEARTBEAT;
             mmHeartbeat.mmMessage = Program.mmApplianceReal.mmAppliance.mmApplianceID;
             mmHeartbeat.mmResult = mmMessage.mmResult;
             string coreURL = "http://127.0.0.1:" + Program.mmApplianceReal.RalvaRioPort + "/Json/playlistHeartbeat";
