@@ -69,6 +69,8 @@ namespace ELLEDEX.COMMON
         public IntPtr GetHWND()
         {
             IntPtr MainWindowHandle = IntPtr.Zero;
+            // Mono gives no window handle of another process: on Linux its process id stands for its window (MMSendMessage).
+            if (Environment.OSVersion.Platform == PlatformID.Unix) return _bValidProcess ? new IntPtr(_id) : IntPtr.Zero;
 
             if (!_failedToGetHwnd)
             {

@@ -34,6 +34,10 @@ namespace ELLEDEX.COMMON
       {
         return IntPtr.Zero;
       }
+      if (Environment.OSVersion.Platform == PlatformID.Unix)
+      {
+        return SendToDecoderStandIn(child, hwnd, id, data);
+      }
       COPYDATASTRUCT cds = new COPYDATASTRUCT { dwData = new IntPtr(id), cbData = size, lpData = data };
       IntPtr pcds = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
       try
@@ -50,6 +54,43 @@ namespace ELLEDEX.COMMON
       {
         Marshal.FreeHGlobal(pcds);
       }
+    }
+
+    /// <summary>
+    /// Linux: window messages don't cross processes under Mono. The decoder stand-in
+    /// (stubs/app_decode_client) takes its changes as key=value lines in
+    /// &lt;temp&gt;/app_decode_client.&lt;pid&gt;, hwnd being the process id here (MMProcess.GetHWND).
+    /// What its one window shows is handed on: place, show state and top-most, URL, title and OSD
+    /// text of the parent session (child 0).
+    /// </summary>
+    static IntPtr SendToDecoderStandIn(uint child, IntPtr hwnd, uint id, IntPtr data)
+    {
+      string lines = null;
+      if (child == 0 && (id == MMInterop.MM_WINDOW || id == MMInterop.MM_FIRST_WINDOW))
+      {
+        MM_WINDOW w = (MM_WINDOW)Marshal.PtrToStructure(data, typeof(MM_WINDOW));
+        lines = $"x={w.Placement.Left}\ny={w.Placement.Top}\nw={w.Placement.Right}\nh={w.Placement.Bottom}\nwindow={(int)w.ShowState}\ntop={(w.TopMost ? 1 : 0)}\n";
+      }
+      else if (child == 0 && id == MMInterop.MM_OPEN)
+      {
+        lines = "url=" + Marshal.PtrToStringUni(new IntPtr(data.ToInt64() + Marshal.SizeOf(typeof(MultiMedia.MM_CLIENT_OPEN)))) + "\n";
+      }
+      else if (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE || id == (uint)MM_WIN_TXT_FLAG.MM_OSD)
+      {
+        lines = (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE ? "title=" : "osd=") + Marshal.PtrToStringUni(data).Replace('\n', ' ') + "\n";
+      }
+      try
+      {
+        if (lines != null)
+        {
+          System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd), lines);
+        }
+      }
+      catch (Exception e)
+      {
+        MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "MMSendMessage 0x{0:X}: {1}", id, e.Message);
+      }
+      return IntPtr.Zero;
     }
 
     /// <summary>
