@@ -22,6 +22,8 @@ publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
 publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
 printf '#!/bin/sh\nd="$(dirname "$0")"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
 chmod +x "$CORE/app/BrabeMex"
+# Stand-in for the VNC viewer that a region's VNC item runs.
+cp stubs/BBVNCClient/BBVNCClient.exe "$CORE/vnc/"
 # Stand-in for the native decoder, started by the display layer from the MultiMedia path (app/).
 publish stubs/app_decode_client/app_decode_client.csproj app && launcher app app_decode_client
 

@@ -28,7 +28,7 @@ namespace ELLEDEX.COMMON
         {
             _bUseShellExecute = bUseShellExecute;
             _windowStyle = WindowStyle;
-            _bWindowz = bWindowz;
+            _bWindowz = bWindowz && Environment.OSVersion.Platform != PlatformID.Unix; // taskkill is Windows-only: on Linux kill ends the process
         }
 
         public bool Load(String cmdlne_in, String app, bool escape = true)
