@@ -194,6 +194,8 @@ namespace BrabeMex.Tests
             appliance["mmApplianceLabel"] = "Renamed Wall";
             Assert.Equal("", _host.SendJson(false, "MM_APPLIANCE_RENAME", appliance.ToString()));
             BrabeMexHost.WaitFor(() => File.ReadAllText(Path.Combine(_host.App, "devconfig.ini")).Contains("Renamed Wall"), "devconfig.ini renamed");
+            appliance["mmApplianceLabel"] = BrabeMexHost.VirtualLabel;
+            _host.SendJson(true, "MM_APPLIANCE_RENAME", appliance.ToString());
         }
 
         [Fact]
