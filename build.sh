@@ -20,7 +20,7 @@ publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
 # BrabeMex's launcher puts app/host (stand-ins for the Windows shutdown and procdump) first on PATH
 # and keeps Mono's HKLM registry under <core>/registry.
 publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
-printf '#!/bin/sh\nd="$(dirname "$0")"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
+printf '#!/bin/sh\nd="$(cd "$(dirname "$0")" && pwd)"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
 chmod +x "$CORE/app/BrabeMex"
 # Stand-in for the VNC viewer that a region's VNC item runs.
 cp stubs/BBVNCClient/BBVNCClient.exe "$CORE/vnc/"

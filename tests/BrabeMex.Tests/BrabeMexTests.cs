@@ -135,16 +135,24 @@ namespace BrabeMex.Tests
             try
             {
                 Assert.Equal("id=0\r\n", _host.Send($"-CALLBACK=-server=1 -address=127.0.0.1 -port={port}"));
-                Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+                // Every client gets the commands of the others, this one's own -CALLBACK among them.
+                Assert.StartsWith("-CALLBACK=-server=1", Callback(listener));
                 _host.Send("-INFO=-desktop");
-                Assert.True(accept.Wait(20000), "no callback");
-                Assert.Equal("-INFO=-desktop", new StreamReader(accept.Result.GetStream()).ReadToEnd());
+                Assert.Equal("-INFO=-desktop", Callback(listener));
             }
             finally
             {
                 _host.Send($"-CALLBACK=-server=0 -address=127.0.0.1 -port={port}");
                 listener.Stop();
             }
+        }
+
+        static string Callback(TcpListener listener)
+        {
+            Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(20000), "no callback");
+            using (TcpClient client = accept.Result)
+                return new StreamReader(client.GetStream()).ReadToEnd();
         }
 
         [Fact]
@@ -173,7 +181,7 @@ namespace BrabeMex.Tests
         public void Device_dump_writes_a_dump_into_the_log_folder()
         {
             Assert.Equal("id=0\r\n", _host.Send("-DEVICE=-dump=BrabeMex"));
-            Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f) == $"dump_{_host.Process.Id}_BrabeMex.dmp");
+            Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f).StartsWith($"dump_{_host.Process.Id}_") && File.ReadAllText(f).Contains("Pid:\t" + _host.Process.Id));
         }
 
         [Theory]

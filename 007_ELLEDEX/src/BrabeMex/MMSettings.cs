@@ -223,7 +223,7 @@ namespace BrabeMex
                                 }
                             }
 
-                            string mmScriptName = string.Format("\"{0}/{1}/{2}{3}\"", Program.DIR_CORE, "script", mmInstance.mmScriptID, mmInstance.mmScriptExtension);
+                            string mmScriptName = string.Format("{0}/{1}/{2}{3}", Program.DIR_CORE, "script", mmInstance.mmScriptID, mmInstance.mmScriptExtension);
                             ProcessStartInfo procInfo = new ProcessStartInfo(mmScriptName, mmScript.mmScriptArgs);
                             procInfo.WindowStyle = ProcessWindowStyle.Hidden;
                             procInfo.CreateNoWindow = true;

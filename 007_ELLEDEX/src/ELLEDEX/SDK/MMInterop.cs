@@ -103,8 +103,18 @@ namespace ELLEDEX.SDK
         [DllImport("user32.dll")]
         public static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
 
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, EntryPoint = "SendMessage")]
+        static extern IntPtr SendMessageWin32(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+
+        /// <summary>
+        /// Mono has no window messages between processes: elsewhere the message goes nowhere (the
+        /// decoder stand-in takes its changes through MMSendMessage, and ends when its process is
+        /// released).
+        /// </summary>
+        public static IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam)
+        {
+            return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? SendMessageWin32(hWnd, Msg, wParam, lParam) : IntPtr.Zero;
+        }
 
         /// <summary>
         /// Writes the strings one after another as zero-terminated UTF-16, the layout the callers
