@@ -284,7 +284,7 @@ namespace BrabeMex
                 {
                     UInt32 _out;
                     if (UInt32.TryParse(propertyPair.Values.ElementAt(iIdx).Trim(), out _out))
-                        parms.Play.PlayParms.Speed = (MM_CLIENT_SPEED)(Int32)_out;
+                        parms.Play.PlayParms.Speed = (MM_SPEED)(Int32)_out;
                 }
                 else if (key == "start_time")
                 {
