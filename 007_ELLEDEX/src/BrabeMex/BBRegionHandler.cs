@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MM;
+using SDK = ELLEDEX.SDK;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
 

@@ -8,14 +8,12 @@ using System.Text;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using MM.Forms;
 using Newtonsoft.Json;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using BrabeMex.MMWinSettings;
 using System.Threading.Tasks;
-using MM.Forms.Menus;
 using System.Globalization;
 
 namespace BrabeMex
