@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Windows.Forms;
 
 using ELLEDEX.SDK;
 
@@ -33,6 +34,11 @@ namespace ELLEDEX.COMMON
       if (hwnd == IntPtr.Zero)
       {
         return IntPtr.Zero;
+      }
+      // A window of this process gets the block directly (Mono has no Win32 message delivery).
+      if (Control.FromHandle(hwnd) is WindowParent window)
+      {
+        return (IntPtr)window.Invoke(new Func<IntPtr>(() => window.Receive(id, data)));
       }
       COPYDATASTRUCT cds = new COPYDATASTRUCT { dwData = new IntPtr(id), cbData = size, lpData = data };
       IntPtr pcds = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
