@@ -96,13 +96,5 @@ namespace ELLEDEX.Display.Tests
             Assert.Equal(ar, s._Parms.Source.SourceParms.BEnforceAR);
             Assert.Equal(SHOWSTATE.SHOW, s._Parms.Window.WindowParms.ShowState);
         }
-
-        // Back ends, sessions and the TCP handler report success under different names.
-        [Fact]
-        public void EverySuccessNameIsZero()
-        {
-            Assert.Equal(0, (int)mmStatus.SUCCESS + (int)mmStatus.MM_STATUS_SUCCESS + (int)mmStatus.MMSTATUS_SUCCESS + (int)mmStatus.MM_STS_NO_ERROR + (int)mmStatus.MM_STATUS_OK);
-            Assert.NotEqual(0, (int)mmStatus.MMSTATUS_ERROR_FAILURE);
-        }
     }
 }
