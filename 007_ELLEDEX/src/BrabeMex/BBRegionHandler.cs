@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using MM;
+using SDK = ELLEDEX.SDK;
 using ELLEDEX.COMMON;
 using Newtonsoft.Json;
-using SDK = ELLEDEX.SDK;
 
 namespace BrabeMex
 {
