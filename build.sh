@@ -19,6 +19,8 @@ launcher() {
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
 # Stand-in for the native decoder, started by the display layer from the MultiMedia path (app/).
 publish stubs/app_decode_client/app_decode_client.csproj app && launcher app app_decode_client
+# NorroVo, the BrabeMex test client, started by hand.
+publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi

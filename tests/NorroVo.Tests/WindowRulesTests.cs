@@ -6,6 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+// Mono's Windows Forms takes one UI thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NorroVo.Tests
 {
     /// <summary>Runs NorroVo's Window on one UI thread and reaches its controls and handlers.</summary>
