@@ -34,6 +34,8 @@ LT=003_LantaTec/src/LantaTec
 publish $LT/LantaTec.csproj svr && cp $LT/LantaTec "$CORE/svr/" && cp -r $LT/docs "$CORE/"
 rm -f "$CORE/svr/bb_org.db" && sqlite3 "$CORE/svr/bb_org.db" < $LT/bb_org.sql
 [ -f "$CORE/svr/bb.db" ] || cp "$CORE/svr/bb_org.db" "$CORE/svr/bb.db"
+# NorroVo, the BrabeMex test client, started by hand.
+publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
