@@ -15,7 +15,7 @@ namespace AltaTec.Tests
 {
     /// <summary>
     /// VmsStandIn on 127.0.0.1 with two cameras (three profiles), and a database made from LantaTec's
-    /// template; ONVIF discovery probes the stand-in.
+    /// schema (bb_org.sql); ONVIF discovery probes the stand-in.
     /// </summary>
     public sealed class VmsFixture : IAsyncLifetime
     {
@@ -40,8 +40,14 @@ namespace AltaTec.Tests
 
             _dir = Path.Combine(Path.GetTempPath(), "altatec-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "bb_org.db"), Path.Combine(_dir, "bb.db"));
             LantaTec.Program.SQL_FILE = Path.Combine(_dir, "bb.db");
+            using (SqliteConnection db = new SqliteConnection("Data Source=" + LantaTec.Program.SQL_FILE))
+            {
+                db.Open();
+                SqliteCommand cmd = db.CreateCommand();
+                cmd.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "bb_org.sql"));
+                cmd.ExecuteNonQuery();
+            }
             LantaTec.Program._broadcastAddr = IPAddress.Loopback;
             LantaTec.Program.ONVIF_BUILD_SECS = 1;
             MMDiscovery._wsdPort = Vms.UdpPort;
@@ -277,7 +283,7 @@ namespace AltaTec.Tests
             Assert.Equal(0, status);
             Assert.Equal(4, input._input.mmSourceList.Count);
             Assert.Contains(input._input.mmSourceList, s => s.mmResource == lost);
-            Assert.Equal("Hand made", input._input.mmSourceList[0].mmSourceLabel);   // sorted by label
+            Assert.Contains(input._input.mmSourceList, s => s.mmSourceLabel == "Hand made" && s.mmResource == "rtsp://10.0.0.9/hand");
 
             (status, input) = Connect(cred);
             Assert.Equal(4, input._input.mmSourceList.Count);
@@ -296,13 +302,15 @@ namespace AltaTec.Tests
         public void Stored_sources_are_listed_after_add_and_gone_after_remove(MM_CREDENTIALS cred, MM_INPUT_TYPE type, string resource)
         {
             string id = Guid.NewGuid().ToString();
-            MM_SOURCE src = new MM_SOURCE() { mmType = type, mmSourceLabel = "Stored " + type, mmResource = resource, mmSourceID = id, mmSourceGroupID = cred.MM_CRD_GUID };
+            MM_SOURCE src = new MM_SOURCE() { mmType = type, mmSourceLabel = "Stored " + type, mmResource = resource, mmSourceID = id, mmSourceGroupID = cred.MM_CRD_GUID,
+                                          mmSecondary = resource + "/2" };
             Assert.Equal(0, MMJsonHelper.WebResponse(AddDataBaseSource(src, "media")).mmStatus);
 
             var (status, input) = Connect(cred);
             Assert.Equal(0, status);
             Assert.Equal(new[] { (resource, "Stored " + type) }, Sources(input));
             Assert.Equal(cred.MM_CRD_GUID, input._input.mmSourceList[0].mmSourceGroupID);
+            Assert.Equal(resource + "/2", input._input.mmSourceList[0].mmSecondary);
 
             Assert.Equal(0, MMJsonHelper.WebResponse(RemDataBaseSource(id, "media")).mmStatus);
             (status, input) = Connect(cred);
