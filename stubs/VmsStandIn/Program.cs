@@ -32,11 +32,13 @@ namespace VmsStandIn
                 for (int i = 0; i < list.cameras.Count; i++)
                     Console.WriteLine($"VmsStandIn: ONVIF camera '{list.cameras[i].name}' on 127.0.0.1:{s.CameraPorts[i]}");
                 Console.Out.Flush();
-                using (SemaphoreSlim stop = new SemaphoreSlim(0))
+                // The host stops on Ctrl-C or SIGTERM.
+                try
                 {
-                    Console.CancelKeyPress += (o, e) => { e.Cancel = true; stop.Release(); };
-                    AppDomain.CurrentDomain.ProcessExit += (o, e) => stop.Release();
-                    await stop.WaitAsync();
+                    await Task.Delay(Timeout.Infinite, s.Stopping);
+                }
+                catch (TaskCanceledException)
+                {
                 }
             }
             return 0;

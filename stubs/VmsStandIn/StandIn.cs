@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -28,6 +29,9 @@ namespace VmsStandIn
         public List<int> CameraPorts { get; } = new List<int>();
 
         WebApplication _app;
+
+        /// <summary>Cancelled when the host stops (Ctrl-C, SIGTERM).</summary>
+        public CancellationToken Stopping => _app.Lifetime.ApplicationStopping;
 
         StandIn(CameraList list)
         {
