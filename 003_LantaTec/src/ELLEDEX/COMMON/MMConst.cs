@@ -63,20 +63,22 @@ namespace ELLEDEX.COMMON
             MM_NXPLUGIN = 8,
             MM_AXIS = 9,
 
-            MM_FILE_BROWSER = 2147483641,
+            // The appliance's own inputs: int.MaxValue - their MM_INPUT_TYPE, the group the composer
+            // (sourceMediaAdd) and sourceUpload give their sources.
+            MM_VNCCLIENT = 2147483639,
+            MM_APPLICATION = 2147483641,
             MM_LOCAL_CAP = 2147483642,
             MM_LOCAL_FILES = 2147483643,
-            MM_VNCCLIENT = 2147483644,
-            MM_APPLICATION = 2147483645,
+            MM_WEBPAGE = 2147483645,
             MM_MEDIA_STREAM = 2147483646,
-            MM_WEBPAGE = 2147483647,
+            MM_FILE_BROWSER = 2147483647,
         }
 
         public enum ACCESS_GROUP_ID
         {
             MM_ONVIF = MM_CRD_ACCESS_GROUP.MM_ONVIF,
             /// <summary> The lowest local group: every group from here up is the appliance's own. </summary>
-            MM_LOCAL = MM_CRD_ACCESS_GROUP.MM_FILE_BROWSER,
+            MM_LOCAL = MM_CRD_ACCESS_GROUP.MM_VNCCLIENT,
         }
 
         public class MM_ACCESS_GROUP
