@@ -20,11 +20,23 @@ launcher() {
 }
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
 publish projects/BBVNCServer/BBVNCServer.csproj vnc && launcher vnc BBVNCServer
+# BrabeMex's launcher puts app/host (stand-ins for the Windows shutdown and procdump) first on PATH
+# and keeps Mono's HKLM registry under <core>/registry.
+publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
+printf '#!/bin/sh\nd="$(cd "$(dirname "$0")" && pwd)"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
+chmod +x "$CORE/app/BrabeMex"
+# Stand-in for the VNC viewer that a region's VNC item runs.
+cp stubs/BBVNCClient/BBVNCClient.exe "$CORE/vnc/"
+# Stand-in for the native decoder, started by the display layer from the MultiMedia path (app/).
+publish stubs/app_decode_client/app_decode_client.csproj app && launcher app app_decode_client
+publish projects/ZalmeRex/ZalmeRex.csproj app && launcher app ZalmeRex
 # LantaTec (with wwwroot) into svr/; its database template bb_org.db from the schema, bb.db where missing.
 LT=003_LantaTec/src/LantaTec
 publish $LT/LantaTec.csproj svr && cp $LT/LantaTec "$CORE/svr/" && cp -r $LT/docs "$CORE/"
 rm -f "$CORE/svr/bb_org.db" && sqlite3 "$CORE/svr/bb_org.db" < $LT/bb_org.sql
 [ -f "$CORE/svr/bb.db" ] || cp "$CORE/svr/bb_org.db" "$CORE/svr/bb.db"
+# NorroVo, the BrabeMex test client, started by hand.
+publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi

@@ -28,7 +28,7 @@ namespace ELLEDEX.COMMON
         {
             _bUseShellExecute = bUseShellExecute;
             _windowStyle = WindowStyle;
-            _bWindowz = bWindowz;
+            _bWindowz = bWindowz && Environment.OSVersion.Platform != PlatformID.Unix; // taskkill is Windows-only: on Linux kill ends the process
         }
 
         public bool Load(String cmdlne_in, String app, bool escape = true)
@@ -69,6 +69,8 @@ namespace ELLEDEX.COMMON
         public IntPtr GetHWND()
         {
             IntPtr MainWindowHandle = IntPtr.Zero;
+            // Mono gives no window handle of another process: on Linux its process id stands for its window (MMSendMessage).
+            if (Environment.OSVersion.Platform == PlatformID.Unix) return _bValidProcess ? new IntPtr(_id) : IntPtr.Zero;
 
             if (!_failedToGetHwnd)
             {
