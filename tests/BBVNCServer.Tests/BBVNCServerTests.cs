@@ -10,7 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Forms;
+using System.Runtime.InteropServices;
 using Xunit;
 
 // One BBVNCServer runs at a time from one folder (it holds a lock file next to its executable).
@@ -49,26 +49,22 @@ namespace BBVNCServer.Tests
             p.WaitForExit();
         }
 
-        /// <summary>Shows a borderless window of one colour with a text box over the rectangle.</summary>
-        static Form Show(Rectangle bounds, Color colour)
+        /// <summary>Shows a window of one colour over the rectangle (xmessage, in its own process).</summary>
+        static Process Show(Rectangle bounds, Color colour)
         {
-            Form form = null;
-            var shown = new ManualResetEventSlim();
-            var ui = new Thread(() =>
+            string title = "bbvnc-" + Guid.NewGuid().ToString("N"), rgb = $"#{colour.R:x2}{colour.G:x2}{colour.B:x2}";
+            var window = Process.Start(new ProcessStartInfo("xmessage", $"-title {title} -geometry {bounds.Width}x{bounds.Height}+{bounds.X}+{bounds.Y} " +
+                $"-xrm \"*background: {rgb}\" -xrm \"*foreground: {rgb}\" -xrm \"*borderColor: {rgb}\" \" \"") { UseShellExecute = false });
+            Assert.True(SpinWait.SpinUntil(() =>
             {
-                form = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = bounds, BackColor = colour, TopMost = true };
-                form.Controls.Add(new TextBox { Location = new Point(0, 0), Width = 100 });
-                form.Shown += (s, e) => shown.Set();
-                Application.Run(form);
-            }) { IsBackground = true };
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.Wait(20000), "test window not shown");
-            Thread.Sleep(500);
-            return form;
+                var info = Process.Start(new ProcessStartInfo("xwininfo", "-name " + title) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                string text = info.StandardOutput.ReadToEnd();
+                info.WaitForExit();
+                return text.Contains("IsViewable");
+            }, 20000), "test window not shown");
+            Thread.Sleep(300);
+            return window;
         }
-
-        static void Close(Form form) => form.Invoke(new Action(form.Close));
 
         /// <summary>The viewer gets the rectangle's size and a frame whose centre has the window's colour.</summary>
         static void AssertShows(RfbClient vnc, Rectangle bounds, Color colour)
@@ -104,20 +100,21 @@ namespace BBVNCServer.Tests
         public void ClientGetsTheScreenSizeAndAFrameOfIt()
         {
             var bounds = new Rectangle(300, 200, 160, 120);
-            Form form = Show(bounds, Color.FromArgb(30, 144, 200));
+            Color colour = Color.FromArgb(30, 144, 200);
+            Process window = Show(bounds, colour);
             int port = FreePort();
             Process p = Start($"{port} {FreePort()} {bounds.X} {bounds.Y} {bounds.Width} {bounds.Height} 100 0");
             try
             {
                 using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
-                    AssertShows(vnc, bounds, form.BackColor);
+                    AssertShows(vnc, bounds, colour);
                 }
             }
             finally
             {
                 End(p);
-                Close(form);
+                End(window);
             }
         }
 
@@ -134,7 +131,8 @@ namespace BBVNCServer.Tests
             Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2, " +
                 $"MM_CFG_APPLIANCE_GUID='{Guid.NewGuid().ToString().ToUpper()}', MM_CFG_TXT_2='127.0.0.1:{broadcast}'\"");
             var bounds = new Rectangle(700, 300, 240, 180);
-            Form form = Show(bounds, Color.FromArgb(200, 60, 90));
+            Color colour = Color.FromArgb(200, 60, 90);
+            Process window = Show(bounds, colour);
             var lantaTec = new Process { StartInfo = new ProcessStartInfo("dotnet", "LantaTec.dll") { WorkingDirectory = core + "/svr", UseShellExecute = false, RedirectStandardOutput = true } };
             int port = 0;
             var listening = new ManualResetEventSlim();
@@ -154,48 +152,43 @@ namespace BBVNCServer.Tests
                 Assert.True(ws.Success, answer);
                 using (var vnc = RfbClient.Connect(() => RfbClient.WebSocket(int.Parse(ws.Groups[1].Value))))
                 {
-                    AssertShows(vnc, bounds, form.BackColor);
+                    AssertShows(vnc, bounds, colour);
                 }
             }
             finally
             {
                 End(lantaTec);
-                Close(form);
+                End(window);
                 Directory.Delete(core, true);
             }
         }
 
         [Fact]
-        public void PointerAndKeyEventsReachTheScreen()
+        public void PointerAndKeyEventsReachTheXServer()
         {
             var bounds = new Rectangle(500, 400, 200, 100);
-            Form form = Show(bounds, Color.White);
-            var box = (TextBox)form.Controls[0];
+            Process window = Show(bounds, Color.White);    // the click lands on this test's own window
             int port = FreePort();
             Process p = Start($"{port} {FreePort()} {bounds.X} {bounds.Y} {bounds.Width} {bounds.Height} 100 0");
             try
             {
                 using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
                 {
-                    // Windows of the other test programs on this display may take the focus: click and type again then.
-                    bool typed = false;
-                    for (int i = 0; i < 3 && !typed; i++)
-                    {
-                        vnc.Pointer(10, 8, 1);          // click into the text box
-                        vnc.Pointer(10, 8, 0);
-                        Assert.True(SpinWait.SpinUntil(() => Cursor.Position == new Point(bounds.X + 10, bounds.Y + 8), 5000), "pointer at " + Cursor.Position);
-                        Thread.Sleep(500);
-                        vnc.Key(0x71, true);            // keysym 'q'
-                        vnc.Key(0x71, false);
-                        typed = SpinWait.SpinUntil(() => ((string)form.Invoke(new Func<string>(() => box.Text))).Contains("q"), 3000);
-                    }
-                    Assert.True(typed, "text box holds '" + box.Text + "'");
+                    var at = new Point(bounds.X + 10, bounds.Y + 8);
+                    vnc.Pointer(10, 8, 1);              // left button down at 10,8 of the framebuffer
+                    Assert.True(SpinWait.SpinUntil(() => X.Pointer(out bool left) == at && left, 5000), "pointer not at " + at + " with the left button down");
+                    vnc.Pointer(10, 8, 0);
+                    Assert.True(SpinWait.SpinUntil(() => X.Pointer(out bool left) == at && !left, 5000), "left button still down");
+                    vnc.Key(0x71, true);                // keysym 'q'
+                    Assert.True(SpinWait.SpinUntil(() => X.KeyDown(0x71), 5000), "key q not down");
+                    vnc.Key(0x71, false);
+                    Assert.True(SpinWait.SpinUntil(() => !X.KeyDown(0x71), 5000), "key q still down");
                 }
             }
             finally
             {
                 End(p);
-                Close(form);
+                End(window);
             }
         }
 
@@ -226,12 +219,10 @@ namespace BBVNCServer.Tests
             Type program = Assembly.LoadFrom(Exe).GetType("RemoteViewing.ServerExample.Program");
             int port = FreePort();
             var main = Task.Run(() => (int)program.GetMethod("Main").Invoke(null, new object[] { new[] { port.ToString(), FreePort().ToString(), "0", "0", "64", "48", "100", "0" } }));
-            using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
-            {
-                program.GetMethod("DisplayChangedCallback", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
-                Assert.Same(main, await Task.WhenAny(main, Task.Delay(30000)));
-                Assert.Equal(102, await main);
-            }
+            RfbClient.Tcp(port, 30000).Dispose();       // the server listens
+            program.GetMethod("DisplayChangedCallback", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, EventArgs.Empty });
+            Assert.Same(main, await Task.WhenAny(main, Task.Delay(30000)));
+            Assert.Equal(102, await main);
         }
     }
 
@@ -270,12 +261,24 @@ namespace BBVNCServer.Tests
             }
         }
 
-        /// <summary>A VNC viewer's connection.</summary>
-        public static Stream Tcp(int port)
+        /// <summary>A VNC viewer's connection (waiting up to the given time for the server to listen).</summary>
+        public static Stream Tcp(int port, int waitMilliseconds = 0)
         {
-            var client = new TcpClient();
-            client.Connect(IPAddress.Loopback, port);
-            return new NetworkStream(client.Client, true) { ReadTimeout = 20000 };
+            var watch = Stopwatch.StartNew();
+            while (true)
+            {
+                var client = new TcpClient();
+                try
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    return new NetworkStream(client.Client, true) { ReadTimeout = 20000 };
+                }
+                catch (SocketException) when (watch.ElapsedMilliseconds < waitMilliseconds)
+                {
+                    client.Close();
+                    Thread.Sleep(250);
+                }
+            }
         }
 
         /// <summary>A browser's (noVNC's) connection, through websockify.</summary>
@@ -371,5 +374,38 @@ namespace BBVNCServer.Tests
         public override void Flush() { }
         public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
         public override void SetLength(long value) => throw new NotSupportedException();
+    }
+
+    /// <summary>The X server's pointer and keyboard state.</summary>
+    static class X
+    {
+        static readonly IntPtr Display = XOpenDisplay(null);
+
+        /// <summary>Where the pointer is on the screen and whether the left button is down.</summary>
+        public static Point Pointer(out bool left)
+        {
+            XQueryPointer(Display, XDefaultRootWindow(Display), out _, out _, out int x, out int y, out _, out _, out uint mask);
+            left = (mask & 0x100) != 0;     // Button1Mask
+            return new Point(x, y);
+        }
+
+        public static bool KeyDown(int keysym)
+        {
+            var keys = new byte[32];
+            XQueryKeymap(Display, keys);
+            int keycode = XKeysymToKeycode(Display, (IntPtr)keysym);
+            return (keys[keycode / 8] & (1 << (keycode % 8))) != 0;
+        }
+
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")]
+        static extern bool XQueryPointer(IntPtr display, IntPtr window, out IntPtr root, out IntPtr child, out int rootX, out int rootY, out int x, out int y, out uint mask);
+        [DllImport("libX11.so.6")]
+        static extern int XQueryKeymap(IntPtr display, byte[] keys);
+        [DllImport("libX11.so.6")]
+        static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
     }
 }
