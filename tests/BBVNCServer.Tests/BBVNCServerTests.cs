@@ -55,13 +55,15 @@ namespace BBVNCServer.Tests
             string title = "bbvnc-" + Guid.NewGuid().ToString("N"), rgb = $"#{colour.R:x2}{colour.G:x2}{colour.B:x2}";
             var window = Process.Start(new ProcessStartInfo("xmessage", $"-title {title} -geometry {bounds.Width}x{bounds.Height}+{bounds.X}+{bounds.Y} " +
                 $"-xrm \"*background: {rgb}\" -xrm \"*foreground: {rgb}\" -xrm \"*borderColor: {rgb}\" \" \"") { UseShellExecute = false });
-            Assert.True(SpinWait.SpinUntil(() =>
+            bool shown = SpinWait.SpinUntil(() =>
             {
                 var info = Process.Start(new ProcessStartInfo("xwininfo", "-name " + title) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
                 string text = info.StandardOutput.ReadToEnd();
                 info.WaitForExit();
                 return text.Contains("IsViewable");
-            }, 20000), "test window not shown");
+            }, 20000);
+            if (!shown) End(window);
+            Assert.True(shown, "test window not shown");
             Thread.Sleep(300);
             return window;
         }
@@ -121,18 +123,13 @@ namespace BBVNCServer.Tests
         [Fact]
         public void OpenVncThroughLantaTecShowsTheDisplayToTheBrowser()
         {
+            var bounds = new Rectangle(700, 300, 240, 180);
+            Color colour = Color.FromArgb(200, 60, 90);
+            Process window = Show(bounds, colour);
             // A copy of the install: its own port, appliance id and LAN broadcast port (UDP, on 127.0.0.1),
             // KVM allowed (startup flag MM_BBVNC) and no display host.
             string core = Path.Combine(Path.GetTempPath(), "bbvnc-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(core);
-            Run("cp", $"-a \"{Core()}/svr\" \"{Core()}/vnc\" \"{core}\"");
-            int broadcast;
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) broadcast = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2, " +
-                $"MM_CFG_APPLIANCE_GUID='{Guid.NewGuid().ToString().ToUpper()}', MM_CFG_TXT_2='127.0.0.1:{broadcast}'\"");
-            var bounds = new Rectangle(700, 300, 240, 180);
-            Color colour = Color.FromArgb(200, 60, 90);
-            Process window = Show(bounds, colour);
             var lantaTec = new Process { StartInfo = new ProcessStartInfo("dotnet", "LantaTec.dll") { WorkingDirectory = core + "/svr", UseShellExecute = false, RedirectStandardOutput = true } };
             int port = 0;
             var listening = new ManualResetEventSlim();
@@ -141,10 +138,15 @@ namespace BBVNCServer.Tests
                 Match m = Regex.Match(e.Data ?? "", @"Now listening on: http://[^:]+:(\d+)");
                 if (m.Success && !listening.IsSet) { port = int.Parse(m.Groups[1].Value); listening.Set(); }
             };
-            lantaTec.Start();
-            lantaTec.BeginOutputReadLine();
             try
             {
+                Run("cp", $"-a \"{Core()}/svr\" \"{Core()}/vnc\" \"{core}\"");
+                int broadcast;
+                using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) broadcast = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+                Run("sqlite3", $"\"{core}/svr/bb.db\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={FreePort()}, MM_CFG_STARTUP_FLAG=2, " +
+                    $"MM_CFG_APPLIANCE_GUID='{Guid.NewGuid().ToString().ToUpper()}', MM_CFG_TXT_2='127.0.0.1:{broadcast}'\"");
+                lantaTec.Start();
+                lantaTec.BeginOutputReadLine();
                 Assert.True(listening.Wait(60000), "LantaTec is not listening");
                 // The KVM page's request: the display is "x y w h scale".
                 string answer = new WebClient().DownloadString($"http://127.0.0.1:{port}/Ajax/OpenVNC?id={bounds.X}%20{bounds.Y}%20{bounds.Width}%20{bounds.Height}%20100");
@@ -157,7 +159,7 @@ namespace BBVNCServer.Tests
             }
             finally
             {
-                End(lantaTec);
+                try { End(lantaTec); } catch (InvalidOperationException) { }     // not started
                 End(window);
                 Directory.Delete(core, true);
             }
