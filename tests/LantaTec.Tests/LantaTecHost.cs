@@ -196,7 +196,7 @@ namespace LantaTec.Tests
     {
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly LantaTecHost _host;
-        public readonly BlockingCollection<MM_MESSAGE> Received = new BlockingCollection<MM_MESSAGE>();
+        readonly List<MM_MESSAGE> _received = new List<MM_MESSAGE>();
         public Func<MM_MESSAGE, object> Answer = m => null;
         public uint ActivationCount = 99;
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -242,7 +242,7 @@ namespace LantaTec.Tests
                 if (!t.StartsWith("-AWP_") || eq < 0)
                     return;
                 var m = JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1));
-                Received.Add(m);
+                lock (_received) _received.Add(m);
                 if (blocking)
                 {
                     string reply = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage, mmResult = Answer(m) });
@@ -278,13 +278,23 @@ namespace LantaTec.Tests
             return _host.PostJson("/Json/saveVideoWall", msg);
         }
 
-        /// <summary>The next command received of that name (waits up to 10 s).</summary>
+        /// <summary>The oldest command of that name not taken yet (waits up to 10 s).</summary>
         public MM_MESSAGE Next(string name)
         {
             DateTime until = DateTime.Now.AddSeconds(10);
             while (DateTime.Now < until)
-                if (Received.TryTake(out var m, 500) && m.mmMessage == name)
-                    return m;
+            {
+                lock (_received)
+                {
+                    var m = _received.FirstOrDefault(x => x.mmMessage == name);
+                    if (m != null)
+                    {
+                        _received.Remove(m);
+                        return m;
+                    }
+                }
+                Thread.Sleep(100);
+            }
             return null;
         }
 

@@ -94,6 +94,8 @@ namespace LantaTec
                 String dbTemplatePath = System.IO.Path.Combine(Program.DIR_CORE, @"svr//bb_org.db");
                 if (System.IO.File.Exists(dbTemplatePath))
                 {
+                    // pooled connections would keep reading the deleted file
+                    SqliteConnection.ClearAllPools();
                     System.IO.File.Delete(Program.SQL_FILE);
                     System.IO.File.Copy(dbTemplatePath, Program.SQL_FILE);
                     return null;

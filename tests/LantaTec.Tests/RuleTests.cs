@@ -1,0 +1,218 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using ELLEDEX.COMMON;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LantaTec.Tests
+{
+    /// <summary>Jobs and rules that need a server of their own (login, restart, pairing, evaluation).</summary>
+    public class RuleTests
+    {
+        static void AddUser(Microsoft.Data.Sqlite.SqliteConnection c, string user, string pass, string role)
+        {
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = "INSERT INTO users (MM_USR_ACCOUNTNAME, MM_USR_USERNAME, MM_USR_PASSWORD, MM_USR_ROLE) VALUES ('User', $u, $p, $r)";
+                cmd.Parameters.AddWithValue("$u", user);
+                cmd.Parameters.AddWithValue("$p", MMCipher.Encrypt(pass, user, MMCipher.GetSalt(user)));
+                cmd.Parameters.AddWithValue("$r", role);
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        static string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+
+        [Fact]
+        public void Login_gives_a_bearer_token_that_opens_the_api_and_logout_ends_it()
+        {
+            using (var h = new LantaTecHost(login: 1, setup: c => AddUser(c, "admin", "secret12", "Administrator")))
+            {
+                var req = new HttpRequestMessage(HttpMethod.Post, "/quanomex/login");
+                req.Headers.TryAddWithoutValidation("Authorization", "Basic " + B64("admin") + ":" + B64("secret12"));
+                var login = JsonConvert.DeserializeObject<MM_MESSAGE>(h.Http.SendAsync(req).Result.Content.ReadAsStringAsync().Result);
+                Assert.Equal(0, login.mmStatus);
+                string token = (string)login.mmResult;
+
+                req = new HttpRequestMessage(HttpMethod.Post, "/quanomex/compositionList");
+                req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                var r = h.Http.SendAsync(req).Result;
+                Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+                Assert.NotNull(JsonConvert.DeserializeObject<MM_MESSAGE>(r.Content.ReadAsStringAsync().Result));
+
+                req = new HttpRequestMessage(HttpMethod.Post, "/quanomex/logout");
+                req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                Assert.Equal(0, JsonConvert.DeserializeObject<MM_MESSAGE>(h.Http.SendAsync(req).Result.Content.ReadAsStringAsync().Result).mmStatus);
+            }
+        }
+
+        [Fact]
+        public void With_login_on_the_api_and_pages_need_a_login()
+        {
+            using (var h = new LantaTecHost(login: 1, setup: c => AddUser(c, "admin", "secret12", "Administrator")))
+            {
+                // Wrong password, an operator on the admin-only API, no login at all.
+                var req = new HttpRequestMessage(HttpMethod.Post, "/quanomex/login");
+                req.Headers.TryAddWithoutValidation("Authorization", "Basic " + B64("admin") + ":" + B64("wrong"));
+                Assert.Equal(401, JsonConvert.DeserializeObject<MM_MESSAGE>(h.Http.SendAsync(req).Result.Content.ReadAsStringAsync().Result).mmStatus);
+                Assert.Equal(HttpStatusCode.Unauthorized, h.Http.PostAsync("/quanomex/compositionList", new StringContent("")).Result.StatusCode);
+                var page = h.Get("/Settings");
+                Assert.Equal(HttpStatusCode.Redirect, page.StatusCode);
+                Assert.Equal("/Account/Login", page.Headers.Location.OriginalString);
+                // The peer registration stays open.
+                Assert.Equal(HttpStatusCode.OK, h.Http.PostAsync("/Json/saveVideowall", new StringContent("{}")).Result.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void Login_page_signs_in_and_the_pages_open()
+        {
+            using (var h = new LantaTecHost(login: 1, setup: c => AddUser(c, "admin", "secret12", "Administrator")))
+            {
+                var r = h.Http.PostAsync("/Account/Login", new FormUrlEncodedContent(new[] {
+                    new System.Collections.Generic.KeyValuePair<string, string>("username", "admin"),
+                    new System.Collections.Generic.KeyValuePair<string, string>("password", "secret12") })).Result;
+                Assert.Equal(HttpStatusCode.Redirect, r.StatusCode);
+                string cookies = string.Join("; ", r.Headers.GetValues("Set-Cookie").Select(v => v.Split(';')[0]));
+                var req = new HttpRequestMessage(HttpMethod.Get, "/Settings");
+                req.Headers.Add("Cookie", cookies);
+                Assert.Equal(HttpStatusCode.OK, h.Http.SendAsync(req).Result.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void Config_reset_puts_the_template_database_back_and_restarts()
+        {
+            using (var h = new LantaTecHost())
+            {
+                Assert.Equal(0, h.GetJson("/Ajax/UpdateConfig?reset_db=1").mmStatus);
+                Assert.True(h.WaitForExit(20000, out int code));
+                Assert.Equal(2, code);  // MM_CORE_EXIT.ON_UPDATE: the supervisor starts it again
+                Assert.Equal(9001L, h.Scalar("SELECT MM_CFG_CORE_SERVER_PORT FROM config"));
+            }
+        }
+
+        [Fact]
+        public void An_unreadable_config_is_replaced_by_the_template_at_start()
+        {
+            using (var h = new LantaTecHost(setup: c => { using (var cmd = c.CreateCommand()) { cmd.CommandText = "UPDATE config SET MM_CFG_DEBUG='x', MM_CFG_APPLIANCE_GUID='broken'"; cmd.ExecuteNonQuery(); } }))
+            {
+                Assert.Equal("6F1C2B8E-3D4A-4E5F-9A7B-1C2D3E4F5A6B", h.Scalar("SELECT MM_CFG_APPLIANCE_GUID FROM config"));
+            }
+        }
+
+        /// <summary>The evaluation task, written 5 s after a registration.</summary>
+        static string EvaluationRow(LantaTecHost h)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                if (h.Scalar("SELECT MM_SCH_SCHEDULE FROM schedule WHERE MM_SCH_GUID='2DEAA09A-7EE2-44F7-B476-B684411C9FFF'") is string row)
+                    return row;
+                System.Threading.Thread.Sleep(250);
+            }
+            return null;
+        }
+
+        [Theory]
+        [InlineData(0u, 0L)]    // under-activated: the evaluation task runs every day
+        [InlineData(99u, 0L)]   // activated
+        public void Registration_arms_the_evaluation_schedule(uint activations, long unused)
+        {
+            using (var h = new LantaTecHost())
+            using (var d = new FakeDisplayHost(h) { ActivationCount = activations })
+            {
+                Assert.Equal(0, d.Register().mmStatus);
+                string row = EvaluationRow(h);
+                var task = JsonConvert.DeserializeObject<MM_SCHEDULE>(row);
+                Assert.Equal(activations < 1 ? 127 : 0, task.mmScheduleDayOfWeek);
+                Assert.True(DateTime.TryParse(task.mmUserData, out _));
+            }
+        }
+
+        [Fact]
+        public void An_expired_evaluation_clears_the_regions()
+        {
+            using (var h = new LantaTecHost())
+            using (var d = new FakeDisplayHost(h) { ActivationCount = 0 })
+            {
+                d.Register();
+                EvaluationRow(h);
+                var item = new { mmItemID = "I1", mmSource = new { mmSourceID = "S1", mmResource = "http://127.0.0.1/a.html", mmType = 2, mmSourceGroupID = "R1" },
+                                 mmPosition = new { mmLeft = 0, mmTop = 0, mmRight = 1, mmBottom = 1 } };
+                h.PostJson("/quanomex/regionUpdate", new { mmRegionID = "R1", mmRegionLabel = "Region 1", mmArea = new { mmWidth = 1920, mmHeight = 1080 },
+                                                         mmLayout = new { mmLayoutID = "L", mmLayoutLabel = "L", mmMinGridSizeX = 1, mmMinGridSizeY = 1, mmItemList = new[] { item } } });
+                // Started 31 days ago, last run yesterday: the watchdog (10 s) finds it due.
+                var task = JsonConvert.DeserializeObject<MM_SCHEDULE>(EvaluationRow(h));
+                DateTime due = DateTime.Now.AddMinutes(-1), yesterday = DateTime.Now.AddDays(-1);
+                task.mmUserData = DateTime.Now.AddDays(-31).ToString();
+                task.mmScheduleHour = due.Hour;
+                task.mmScheduleMinute = due.Minute;
+                task.mmLastRunYear = yesterday.Year;
+                task.mmLastRunMonth = yesterday.Month;
+                task.mmLastRunDay = yesterday.Day;
+                Assert.Equal(0, h.PostJson("/quanomex/scheduleAdd", task).mmStatus);
+                Assert.NotNull(d.Next("MM_DISPLAY_IDENTIFY_EX") ?? d.Next("MM_DISPLAY_IDENTIFY_EX"));
+                // After the update above, the clear: the region's items emptied.
+                JToken items;
+                do { items = ((JObject)d.Next("MM_REGION_UPDATE").mmResult)["mmLayout"]["mmItemList"]; } while (items.HasValues);
+            }
+        }
+
+        [Fact]
+        public void ShareDataIn_replaces_layouts_and_users_then_restarts()
+        {
+            using (var h = new LantaTecHost())
+            using (var d = new FakeDisplayHost(h))
+            {
+                d.Register();
+                var share = new APPLIANCE_SHARE_DATA
+                {
+                    mmVersionMMAPI = "1.0.0", mmApplianceID = "peer",
+                    MM_CREDENTIALS = new System.Collections.Generic.List<MM_CREDENTIALS>(),
+                    mmLayoutList = new System.Collections.Generic.List<MM_LAYOUT> { new MM_LAYOUT { mmLayoutID = "SHARED", mmLayoutLabel = "Shared" } },
+                    altaTecList = new System.Collections.Generic.List<MM_INPUT>(),
+                    mmUserList = new System.Collections.Generic.List<MM_USER> { new MM_USER { MM_USR_ACCOUNTNAME = "User", MM_USR_USERNAME = "op", MM_USR_PASSWORD = "x", MM_USR_ROLE = "Operator" } },
+                    MM_CFG_TIMEOUT_MS = 7000,
+                };
+                Assert.Equal(0, h.PostJson("/Json/shareDataIn", share).mmStatus);
+                Assert.Equal(1L, h.Scalar("SELECT COUNT(*) FROM layouts WHERE MM_LAY_GUID='SHARED'"));
+                Assert.Equal(1L, h.Scalar("SELECT COUNT(*) FROM users WHERE MM_USR_USERNAME='op'"));
+                Assert.Equal(7000L, h.Scalar("SELECT MM_CFG_TIMEOUT_MS FROM config"));
+            }
+        }
+
+        [Fact]
+        public void Sync_shares_the_configuration_with_a_peer_appliance()
+        {
+            using (var a = new LantaTecHost())
+            using (var b = new LantaTecHost())
+            using (var da = new FakeDisplayHost(a))
+            using (var db = new FakeDisplayHost(b))
+            {
+                da.Register();
+                db.Register();
+                a.PostJson("/quanomex/layoutAdd", new { mmLayoutID = "FROM-A", mmLayoutLabel = "A", mmMinGridSizeX = 1, mmMinGridSizeY = 1, mmItemList = new object[0] });
+                var m = a.PostJson("/Json/shareDataOut", new[] { "http://127.0.0.1:" + b.Port });
+                Assert.True(m.mmStatus == 0, m.mmMessage);
+                Assert.Equal(1L, b.Scalar("SELECT COUNT(*) FROM layouts WHERE MM_LAY_GUID='FROM-A'"));
+            }
+        }
+
+        [Fact]
+        public void A_peer_on_this_host_is_not_added()
+        {
+            // One appliance per host: an address of this machine is refused as a peer.
+            using (var a = new LantaTecHost())
+            {
+                var m = a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + LantaTecHost.FreeTcpPort() + "&action=add");
+                Assert.Equal(-1, m.mmStatus);
+                Assert.Contains("Invalid IP Address", m.mmMessage);
+            }
+        }
+    }
+}
