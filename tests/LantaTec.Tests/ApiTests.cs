@@ -44,7 +44,7 @@ namespace LantaTec.Tests
         readonly FakeDisplayHost D;
         readonly RegisteredHost R;
 
-        public ApiTests(RegisteredHost r) { R = r; H = r.Host; D = r.Display; }
+        public ApiTests(RegisteredHost r) { R = r; H = r.Host; D = r.Display; D.Clear(); }
 
         [Fact]
         public void SaveVideowall_registers_the_display_host_and_replies_with_its_virtual_appliance()

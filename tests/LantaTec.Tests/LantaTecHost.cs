@@ -197,7 +197,8 @@ namespace LantaTec.Tests
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly LantaTecHost _host;
         readonly List<MM_MESSAGE> _received = new List<MM_MESSAGE>();
-        public Func<MM_MESSAGE, object> Answer = m => null;
+        /// <summary>The reply to a blocking command; null answers success.</summary>
+        public Func<MM_MESSAGE, MM_MESSAGE> Answer = m => null;
         public uint ActivationCount = 99;
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
@@ -237,15 +238,16 @@ namespace LantaTec.Tests
                 }
                 catch (IOException) { }
                 string t = text.ToString();
-                bool blocking = t.StartsWith("-AWP_B=");
+                bool blocking = !t.StartsWith("-AWP_NB=");
                 int eq = t.IndexOf('=');
-                if (!t.StartsWith("-AWP_") || eq < 0)
+                if (eq < 0)
                     return;
-                var m = JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1));
+                var m = t.StartsWith("-AWP_") ? JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1))
+                                               : new MM_MESSAGE { mmMessage = t.Substring(0, eq), mmResult = t.Substring(eq + 1) };   // -DEVICE=...
                 lock (_received) _received.Add(m);
                 if (blocking)
                 {
-                    string reply = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage, mmResult = Answer(m) });
+                    string reply = JsonConvert.SerializeObject(Answer(m) ?? new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage });
                     byte[] b = Encoding.UTF8.GetBytes(reply);
                     s.Write(b, 0, b.Length);
                 }
@@ -277,6 +279,9 @@ namespace LantaTec.Tests
             var msg = new MM_MESSAGE { mmStatus = -2, mmMessage = _host.Guid, mmResult = JsonConvert.SerializeObject(Real(label)) };
             return _host.PostJson("/Json/saveVideoWall", msg);
         }
+
+        /// <summary>Forgets the commands received so far.</summary>
+        public void Clear() { lock (_received) _received.Clear(); }
 
         /// <summary>The oldest command of that name not taken yet (waits up to 10 s).</summary>
         public MM_MESSAGE Next(string name)
