@@ -25,6 +25,8 @@ namespace LantaTec.Tests
     {
         public readonly string Core;
         public readonly int Port;
+        /// <summary>The LAN broadcast port (config MM_CFG_TXT_2), where the server listens.</summary>
+        public readonly int UdpPort;
         public readonly HttpClient Http;
         public string Guid { get; private set; }
         readonly Process _process;
@@ -59,9 +61,10 @@ namespace LantaTec.Tests
                 File.Copy(f, Path.Combine(Core, "docs", Path.GetFileName(f)));
 
             Port = FreeTcpPort();
+            UdpPort = FreeUdpPort();
             Guid = guid ?? System.Guid.NewGuid().ToString().ToUpper();
             Sql("UPDATE config SET MM_CFG_CORE_SERVER_PORT=$p, MM_CFG_STARTUP_FLAG=0, MM_CFG_ENABLE_LOGIN=$l, MM_CFG_TXT_2=$t, MM_CFG_APPLIANCE_GUID=$g",
-                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + FreeUdpPort()), ("$g", Guid));
+                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + UdpPort), ("$g", Guid));
             if (setup != null)
                 using (var c = Open()) setup(c);
 
@@ -254,6 +257,9 @@ namespace LantaTec.Tests
             }
         }
 
+        /// <summary>The public address the display host reports ("" keeps the LAN broadcast off).</summary>
+        public string PublicIP = "";
+
         public APPLIANCE_REAL Real(string label = "VideoWall")
         {
             var app = new MM_APPLIANCE { mmApplianceID = _host.Guid, mmApplianceLabel = label, mmApplianceSerial = "00000001" };
@@ -266,7 +272,7 @@ namespace LantaTec.Tests
                 RalvaRioPort = _host.Port.ToString(),
                 BrabeMexLocalIPAddr = "127.0.0.1",
                 bLocalConnection = true,
-                BrabeMexPublicIPAddr = "",
+                BrabeMexPublicIPAddr = PublicIP,
                 mmLoadInfo = new APPLIANCE_LOAD_INFO { VersionMMAPI = "1.0.0", ActivationCount = ActivationCount, DisplayCount = 1, DisplayFHDCount = 1 },
             };
             real.mmLoadInfo.DisplayListScaled.Add(new APPLIANCE_DISPLAY_OUTPUT { Width = 1920, Height = 1080, PercentScaleFactor = 100, DeviceName = "D1" });

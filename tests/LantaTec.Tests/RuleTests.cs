@@ -214,5 +214,42 @@ namespace LantaTec.Tests
                 Assert.Contains("Invalid IP Address", m.mmMessage);
             }
         }
+
+        [Fact]
+        public void Registration_is_broadcast_to_the_lan_target()
+        {
+            // The test holds the broadcast port, so the server's own listener stays off.
+            using (var udp = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+                using (var h = new LantaTecHost(setup: c => { using (var cmd = c.CreateCommand()) { cmd.CommandText = "UPDATE config SET MM_CFG_TXT_2='127.0.0.1:" + port + "'"; cmd.ExecuteNonQuery(); } }))
+                using (var d = new FakeDisplayHost(h) { PublicIP = "127.0.0.1" })
+                {
+                    d.Register();
+                    var t = udp.ReceiveAsync();
+                    Assert.True(t.Wait(15000));
+                    var m = JsonConvert.DeserializeObject<MM_MESSAGE>(Encoding.UTF8.GetString(t.Result.Buffer));
+                    Assert.Equal(233573857, m.mmStatus);   // MM_ADD_VIDEOWALL
+                    Assert.Equal(h.Guid, m.mmMessage);
+                    Assert.Equal("127.0.0.1:" + h.Port, (string)m.mmResult);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_get_address_broadcast_is_answered_with_the_web_address()
+        {
+            using (var h = new LantaTecHost())
+            using (var d = new FakeDisplayHost(h) { PublicIP = "127.0.0.1" })
+            using (var udp = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                d.Register();
+                byte[] ask = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = 233573859, mmMessage = "peer" }));
+                udp.Send(ask, ask.Length, new IPEndPoint(IPAddress.Loopback, h.UdpPort));
+                var t = udp.ReceiveAsync();
+                Assert.True(t.Wait(10000));
+                Assert.Equal("127.0.0.1:" + h.Port, Encoding.UTF8.GetString(t.Result.Buffer));
+            }
+        }
     }
 }
