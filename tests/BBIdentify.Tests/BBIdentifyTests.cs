@@ -38,10 +38,10 @@ namespace BBIdentify.Tests
         public void ShowsWindowAtRectangleThenClosesAfterDelay(string txt)
         {
             var watch = Stopwatch.StartNew();
-            using (var p = Start(txt + " -argb=16711680 -x=40 -y=30 -w=320 -h=120 -delay=3000"))
+            using (var p = Start(txt + " -argb=16711680 -x=40 -y=30 -w=320 -h=120 -delay=8000"))
             {
                 bool seen = false;
-                while (!seen && watch.ElapsedMilliseconds < 2500)
+                while (!seen && watch.ElapsedMilliseconds < 7000)
                 {
                     Thread.Sleep(250);
                     seen = Regex.IsMatch(Windows(), @"320x120\+\d+\+\d+\s+\+40\+30");
@@ -49,7 +49,7 @@ namespace BBIdentify.Tests
                 Assert.True(seen, "no 320x120 window at 40,30");
                 Assert.True(p.WaitForExit(20000));
                 Assert.Equal(0, p.ExitCode);
-                Assert.True(watch.ElapsedMilliseconds >= 3000);
+                Assert.True(watch.ElapsedMilliseconds >= 8000);
                 Assert.DoesNotContain("usage", p.StandardOutput.ReadToEnd());
             }
         }

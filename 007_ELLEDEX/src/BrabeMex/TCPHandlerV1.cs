@@ -8,14 +8,12 @@ using System.Text;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using MM.Forms;
 using Newtonsoft.Json;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using BrabeMex.MMWinSettings;
 using System.Threading.Tasks;
-using MM.Forms.Menus;
 using System.Globalization;
 
 namespace BrabeMex
@@ -284,7 +282,7 @@ namespace BrabeMex
                 {
                     UInt32 _out;
                     if (UInt32.TryParse(propertyPair.Values.ElementAt(iIdx).Trim(), out _out))
-                        parms.Play.PlayParms.Speed = (MM_CLIENT_SPEED)(Int32)_out;
+                        parms.Play.PlayParms.Speed = (MM_SPEED)(Int32)_out;
                 }
                 else if (key == "start_time")
                 {
@@ -1518,8 +1516,8 @@ namespace BrabeMex
                     }
                 }
 #endregion Layout
-            }
             return addResult(result, onError(status));
+            }
         }
 #endregion TCPInteraction
     }

@@ -129,6 +129,8 @@ namespace ELLEDEX.COMMON
         public MM_RAISE_ITEM mmRaised;
         public uint mmFlags;
         public uint mmReserved;
+        // LantaTec sets bits 1, 2 and 4 of mmFlags; the display host marks served items on its own bit.
+        public enum BBItemFlags : uint { MMITEM_F_CREATED = 0x100 }
 
         /// <summary>Deep copy (through JSON), so a changed copy leaves this item as it is.</summary>
         public MM_ITEM Copy() { return JsonConvert.DeserializeObject<MM_ITEM>(JsonConvert.SerializeObject(this)); }

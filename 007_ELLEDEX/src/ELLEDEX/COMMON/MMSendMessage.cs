@@ -1,0 +1,120 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+
+using ELLEDEX.SDK;
+
+namespace ELLEDEX.COMMON
+{
+  /// <summary>
+  /// Hands a block of data to a decoder window as WM_COPYDATA: the message id travels in dwData and
+  /// the child marker in wParam. The block is copied by the receiver before SendMessage returns.
+  /// </summary>
+  public static class MMSendMessage
+  {
+    public enum MM_WIN_TXT_FLAG : uint
+    {
+      MM_TITLE = 0x0409,
+      MM_OSD = 0x040A,
+    }
+
+    public const uint WM_COPYDATA = 0x004A;
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct COPYDATASTRUCT
+    {
+      public IntPtr dwData;
+      public int cbData;
+      public IntPtr lpData;
+    }
+
+    public static IntPtr SendMessage(uint child, IntPtr hwnd, uint id, IntPtr data, int size)
+    {
+      if (hwnd == IntPtr.Zero)
+      {
+        return IntPtr.Zero;
+      }
+      // A window of this process gets the block directly (Mono has no Win32 message delivery).
+      if (Control.FromHandle(hwnd) is WindowParent window)
+      {
+        return (IntPtr)window.Invoke(new Func<IntPtr>(() => window.Receive(id, data)));
+      }
+      if (Environment.OSVersion.Platform == PlatformID.Unix)
+      {
+        return SendToDecoderStandIn(child, hwnd, id, data);
+      }
+      COPYDATASTRUCT cds = new COPYDATASTRUCT { dwData = new IntPtr(id), cbData = size, lpData = data };
+      IntPtr pcds = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(COPYDATASTRUCT)));
+      try
+      {
+        Marshal.StructureToPtr(cds, pcds, false);
+        return MMInterop.SendMessage(hwnd, WM_COPYDATA, new IntPtr(child), pcds);
+      }
+      catch (Exception e)
+      {
+        MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "MMSendMessage 0x{0:X}: {1}", id, e.Message);
+        return IntPtr.Zero;
+      }
+      finally
+      {
+        Marshal.FreeHGlobal(pcds);
+      }
+    }
+
+    /// <summary>
+    /// Linux: window messages don't cross processes under Mono. The decoder stand-in
+    /// (stubs/app_decode_client) takes its changes as key=value lines in
+    /// &lt;temp&gt;/app_decode_client.&lt;pid&gt;, hwnd being the process id here (MMProcess.GetHWND).
+    /// What its one window shows is handed on: place, show state and top-most, URL, title and OSD
+    /// text of the parent session (child 0).
+    /// </summary>
+    static IntPtr SendToDecoderStandIn(uint child, IntPtr hwnd, uint id, IntPtr data)
+    {
+      string lines = null;
+      if (child == 0 && (id == MMInterop.MM_WINDOW || id == MMInterop.MM_FIRST_WINDOW))
+      {
+        MM_WINDOW w = (MM_WINDOW)Marshal.PtrToStructure(data, typeof(MM_WINDOW));
+        lines = $"x={w.Placement.Left}\ny={w.Placement.Top}\nw={w.Placement.Right}\nh={w.Placement.Bottom}\nwindow={(int)w.ShowState}\ntop={(w.TopMost ? 1 : 0)}\n";
+      }
+      else if (child == 0 && id == MMInterop.MM_OPEN)
+      {
+        lines = "url=" + Marshal.PtrToStringUni(new IntPtr(data.ToInt64() + Marshal.SizeOf(typeof(MultiMedia.MM_CLIENT_OPEN)))) + "\n";
+      }
+      else if (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE || id == (uint)MM_WIN_TXT_FLAG.MM_OSD)
+      {
+        lines = (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE ? "title=" : "osd=") + Marshal.PtrToStringUni(data).Replace('\n', ' ') + "\n";
+      }
+      try
+      {
+        if (lines != null)
+        {
+          System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd), lines);
+        }
+      }
+      catch (Exception e)
+      {
+        MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "MMSendMessage 0x{0:X}: {1}", id, e.Message);
+      }
+      return IntPtr.Zero;
+    }
+
+    /// <summary>
+    /// Sends the window title or the on-screen text as a zero-terminated UTF-16 string.
+    /// </summary>
+    public static IntPtr SendWindowText(IntPtr hwnd, string text, MM_WIN_TXT_FLAG flag)
+    {
+      byte[] bytes = Encoding.Unicode.GetBytes((text ?? "") + "\0");
+      IntPtr data = Marshal.AllocHGlobal(bytes.Length);
+      try
+      {
+        Marshal.Copy(bytes, 0, data, bytes.Length);
+        return SendMessage(0, hwnd, (uint)flag, data, bytes.Length);
+      }
+      finally
+      {
+        Marshal.FreeHGlobal(data);
+      }
+    }
+  }
+}
