@@ -98,7 +98,11 @@ namespace LantaTec.Tests
                 }
                 catch (Exception) { }
                 if (DateTime.Now > until || _process.HasExited)
-                    throw new InvalidOperationException("LantaTec did not start:\n" + Log);
+                {
+                    string log = Log;
+                    Dispose();
+                    throw new InvalidOperationException("LantaTec did not start:\n" + log);
+                }
                 Thread.Sleep(200);
             }
         }
