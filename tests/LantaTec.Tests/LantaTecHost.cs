@@ -25,6 +25,8 @@ namespace LantaTec.Tests
     {
         public readonly string Core;
         public readonly int Port;
+        /// <summary>The LAN broadcast port (config MM_CFG_TXT_2), where the server listens.</summary>
+        public readonly int UdpPort;
         public readonly HttpClient Http;
         public string Guid { get; private set; }
         readonly Process _process;
@@ -59,9 +61,10 @@ namespace LantaTec.Tests
                 File.Copy(f, Path.Combine(Core, "docs", Path.GetFileName(f)));
 
             Port = FreeTcpPort();
+            UdpPort = FreeUdpPort();
             Guid = guid ?? System.Guid.NewGuid().ToString().ToUpper();
             Sql("UPDATE config SET MM_CFG_CORE_SERVER_PORT=$p, MM_CFG_STARTUP_FLAG=0, MM_CFG_ENABLE_LOGIN=$l, MM_CFG_TXT_2=$t, MM_CFG_APPLIANCE_GUID=$g",
-                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + FreeUdpPort()), ("$g", Guid));
+                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + UdpPort), ("$g", Guid));
             if (setup != null)
                 using (var c = Open()) setup(c);
 
@@ -95,7 +98,11 @@ namespace LantaTec.Tests
                 }
                 catch (Exception) { }
                 if (DateTime.Now > until || _process.HasExited)
-                    throw new InvalidOperationException("LantaTec did not start:\n" + Log);
+                {
+                    string log = Log;
+                    Dispose();
+                    throw new InvalidOperationException("LantaTec did not start:\n" + log);
+                }
                 Thread.Sleep(200);
             }
         }
@@ -196,8 +203,9 @@ namespace LantaTec.Tests
     {
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         readonly LantaTecHost _host;
-        public readonly BlockingCollection<MM_MESSAGE> Received = new BlockingCollection<MM_MESSAGE>();
-        public Func<MM_MESSAGE, object> Answer = m => null;
+        readonly List<MM_MESSAGE> _received = new List<MM_MESSAGE>();
+        /// <summary>The reply to a blocking command; null answers success.</summary>
+        public Func<MM_MESSAGE, MM_MESSAGE> Answer = m => null;
         public uint ActivationCount = 99;
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
@@ -237,20 +245,24 @@ namespace LantaTec.Tests
                 }
                 catch (IOException) { }
                 string t = text.ToString();
-                bool blocking = t.StartsWith("-AWP_B=");
+                bool blocking = !t.StartsWith("-AWP_NB=");
                 int eq = t.IndexOf('=');
-                if (!t.StartsWith("-AWP_") || eq < 0)
+                if (eq < 0)
                     return;
-                var m = JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1));
-                Received.Add(m);
+                var m = t.StartsWith("-AWP_") ? JsonConvert.DeserializeObject<MM_MESSAGE>(t.Substring(eq + 1))
+                                               : new MM_MESSAGE { mmMessage = t.Substring(0, eq), mmResult = t.Substring(eq + 1) };   // -DEVICE=...
+                lock (_received) _received.Add(m);
                 if (blocking)
                 {
-                    string reply = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage, mmResult = Answer(m) });
+                    string reply = JsonConvert.SerializeObject(Answer(m) ?? new MM_MESSAGE { mmStatus = 0, mmMessage = m.mmMessage });
                     byte[] b = Encoding.UTF8.GetBytes(reply);
                     s.Write(b, 0, b.Length);
                 }
             }
         }
+
+        /// <summary>The public address the display host reports ("" keeps the LAN broadcast off).</summary>
+        public string PublicIP = "";
 
         public APPLIANCE_REAL Real(string label = "VideoWall")
         {
@@ -264,7 +276,7 @@ namespace LantaTec.Tests
                 RalvaRioPort = _host.Port.ToString(),
                 BrabeMexLocalIPAddr = "127.0.0.1",
                 bLocalConnection = true,
-                BrabeMexPublicIPAddr = "",
+                BrabeMexPublicIPAddr = PublicIP,
                 mmLoadInfo = new APPLIANCE_LOAD_INFO { VersionMMAPI = "1.0.0", ActivationCount = ActivationCount, DisplayCount = 1, DisplayFHDCount = 1 },
             };
             real.mmLoadInfo.DisplayListScaled.Add(new APPLIANCE_DISPLAY_OUTPUT { Width = 1920, Height = 1080, PercentScaleFactor = 100, DeviceName = "D1" });
@@ -278,13 +290,26 @@ namespace LantaTec.Tests
             return _host.PostJson("/Json/saveVideoWall", msg);
         }
 
-        /// <summary>The next command received of that name (waits up to 10 s).</summary>
+        /// <summary>Forgets the commands received so far.</summary>
+        public void Clear() { lock (_received) _received.Clear(); }
+
+        /// <summary>The oldest command of that name not taken yet (waits up to 10 s).</summary>
         public MM_MESSAGE Next(string name)
         {
             DateTime until = DateTime.Now.AddSeconds(10);
             while (DateTime.Now < until)
-                if (Received.TryTake(out var m, 500) && m.mmMessage == name)
-                    return m;
+            {
+                lock (_received)
+                {
+                    var m = _received.FirstOrDefault(x => x.mmMessage == name);
+                    if (m != null)
+                    {
+                        _received.Remove(m);
+                        return m;
+                    }
+                }
+                Thread.Sleep(100);
+            }
             return null;
         }
 
