@@ -40,5 +40,5 @@ publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
-  "${run[@]}" dotnet test Games.sln -c Release --no-build -nologo
+  "${run[@]}" dotnet test Games.sln -c Release --no-build -nologo -m:1
 fi
