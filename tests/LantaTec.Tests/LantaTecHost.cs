@@ -263,12 +263,13 @@ namespace LantaTec.Tests
 
         /// <summary>The public address the display host reports ("" keeps the LAN broadcast off).</summary>
         public string PublicIP = "";
+        public string RegionID = "R1";
 
         public APPLIANCE_REAL Real(string label = "VideoWall")
         {
             var app = new MM_APPLIANCE { mmApplianceID = _host.Guid, mmApplianceLabel = label, mmApplianceSerial = "00000001" };
             app.mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 };
-            app.mmRegionList.Add(new MM_REGION { mmRegionID = "R1", mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 } });
+            app.mmRegionList.Add(new MM_REGION { mmRegionID = RegionID, mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 } });
             var real = new APPLIANCE_REAL
             {
                 mmAppliance = app,

@@ -204,14 +204,27 @@ namespace LantaTec.Tests
         }
 
         [Fact]
-        public void A_peer_on_this_host_is_not_added()
+        public void Two_appliances_on_one_host_pair_and_a_region_update_reaches_the_peer()
         {
-            // One appliance per host: an address of this machine is refused as a peer.
+            // B admits only the peers of its pair list (MM_MULTI), which names A's web address.
             using (var a = new LantaTecHost())
+            using (var b = new LantaTecHost(setup: c => { using (var cmd = c.CreateCommand()) { cmd.CommandText = "UPDATE config SET MM_CFG_STARTUP_FLAG=16, MM_CFG_TXT_1='127.0.0.1:" + a.Port + "'"; cmd.ExecuteNonQuery(); } }))
+            using (var da = new FakeDisplayHost(a) { PublicIP = "127.0.0.1", RegionID = "RA" })
+            using (var db = new FakeDisplayHost(b) { PublicIP = "127.0.0.1", RegionID = "RB" })
             {
-                var m = a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + LantaTecHost.FreeTcpPort() + "&action=add");
-                Assert.Equal(-1, m.mmStatus);
-                Assert.Contains("Invalid IP Address", m.mmMessage);
+                da.Register();
+                db.Register();
+                Assert.Equal(-1, a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + a.Port + "&action=add").mmStatus);   // not itself
+                var m = a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + b.Port + "&action=add");
+                Assert.True(m.mmStatus == 0, m.mmMessage);
+                foreach (var h in new[] { a, b })
+                    Assert.Equal(new[] { a.Guid, b.Guid }.OrderBy(g => g), h.Composition()["mmApplianceList"].Select(x => (string)x["mmApplianceID"]).OrderBy(g => g));
+
+                // A region of B sent to A goes on to B's /mmvb/applianceBridge and B's display host.
+                string region = JsonConvert.SerializeObject(new MM_REGION { mmRegionID = "RB", mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 },
+                                                                            mmLayout = new MM_LAYOUT { mmLayoutID = "L-peer", mmLayoutLabel = "Peer" } });
+                Assert.Equal(0, a.PostJson("/mmvb/applianceBridge", new MM_MESSAGE { mmStatus = 8, mmMessage = b.Guid, mmResult = region }).mmStatus);
+                Assert.Equal("L-peer", (string)((JObject)db.Next("MM_REGION_UPDATE").mmResult)["mmLayout"]["mmLayoutID"]);
             }
         }
 

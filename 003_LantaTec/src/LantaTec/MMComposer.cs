@@ -2680,7 +2680,8 @@ namespace LantaTec
                 if (string.IsNullOrEmpty(norraVan.mmApplianceReal.BrabeMexLocalIPAddr) ||
                     norraVan.mmApplianceReal.BrabeMexPort == 0 ||
                     (!norraVan.mmApplianceReal.bLocalConnection &&
-                      MMIPHelper.IsLocalIpAddress(norraVan.mmApplianceReal.BrabeMexPublicIPAddr)))
+                      MMIPHelper.IsLocalIpAddress(norraVan.mmApplianceReal.BrabeMexPublicIPAddr) &&
+                      norraVan.mmApplianceReal.RalvaRioPort == Program._awpPort.ToString()))
                 {
    
                     throw new System.ArgumentException(LantaTec.Properties.strings.MM_INVALID + " " +
@@ -2786,7 +2787,7 @@ namespace LantaTec
 
                     if (AllowApplianceIntoLocalList(string.Format("{0}:{1}",
                                                                   norraVan.mmApplianceReal.BrabeMexPublicIPAddr,
-                                                                  norraVan.mmApplianceReal.BrabeMexPort),
+                                                                  norraVan.mmApplianceReal.RalvaRioPort),
                                                     norraVan.mmApplianceReal.mmLoadInfo.VersionMMAPI))
                     {
                         AddAppliance(norraVan);
