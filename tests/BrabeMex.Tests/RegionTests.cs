@@ -86,6 +86,18 @@ namespace BrabeMex.Tests
         }
 
         [Fact]
+        public void Changed_source_type_reopens_the_session()
+        {
+            Rectangle place = new Rectangle(0, 500, 400, 300);
+            Update(0, Item("t1", place, Source("rtsp://127.0.0.1:8554/t1")));
+            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/t1", place), "the stream window");
+            string url = $"http://127.0.0.1:{_host.CorePort}/t1";
+            Update(0, Item("t1", place, Source(url, MM_INPUT_TYPE.MM_WEBPAGE)));
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("chromium") && c.Contains(url)), "the browser", 30000);
+            BrabeMexHost.WaitFor(() => !_host.Children().Any(c => c.Contains("app_decode_client.exe") && c.Contains("t1")), "the decoder closed");
+        }
+
+        [Fact]
         public void Web_page_item_opens_the_browser_at_the_item()
         {
             Rectangle place = new Rectangle(BrabeMexHost.ScreenWidth / 2, 0, 640, 480);
