@@ -186,14 +186,22 @@ namespace BrabeMex.Tests
             Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f).StartsWith($"dump_{_host.Process.Id}_") && File.ReadAllText(f).Contains("Pid:\t" + _host.Process.Id));
         }
 
+        /// <summary>
+        /// The region jobs send a region; MM_DISPLAY_IDENTIFY sends the display's number as LantaTec
+        /// takes it: the trailing number of the name the host registered (DisplayListRaw).
+        /// </summary>
         [Theory]
-        [InlineData("MM_APPLIANCE_IDENTIFY", 0, "-txt=Lobby Wall Region 1 -argb=16711935 -x=0 -y=0 -w=960 -h=1080")]
-        [InlineData("MM_DISPLAY_IDENTIFY_EX", 255, "-txt=Region 2 -argb=255 -x=960 -y=0 -w=960 -h=1080")]
-        public void Identify_shows_BBIdentify_over_the_region(string message, int status, string args)
+        [InlineData("MM_APPLIANCE_IDENTIFY", 0, 0, "-txt=Lobby Wall Region 1 -argb=16711935 -x=0 -y=0 -w=960 -h=1080")]
+        [InlineData("MM_DISPLAY_IDENTIFY_EX", 1, 255, "-txt=Region 2 -argb=255 -x=960 -y=0 -w=960 -h=1080")]
+        [InlineData("MM_DISPLAY_IDENTIFY", -1, 0, "-argb=16711935 -x=0 -y=0 -w=1920 -h=1080")]
+        public void Identify_shows_BBIdentify_over_the_region_or_display(string message, int region, int status, string args)
         {
-            JObject region = JObject.FromObject(JObject.Parse(_host.Registration["mmResult"].ToString())["mmAppliance"]["mmRegionList"][message == "MM_APPLIANCE_IDENTIFY" ? 0 : 1]);
-            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, message, region.ToString(), status))["mmStatus"]);
-            args = args.Replace("960", (BrabeMexHost.ScreenWidth / 2).ToString()).Replace("1080", BrabeMexHost.ScreenHeight.ToString());
+            JObject real = JObject.Parse(_host.Registration["mmResult"].ToString());
+            string result = region >= 0
+                ? real["mmAppliance"]["mmRegionList"][region].ToString()
+                : System.Text.RegularExpressions.Regex.Match((string)real["mmLoadInfo"]["DisplayListRaw"][0]["DeviceName"], "\\d+$").Value;
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, message, result, status))["mmStatus"]);
+            args = args.Replace("960", (BrabeMexHost.ScreenWidth / 2).ToString()).Replace("1920", BrabeMexHost.ScreenWidth.ToString()).Replace("1080", BrabeMexHost.ScreenHeight.ToString());
             BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("BBIdentify.exe") && c.EndsWith(args)), "BBIdentify " + args);
         }
 

@@ -161,7 +161,8 @@ namespace BrabeMex
                 strTemp = "\\\\.\\DISPLAY" + arrLabel[i];
                 foreach (Screen screen in screens)
                 {
-                    if (screen.DeviceName == strTemp)
+                    // The core labels a display by the trailing number of the name this host reported (DisplayListRaw), e.g. \\.\DISPLAY2 on Windows, "Display 0" under Mono.
+                    if (screen.DeviceName == strTemp || System.Text.RegularExpressions.Regex.Match(screen.DeviceName, "\\d+$").Value == arrLabel[i])
                     {
                         mmArgs = $"-txt={arrLabel[i]} -argb={Program.mmApplianceVirtual.MM_CFG_RGB_THEME}" +
                             $" -x={screen.Bounds.X} -y={screen.Bounds.Y} -w={screen.Bounds.Width} -h={screen.Bounds.Height}";
