@@ -138,6 +138,23 @@ namespace BrabeMex.Tests
         }
 
         [Fact]
+        public void Playlist_heartbeat_reopens_a_session_whose_decoder_ended()
+        {
+            Rectangle place = new Rectangle(300, 700, 300, 200);
+            Update(1, Item("k1", place, Source("rtsp://127.0.0.1:8554/k1")));
+            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/k1", place), "the window");
+            string decoder = _host.Children().First(c => c.Contains("app_decode_client.exe") && c.Contains("k1"));
+            int pid = _host.ChildPid(decoder);
+            System.Diagnostics.Process.GetProcessById(pid).Kill();
+            // Gone from /proc once BrabeMex has reaped it, which is when its session hears of the end.
+            BrabeMexHost.WaitFor(() => !Directory.Exists("/proc/" + pid), "the decoder ended");
+            System.Threading.Thread.Sleep(1000);
+
+            Assert.Equal("", _host.SendJson(false, "MM_PLAYLIST", null));
+            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/k1", place), "the window again");
+        }
+
+        [Fact]
         public void Region_clear_closes_its_windows_and_leaves_the_other_region()
         {
             Update(0, Item("c1", new Rectangle(0, 0, 200, 200), Source("rtsp://127.0.0.1:8554/c1")));
