@@ -99,7 +99,8 @@ namespace AppDecodeClient
         {
             try
             {
-                if (!File.Exists(_updateFile) || File.GetLastWriteTimeUtc(_updateFile) == _updateTime)
+                // A file older than this process was left by an ended one with the same id.
+                if (!File.Exists(_updateFile) || File.GetLastWriteTimeUtc(_updateFile) == _updateTime || File.GetLastWriteTime(_updateFile) < System.Diagnostics.Process.GetCurrentProcess().StartTime)
                 {
                     return;
                 }

@@ -105,15 +105,23 @@ namespace BrabeMex.Tests
             Update(1, Item("w1", place, Source(url, MM_INPUT_TYPE.MM_WEBPAGE)));
             BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("chromium") && c.Contains(url)), "the browser", 30000);
             BrabeMexHost.WaitFor(() => BrabeMexHost.Windows().Any(w => w.Place == place && !w.Name.StartsWith("app_decode_client")), "the browser window", 30000);
+
+            Rectangle moved = new Rectangle(place.X + 100, 100, 500, 400);
+            Update(1, Item("w1", moved, Source(url, MM_INPUT_TYPE.MM_WEBPAGE)));
+            BrabeMexHost.WaitFor(() => BrabeMexHost.Windows().Any(w => w.Place == moved && !w.Name.StartsWith("app_decode_client")), "the browser window moved");
         }
 
         [Fact]
-        public void Application_item_runs_the_application_with_its_arguments()
+        public void Application_item_runs_the_application_and_places_its_window()
         {
-            MM_SOURCE app = Source(Path.Combine(_host.App, "app_decode_client"), MM_INPUT_TYPE.MM_APPLICATION);
-            app.mmArguments = "-url=application -x=50 -y=600 -w=300 -h=200";
-            Update(0, Item("a1", new Rectangle(50, 600, 300, 200), app));
-            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client application", new Rectangle(50, 600, 300, 200)), "the application window");
+            // An X application of its own: chromium, opening elsewhere than the item.
+            string url = $"http://127.0.0.1:{_host.CorePort}/application";
+            MM_SOURCE app = Source("/usr/bin/chromium", MM_INPUT_TYPE.MM_APPLICATION);
+            app.mmArguments = $"--app={url} --user-data-dir={Path.Combine(_host.Core, "application")} --no-sandbox --no-first-run --window-position=0,0 --window-size=300,200";
+            Rectangle place = new Rectangle(50, 600, 400, 300);
+            Update(0, Item("a1", place, app));
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains(url)), "the application", 30000);
+            BrabeMexHost.WaitFor(() => BrabeMexHost.Windows().Any(w => w.Place == place && !w.Name.StartsWith("app_decode_client")), "the application window at the item", 30000);
         }
 
         [Fact]
@@ -128,11 +136,11 @@ namespace BrabeMex.Tests
         public void Playlist_moves_to_the_next_source_when_the_first_ends()
         {
             Rectangle place = new Rectangle(400, 0, 320, 240);
-            Update(0, Item("p1", place, Source("rtsp://127.0.0.1:8554/first", start: "0", end: "3"), Source("rtsp://127.0.0.1:8554/second", start: "0", end: "30")));
+            Update(0, Item("p1", place, Source("rtsp://127.0.0.1:8554/first", start: "0", end: "6"), Source("rtsp://127.0.0.1:8554/second", start: "0", end: "30")));
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/first", place), "the first source");
             DateTime shown = DateTime.Now;
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/second", place), "the second source");
-            Assert.InRange((DateTime.Now - shown).TotalSeconds, 1.5, 10);
+            Assert.InRange((DateTime.Now - shown).TotalSeconds, 1.5, 12);
             lock (_host.Heartbeats)
                 Assert.Contains(_host.Heartbeats, h => (string)h["mmResult"] == RegionID(0) + ":p1");
         }

@@ -89,7 +89,10 @@ namespace ELLEDEX.COMMON
       {
         if (lines != null)
         {
-          System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd), lines);
+          // The first change of this decoder replaces a file an ended process of the same id left.
+          string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd);
+          if (System.IO.File.Exists(file) && System.IO.File.GetLastWriteTime(file) < System.Diagnostics.Process.GetProcessById((int)hwnd).StartTime) System.IO.File.WriteAllText(file, lines);
+          else System.IO.File.AppendAllText(file, lines);
         }
       }
       catch (Exception e)

@@ -74,8 +74,45 @@ namespace ELLEDEX.SDK
                 ShowWindow(GetConsoleWindow(), nCmdShow);
         }
 
-        [DllImport("user32.dll", SetLastError = true)]
-        public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
+        [DllImport("user32.dll", SetLastError = true, EntryPoint = "SetWindowPos")]
+        static extern bool SetWindowPosWin32(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
+
+        /// <summary>
+        /// Under Mono the window of another process is placed through the X server (xdotool): hWnd
+        /// is its X window, or for a started process its process id (MMProcess.GetHWND), whose
+        /// visible windows are placed.
+        /// </summary>
+        public static bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags)
+        {
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                return SetWindowPosWin32(hWnd, hWndInsertAfter, X, Y, cx, cy, uFlags);
+            if (hWnd == IntPtr.Zero)
+                return false;
+            string[] windows = Xdotool($"search --onlyvisible --pid {hWnd}").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string w in windows.Length > 0 ? windows : new[] { hWnd.ToString() })
+            {
+                string show = (uFlags & SWP_HIDEWINDOW) != 0 ? "windowunmap" : (uFlags & SWP_SHOWWINDOW) != 0 ? "windowmap" : "";
+                Xdotool($"windowsize {w} {cx} {cy} windowmove {w} {X} {Y} {show} {(show != "" ? w : "")}");
+            }
+            return true;
+        }
+
+        static string Xdotool(string args)
+        {
+            try
+            {
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+                {
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit(5000);
+                    return output;
+                }
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
 
         [DllImport("user32.dll", EntryPoint = "GetWindowLongPtr")]
         static extern IntPtr GetWindowLongPtr64(IntPtr hWnd, int nIndex);
@@ -91,8 +128,28 @@ namespace ELLEDEX.SDK
         [DllImport("user32.dll")]
         public static extern int SetWindowLong(IntPtr hWnd, int nIndex, uint dwNewLong);
 
-        [DllImport("user32.dll")]
-        public static extern bool GetWindowRect(IntPtr hWnd, out MM_RECT lpRect);
+        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
+        static extern bool GetWindowRectWin32(IntPtr hWnd, out MM_RECT lpRect);
+
+        /// <summary>
+        /// Under Mono read from the X server (xdotool), for an X window or the first visible window
+        /// of a process id, as SetWindowPos places them.
+        /// </summary>
+        public static bool GetWindowRect(IntPtr hWnd, out MM_RECT lpRect)
+        {
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                return GetWindowRectWin32(hWnd, out lpRect);
+            lpRect = new MM_RECT();
+            string w = Xdotool($"search --onlyvisible --pid {hWnd}").Split('\n')[0];
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(Xdotool($"getwindowgeometry {(w != "" ? w : hWnd.ToString())}"), "Position: (-?\\d+),(-?\\d+).*\\n.*Geometry: (\\d+)x(\\d+)");
+            if (!m.Success)
+                return false;
+            lpRect.Left = int.Parse(m.Groups[1].Value);
+            lpRect.Top = int.Parse(m.Groups[2].Value);
+            lpRect.Right = lpRect.Left + int.Parse(m.Groups[3].Value);
+            lpRect.Bottom = lpRect.Top + int.Parse(m.Groups[4].Value);
+            return true;
+        }
 
         [DllImport("user32.dll")]
         public static extern bool IsWindowVisible(IntPtr hWnd);
