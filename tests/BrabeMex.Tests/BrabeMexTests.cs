@@ -42,6 +42,7 @@ namespace BrabeMex.Tests
             Assert.Equal(new[] { BrabeMexHost.Guid.Substring(0, 33) + "101", BrabeMexHost.Guid.Substring(0, 33) + "102" },
                 real["mmAppliance"]["mmRegionList"].Select(r => (string)r["mmRegionID"]));
             Assert.Equal(_host.TcpPort, (int)real["BrabeMexPort"]);
+            Assert.Equal(System.Windows.Forms.Screen.AllScreens.Length, real["mmLoadInfo"]["DisplayListScaled"].Count());
             Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "rtsp://127.0.0.1:8554/cam1" && (string)s["mmSourceLabel"] == "Camera 1");
             Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "clips/a.mp4");
             Assert.True(File.Exists(Path.Combine(_host.App, "devconfig.ini")));

@@ -66,6 +66,11 @@ namespace BrabeMex
                 mmApplianceReal.mmAppliance.mmArea.mmWidth = MMDisplay.virtualScreenWidth();
                 mmApplianceReal.mmAppliance.mmArea.mmHeight = MMDisplay.virtualScreenHeight();
 
+                // A retried registration reads the displays again: counted afresh, not appended.
+                mmApplianceReal.mmLoadInfo.DisplayFHDCount = 0;
+                mmApplianceReal.mmLoadInfo.DisplayListScaled.Clear();
+                mmApplianceReal.mmLoadInfo.DisplayListRaw.Clear();
+
                 foreach (BBOutput bbO in BBDispAppliance.BBOutputs)
                 {
                     int scaleWidth = 1;
