@@ -220,7 +220,7 @@ namespace BrabeMex.Tests
         [Fact]
         public void Script_instance_starts_the_script()
         {
-            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "touch", mmScriptArgs = "hello", mmExecute = true })));
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "bmxscript", mmScriptArgs = "hello", mmExecute = true })));
             Assert.Equal(0, (int)reply["mmStatus"]);
             Assert.True((bool)reply["mmResult"][0]["mmExecute"]);
             BrabeMexHost.WaitFor(() => File.Exists(Path.Combine(_host.Core, "script.out")), "the script's output");
