@@ -59,7 +59,11 @@ namespace BrabeMex.Tests
                 // LantaTec answers "not found" until BrabeMex has registered the region.
                 BrabeMexHost.WaitFor(() => (int)JObject.Parse(Post($"http://127.0.0.1:{port}/mmvb/applianceBridge", message))["mmStatus"] == 0, "the registered region", 60000);
                 int w = BrabeMexHost.ScreenWidth, h = BrabeMexHost.ScreenHeight;
-                BrabeMexHost.WaitFor(() => BrabeMexHost.Windows().Any(win => win.Name == "app_decode_client rtsp://127.0.0.1:8554/lantatec" && win.Place == new Rectangle(w / 2, 0, w - w / 2, h / 2)), "the item's window");
+                Func<bool> shown = () => BrabeMexHost.Windows().Any(win => win.Name == "app_decode_client rtsp://127.0.0.1:8554/lantatec" && win.Place == new Rectangle(w / 2, 0, w - w / 2, h / 2));
+                // LantaTec's first start shows its help page in the first region, which may come after this update.
+                for (int i = 0; i < 6 && !BrabeMexHost.Poll(shown, 10000); i++)
+                    Post($"http://127.0.0.1:{port}/mmvb/applianceBridge", message);
+                Assert.True(shown(), "the item's window");
             }
             finally
             {

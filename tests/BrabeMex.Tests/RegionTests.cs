@@ -21,6 +21,8 @@ namespace BrabeMex.Tests
         {
             _host = host;
             _host.SendJson(false, "MM_APPLIANCE_CLEAR", 0);
+            // Non-blocking messages run on their own task: the clear goes first, not after the test's update.
+            System.Threading.Thread.Sleep(500);
         }
 
         static string RegionID(int index) => BrabeMexHost.Guid.Substring(0, 33) + (101 + index);
