@@ -49,6 +49,21 @@ namespace BrabeMex.Tests
         }
 
         [Fact]
+        public void A_second_start_in_the_same_install_ends_at_once()
+        {
+            System.Diagnostics.Process second = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(_host.App, "BrabeMex"), $"{_host.CorePort} {BrabeMexHost.Guid} {BrabeMexHost.Name} {BrabeMexHost.Serial}") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                Assert.True(second.WaitForExit(30000), "the second BrabeMex still runs");
+                Assert.Equal(0, second.ExitCode);
+            }
+            finally
+            {
+                if (!second.HasExited) second.Kill();
+            }
+        }
+
+        [Fact]
         public void Info_desktop_gives_the_virtual_screen()
         {
             Assert.Equal($"x=0\r\ny=0\r\nw={BrabeMexHost.ScreenWidth}\r\nh={BrabeMexHost.ScreenHeight}\r\n", _host.Send("-INFO=-desktop"));
