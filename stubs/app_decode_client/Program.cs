@@ -4,10 +4,13 @@
 // It opens a borderless window at that place and shows the URL (without credentials) and the OSD
 // text. It decodes nothing. Later changes arrive as lines key=value (url, osd, title, x, y, w, h,
 // window, top) in the file <temp>/app_decode_client.<process id>, read whenever it changes.
+// Keys child<N>.<key> place window N of the decoder (a child session showing the same source);
+// child<N>.close=1 ends it.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
@@ -41,8 +44,9 @@ namespace AppDecodeClient
         private DateTime _updateTime = DateTime.MinValue;
         private string _url = "";
         private string _osd = "";
+        private readonly Dictionary<string, DecoderWindow> _children = new Dictionary<string, DecoderWindow>();
 
-        public DecoderWindow(Dictionary<string, string> keys)
+        public DecoderWindow(Dictionary<string, string> keys, bool main = true)
         {
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.Manual;
@@ -52,9 +56,12 @@ namespace AppDecodeClient
             Font = new Font(FontFamily.GenericSansSerif, 12f);
             DoubleBuffered = true;
             Apply(keys);
-            _poll.Tick += (s, e) => ReadUpdates();
-            _poll.Start();
-            FormClosed += (s, e) => File.Delete(_updateFile);
+            if (main)
+            {
+                _poll.Tick += (s, e) => ReadUpdates();
+                _poll.Start();
+                FormClosed += (s, e) => File.Delete(_updateFile);
+            }
         }
 
         private void Apply(Dictionary<string, string> keys)
@@ -86,6 +93,27 @@ namespace AppDecodeClient
                 WindowState = v == "0" ? FormWindowState.Minimized : v == "1" ? FormWindowState.Maximized : FormWindowState.Normal;
             }
             Invalidate();
+            foreach (IGrouping<string, KeyValuePair<string, string>> child in keys.Where(k => k.Key.StartsWith("child") && k.Key.Contains(".")).GroupBy(k => k.Key.Substring(0, k.Key.IndexOf('.'))))
+            {
+                Dictionary<string, string> childKeys = child.ToDictionary(k => k.Key.Substring(child.Key.Length + 1), k => k.Value, StringComparer.OrdinalIgnoreCase);
+                childKeys["url"] = _url;
+                DecoderWindow window;
+                _children.TryGetValue(child.Key, out window);
+                if (childKeys.ContainsKey("close"))
+                {
+                    if (window != null && !window.IsDisposed) window.Close();
+                }
+                else if (window == null)
+                {
+                    window = new DecoderWindow(childKeys, false);
+                    window.Show();
+                }
+                else if (!window.IsDisposed)
+                {
+                    window.Apply(childKeys);
+                }
+                _children[child.Key] = window;
+            }
         }
 
         private static int Number(Dictionary<string, string> keys, string key, int current)

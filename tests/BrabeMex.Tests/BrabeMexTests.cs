@@ -106,7 +106,10 @@ namespace BrabeMex.Tests
         {
             _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam3 -x=0 -y=0 -w=320 -h=240");
             Assert.Equal("id=1002\r\n", _host.Send("-CHILD=-id=1001 -x=400 -y=0 -w=200 -h=100"));
+            Func<bool> child = () => BrabeMexHost.Windows().Any(w => w.Name == "app_decode_client rtsp://127.0.0.1:8554/cam3" && w.Place == new System.Drawing.Rectangle(400, 0, 200, 100));
+            BrabeMexHost.WaitFor(child, "the child's window");
             Assert.Equal("id=1002\r\n", _host.Send("-CLOSE=-id=1002"));
+            BrabeMexHost.WaitFor(() => !child() && DecoderWindow("rtsp://127.0.0.1:8554/cam3") != null, "the child's window closed");
             Assert.Equal("id=1001\r\n", _host.Send("-CLEAR"));
             BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam3") == null, "the windows closed");
         }

@@ -66,16 +66,17 @@ namespace ELLEDEX.COMMON
     /// Linux: window messages don't cross processes under Mono. The decoder stand-in
     /// (stubs/app_decode_client) takes its changes as key=value lines in
     /// &lt;temp&gt;/app_decode_client.&lt;pid&gt;, hwnd being the process id here (MMProcess.GetHWND).
-    /// What its one window shows is handed on: place, show state and top-most, URL, title and OSD
-    /// text of the parent session (child 0).
+    /// What its windows show is handed on: place, show state and top-most (of a child session as
+    /// child&lt;N&gt;.&lt;key&gt;), URL, title and OSD text.
     /// </summary>
     static IntPtr SendToDecoderStandIn(uint child, IntPtr hwnd, uint id, IntPtr data)
     {
       string lines = null;
-      if (child == 0 && (id == MMInterop.MM_WINDOW || id == MMInterop.MM_FIRST_WINDOW))
+      string prefix = child == 0 ? "" : $"child{child}.";
+      if (id == MMInterop.MM_WINDOW || id == MMInterop.MM_FIRST_WINDOW)
       {
         MM_WINDOW w = (MM_WINDOW)Marshal.PtrToStructure(data, typeof(MM_WINDOW));
-        lines = $"x={w.Placement.Left}\ny={w.Placement.Top}\nw={w.Placement.Right}\nh={w.Placement.Bottom}\nwindow={(int)w.ShowState}\ntop={(w.TopMost ? 1 : 0)}\n";
+        lines = $"{prefix}x={w.Placement.Left}\n{prefix}y={w.Placement.Top}\n{prefix}w={w.Placement.Right}\n{prefix}h={w.Placement.Bottom}\n{prefix}window={(int)w.ShowState}\n{prefix}top={(w.TopMost ? 1 : 0)}\n";
       }
       else if (child == 0 && id == MMInterop.MM_OPEN)
       {

@@ -164,13 +164,19 @@ namespace ELLEDEX.SDK
         static extern IntPtr SendMessageWin32(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
-        /// Mono has no window messages between processes: elsewhere the message goes nowhere (the
-        /// decoder stand-in takes its changes through MMSendMessage, and ends when its process is
-        /// released).
+        /// Mono has no window messages between processes. Elsewhere only a child session's close
+        /// goes on, to the decoder stand-in's update file (hWnd is its process id, see
+        /// MMSendMessage); the decoder itself ends when its process is released.
         /// </summary>
         public static IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam)
         {
-            return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? SendMessageWin32(hWnd, Msg, wParam, lParam) : IntPtr.Zero;
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                return SendMessageWin32(hWnd, Msg, wParam, lParam);
+            if (Msg == MM_CLOSE && wParam != IntPtr.Zero && hWnd != IntPtr.Zero)
+            {
+                try { System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hWnd), $"child{wParam}.close=1\n"); } catch (Exception) { }
+            }
+            return IntPtr.Zero;
         }
 
         /// <summary>
