@@ -19,6 +19,7 @@ launcher() {
   chmod +x "$CORE/$1/$2"
 }
 publish projects/BBIdentify/BBIdentify.csproj app && launcher app BBIdentify
+publish projects/BBVNCServer/BBVNCServer.csproj vnc && launcher vnc BBVNCServer
 # BrabeMex's launcher puts app/host (stand-ins for the Windows shutdown and procdump) first on PATH
 # and keeps Mono's HKLM registry under <core>/registry.
 publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
