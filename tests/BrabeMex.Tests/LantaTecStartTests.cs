@@ -32,7 +32,8 @@ namespace BrabeMex.Tests
                 File.Delete(Path.Combine(core, "app", "devconfig.ini"));
                 int port = BrabeMexHost.FreePort();
                 string db = Path.Combine(core, "svr", "bb.db");
-                Run("sqlite3", $"\"{db}\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={port};\"");
+                // Its own port and LAN broadcast port, so LantaTecs of other tests on this machine are not its peers.
+                Run("sqlite3", $"\"{db}\" \"UPDATE config SET MM_CFG_CORE_SERVER_PORT={port}, MM_CFG_TXT_2='127.0.0.1:{BrabeMexHost.FreePort()}';\"");
                 string[] appliance = Run("sqlite3", $"\"{db}\" \"SELECT MM_CFG_APPLIANCE_GUID, MM_CFG_APPLIANCE_NAME, MM_CFG_SERIAL_NUMBER FROM config;\"").Trim().Split('|');
 
                 lantaTec = Process.Start(new ProcessStartInfo(Path.Combine(core, "svr", "LantaTec")) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
