@@ -127,8 +127,9 @@ namespace AppDecodeClient
         {
             try
             {
-                // A file older than this process was left by an ended one with the same id.
-                if (!File.Exists(_updateFile) || File.GetLastWriteTimeUtc(_updateFile) == _updateTime || File.GetLastWriteTime(_updateFile) < System.Diagnostics.Process.GetCurrentProcess().StartTime)
+                // A file older than this process was left by an ended one with the same id (the start
+                // time read from /proc may be up to a second late, hence the margin).
+                if (!File.Exists(_updateFile) || File.GetLastWriteTimeUtc(_updateFile) == _updateTime || File.GetLastWriteTime(_updateFile) < System.Diagnostics.Process.GetCurrentProcess().StartTime.AddSeconds(-2))
                 {
                     return;
                 }

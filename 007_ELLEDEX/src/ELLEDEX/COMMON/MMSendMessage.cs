@@ -90,9 +90,10 @@ namespace ELLEDEX.COMMON
       {
         if (lines != null)
         {
-          // The first change of this decoder replaces a file an ended process of the same id left.
+          // The first change of this decoder replaces a file an ended process of the same id left
+          // (the start time read from /proc may be up to a second late, hence the margin).
           string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd);
-          if (System.IO.File.Exists(file) && System.IO.File.GetLastWriteTime(file) < System.Diagnostics.Process.GetProcessById((int)hwnd).StartTime) System.IO.File.WriteAllText(file, lines);
+          if (System.IO.File.Exists(file) && System.IO.File.GetLastWriteTime(file) < System.Diagnostics.Process.GetProcessById((int)hwnd).StartTime.AddSeconds(-2)) System.IO.File.WriteAllText(file, lines);
           else System.IO.File.AppendAllText(file, lines);
         }
       }
