@@ -42,9 +42,25 @@ namespace BrabeMex.Tests
             Assert.Equal(new[] { BrabeMexHost.Guid.Substring(0, 33) + "101", BrabeMexHost.Guid.Substring(0, 33) + "102" },
                 real["mmAppliance"]["mmRegionList"].Select(r => (string)r["mmRegionID"]));
             Assert.Equal(_host.TcpPort, (int)real["BrabeMexPort"]);
+            Assert.Equal(System.Windows.Forms.Screen.AllScreens.Length, real["mmLoadInfo"]["DisplayListScaled"].Count());
             Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "rtsp://127.0.0.1:8554/cam1" && (string)s["mmSourceLabel"] == "Camera 1");
             Assert.Contains(real["mmSourceListLocal"], s => (string)s["mmResource"] == "clips/a.mp4");
             Assert.True(File.Exists(Path.Combine(_host.App, "devconfig.ini")));
+        }
+
+        [Fact]
+        public void A_second_start_in_the_same_install_ends_at_once()
+        {
+            System.Diagnostics.Process second = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(_host.App, "BrabeMex"), $"{_host.CorePort} {BrabeMexHost.Guid} {BrabeMexHost.Name} {BrabeMexHost.Serial}") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                Assert.True(second.WaitForExit(30000), "the second BrabeMex still runs");
+                Assert.Equal(0, second.ExitCode);
+            }
+            finally
+            {
+                if (!second.HasExited) second.Kill();
+            }
         }
 
         [Fact]
@@ -90,7 +106,10 @@ namespace BrabeMex.Tests
         {
             _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam3 -x=0 -y=0 -w=320 -h=240");
             Assert.Equal("id=1002\r\n", _host.Send("-CHILD=-id=1001 -x=400 -y=0 -w=200 -h=100"));
+            Func<bool> child = () => BrabeMexHost.Windows().Any(w => w.Name == "app_decode_client rtsp://127.0.0.1:8554/cam3" && w.Place == new System.Drawing.Rectangle(400, 0, 200, 100));
+            BrabeMexHost.WaitFor(child, "the child's window");
             Assert.Equal("id=1002\r\n", _host.Send("-CLOSE=-id=1002"));
+            BrabeMexHost.WaitFor(() => !child() && DecoderWindow("rtsp://127.0.0.1:8554/cam3") != null, "the child's window closed");
             Assert.Equal("id=1001\r\n", _host.Send("-CLEAR"));
             BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam3") == null, "the windows closed");
         }
@@ -180,18 +199,28 @@ namespace BrabeMex.Tests
         [Fact]
         public void Device_dump_writes_a_dump_into_the_log_folder()
         {
-            Assert.Equal("id=0\r\n", _host.Send("-DEVICE=-dump=BrabeMex"));
+            // The job walks every process of the machine; one that ends meanwhile breaks the walk
+            // without a reply, so it is asked again.
+            Assert.Contains("id=0\r\n", Enumerable.Range(0, 3).Select(i => _host.Send("-DEVICE=-dump=BrabeMex")));
             Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f).StartsWith($"dump_{_host.Process.Id}_") && File.ReadAllText(f).Contains("Pid:\t" + _host.Process.Id));
         }
 
+        /// <summary>
+        /// The region jobs send a region; MM_DISPLAY_IDENTIFY sends the display's number as LantaTec
+        /// takes it: the trailing number of the name the host registered (DisplayListRaw).
+        /// </summary>
         [Theory]
-        [InlineData("MM_APPLIANCE_IDENTIFY", 0, "-txt=Lobby Wall Region 1 -argb=16711935 -x=0 -y=0 -w=960 -h=1080")]
-        [InlineData("MM_DISPLAY_IDENTIFY_EX", 255, "-txt=Region 2 -argb=255 -x=960 -y=0 -w=960 -h=1080")]
-        public void Identify_shows_BBIdentify_over_the_region(string message, int status, string args)
+        [InlineData("MM_APPLIANCE_IDENTIFY", 0, 0, "-txt=Lobby Wall Region 1 -argb=16711935 -x=0 -y=0 -w=960 -h=1080")]
+        [InlineData("MM_DISPLAY_IDENTIFY_EX", 1, 255, "-txt=Region 2 -argb=255 -x=960 -y=0 -w=960 -h=1080")]
+        [InlineData("MM_DISPLAY_IDENTIFY", -1, 0, "-argb=16711935 -x=0 -y=0 -w=1920 -h=1080")]
+        public void Identify_shows_BBIdentify_over_the_region_or_display(string message, int region, int status, string args)
         {
-            JObject region = JObject.FromObject(JObject.Parse(_host.Registration["mmResult"].ToString())["mmAppliance"]["mmRegionList"][message == "MM_APPLIANCE_IDENTIFY" ? 0 : 1]);
-            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, message, region.ToString(), status))["mmStatus"]);
-            args = args.Replace("960", (BrabeMexHost.ScreenWidth / 2).ToString()).Replace("1080", BrabeMexHost.ScreenHeight.ToString());
+            JObject real = JObject.Parse(_host.Registration["mmResult"].ToString());
+            string result = region >= 0
+                ? real["mmAppliance"]["mmRegionList"][region].ToString()
+                : System.Text.RegularExpressions.Regex.Match((string)real["mmLoadInfo"]["DisplayListRaw"][0]["DeviceName"], "\\d+$").Value;
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, message, result, status))["mmStatus"]);
+            args = args.Replace("960", (BrabeMexHost.ScreenWidth / 2).ToString()).Replace("1920", BrabeMexHost.ScreenWidth.ToString()).Replace("1080", BrabeMexHost.ScreenHeight.ToString());
             BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("BBIdentify.exe") && c.EndsWith(args)), "BBIdentify " + args);
         }
 
@@ -209,7 +238,7 @@ namespace BrabeMex.Tests
         [Fact]
         public void Script_instance_starts_the_script()
         {
-            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "touch", mmScriptArgs = "hello", mmExecute = true })));
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "bmxscript", mmScriptArgs = "hello", mmExecute = true })));
             Assert.Equal(0, (int)reply["mmStatus"]);
             Assert.True((bool)reply["mmResult"][0]["mmExecute"]);
             BrabeMexHost.WaitFor(() => File.Exists(Path.Combine(_host.Core, "script.out")), "the script's output");
