@@ -40,5 +40,10 @@ publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
-  "${run[@]}" dotnet test Games.sln -c Release --no-build -nologo -m:1
+  # One test project at a time, each on its own virtual display (windows of one don't meet another's).
+  rc=0
+  for t in tests/*/*.Tests.csproj; do
+    "${run[@]}" dotnet test "$t" -c Release --no-build -nologo || rc=1
+  done
+  exit $rc
 fi
