@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -251,13 +252,50 @@ namespace BrabeMex.Tests
             Assert.Contains(">4<", File.ReadAllText(Path.Combine(_host.Core, "registry", "LocalMachine", "system", "currentcontrolset", "services", "usbhub", "values.xml")));
         }
 
+        /// <summary>The host's adapters that WMI counts as IP-enabled: up, not loopback, with an IPv4 address.</summary>
+        static NetworkInterface[] ActiveAdapters() => NetworkInterface.GetAllNetworkInterfaces()
+            .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.OperationalStatus == OperationalStatus.Up
+                && n.GetIPProperties().UnicastAddresses.Any(u => u.Address.AddressFamily == AddressFamily.InterNetwork)).ToArray();
+
+        static string[] IPv4(NetworkInterface nic) => nic.GetIPProperties().UnicastAddresses
+            .Where(u => u.Address.AddressFamily == AddressFamily.InterNetwork).Select(u => u.Address.ToString()).ToArray();
+
+        [Fact]
+        public void Get_nic_config_lists_the_active_adapters()
+        {
+            NetworkInterface[] active = ActiveAdapters();
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_GET_NIC_CONFIG", ""));
+            Assert.Equal(active.Length > 0 ? 0 : -1, (int)reply["mmStatus"]);
+            Assert.Equal(active.Select(n => n.Id + " " + IPv4(n)[0]), reply["mmResult"].Select(r => (string)r["ID"] + " " + (string)r["IPAddress"]));
+        }
+
         /// <summary>
-        /// Windows-only hosts (WMI, display settings, the licence server) are absent: each job
-        /// answers with the error of the code's own path, and activation is refused.
+        /// The WMI stand-in records the calls a NIC change makes (app/host/wmi.log) and changes nothing:
+        /// a static setup sets address, gateway and DNS; DHCP gives the adapter's own address as the
+        /// gateway, which drops the static ones.
         /// </summary>
         [Theory]
-        [InlineData("MM_GET_NIC_CONFIG", null, -1)]
-        [InlineData("MM_SET_NIC_CONFIG", "{\"ID\":\"x\",\"DHCPEnabled\":true}", -1)]
+        [InlineData("{\"DHCPEnabled\":false,\"IPAddress\":\"10.1.2.3\",\"IPSubnet\":\"255.255.255.0\",\"IPGateway\":\"10.1.2.1\",\"DNSServers\":[\"10.1.2.1\",\"\"]}",
+            "EnableStatic IPAddress=10.1.2.3 SubnetMask=255.255.255.0|SetGateways DefaultIPGateway=10.1.2.1 GatewayCostMetric=1|SetDNSServerSearchOrder DNSServerSearchOrder=10.1.2.1")]
+        [InlineData("{\"DHCPEnabled\":true}",
+            "EnableDHCP|SetGateways DefaultIPGateway={own} GatewayCostMetric=1|SetDNSServerSearchOrder DNSServerSearchOrder=null")]
+        public void Set_nic_config_makes_the_adapter_calls(string request, string calls)
+        {
+            NetworkInterface nic = ActiveAdapters().First();
+            JObject nicConfig = JObject.Parse(request);
+            nicConfig["ID"] = nic.Id;
+            string log = Path.Combine(_host.App, "host", "wmi.log");
+            int before = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, "MM_SET_NIC_CONFIG", nicConfig.ToString()))["mmStatus"]);
+            Assert.Equal(calls.Replace("{own}", string.Join(",", IPv4(nic))).Split('|').Select(c => "Win32_NetworkAdapterConfiguration " + nic.Id + " " + c),
+                File.ReadAllLines(log).Skip(before).Select(l => l.Substring("yyyy-MM-dd HH:mm:ss ".Length)));
+        }
+
+        /// <summary>
+        /// Windows-only hosts (display settings, the licence server) are absent: each job answers
+        /// with the error of the code's own path, and activation is refused.
+        /// </summary>
+        [Theory]
         [InlineData("MM_GET_DISPLAY_CONFIG", null, 0)]
         [InlineData("MM_GET_DISPLAY_CONFIG_LIST", null, -1)]
         [InlineData("MM_SET_DISPLAY_CONFIG", "{\"mmDisplayFormat\":{\"Width\":1920,\"Height\":1080,\"MatrixCode\":11}}", -1)]
