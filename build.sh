@@ -25,6 +25,8 @@ publish projects/BBVNCServer/BBVNCServer.csproj vnc && launcher vnc BBVNCServer
 publish projects/BrabeMex/BrabeMex.csproj app && mkdir -p "$CORE/app/host" && cp stubs/windows_host/* "$CORE/app/host/"
 printf '#!/bin/sh\nd="$(cd "$(dirname "$0")" && pwd)"\nPATH="$d/host:$PATH" MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$d/../registry}" exec mono "$d/BrabeMex.exe" "$@"\n' > "$CORE/app/BrabeMex"
 chmod +x "$CORE/app/BrabeMex"
+# Stand-in for the user32 display-settings calls (BrabeMex.exe.config maps them to it), from the X display.
+cc -shared -fPIC -O2 -o "$CORE/app/libuser32_display.so" stubs/user32_display/user32_display.c -lXrandr -lX11
 # Stand-in for the VNC viewer that a region's VNC item runs.
 cp stubs/BBVNCClient/BBVNCClient.exe "$CORE/vnc/"
 # Stand-in for the native decoder, started by the display layer from the MultiMedia path (app/).
