@@ -252,16 +252,62 @@ namespace BrabeMex.Tests
         }
 
         /// <summary>
-        /// Windows-only hosts (WMI, display settings, the licence server) are absent: each job
+        /// The display-settings jobs run through the stand-in for the user32 display calls, which
+        /// answers from the X display: one output, \\.\DISPLAY1, the size of the screen.
+        /// </summary>
+        [Fact]
+        public void Get_display_config_reports_the_screen_as_a_one_by_one_wall()
+        {
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_GET_DISPLAY_CONFIG", ""));
+            Assert.Equal(0, (int)reply["mmStatus"]);
+            JToken format = reply["mmResult"]["mmDisplayFormat"];
+            Assert.Equal(new object[] { 11, BrabeMexHost.ScreenWidth, BrabeMexHost.ScreenHeight, "1" },
+                new object[] { (int)format["MatrixCode"], (int)format["Width"], (int)format["Height"], (string)format["DeviceLabel"][0] });
+            Assert.Contains("\\\\.\\DISPLAY1", (string)reply["mmResult"]["mmInfo"]);
+        }
+
+        [Fact]
+        public void Get_display_config_list_offers_the_screen_mode()
+        {
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_GET_DISPLAY_CONFIG_LIST", ""));
+            Assert.Equal(0, (int)reply["mmStatus"]);
+            Assert.Contains(reply["mmResult"], f => (int)f["MatrixCode"] == 11 && (int)f["Width"] == BrabeMexHost.ScreenWidth && (int)f["Height"] == BrabeMexHost.ScreenHeight);
+        }
+
+        /// <summary>
+        /// The format offered by the list is set on \\.\DISPLAY1 (recorded by the stand-in) and
+        /// read back; a mode the screen does not list is refused before anything is set.
+        /// </summary>
+        [Fact]
+        public void Set_display_config_sets_an_offered_format_and_refuses_an_unlisted_one()
+        {
+            JToken offered = JObject.Parse(_host.SendJson(true, "MM_GET_DISPLAY_CONFIG_LIST", ""))["mmResult"][0];
+            JObject reply = JObject.Parse(_host.SendJson(true, "MM_SET_DISPLAY_CONFIG", JsonConvert.SerializeObject(new { mmDisplayFormat = offered, mmLockDisplays = false })));
+            Assert.Equal("Success: display format changed", (string)reply["mmMessage"]);
+            lock (_host.Output) Assert.Contains("ChangeDisplaySettingsEx Flushed iRet DISP_CHANGE_SUCCESSFUL", _host.Output.ToString());
+            Assert.Equal(offered.ToString(), JObject.Parse(_host.SendJson(true, "MM_GET_DISPLAY_CONFIG", ""))["mmResult"]["mmDisplayFormat"].ToString());
+
+            JObject unlisted = (JObject)offered.DeepClone();
+            unlisted["Width"] = 640;
+            reply = JObject.Parse(_host.SendJson(true, "MM_SET_DISPLAY_CONFIG", JsonConvert.SerializeObject(new { mmDisplayFormat = unlisted, mmLockDisplays = false })));
+            Assert.Equal(-1, (int)reply["mmStatus"]);
+            Assert.StartsWith("Error: failed to retrieve default", (string)reply["mmMessage"]);
+        }
+
+        [Fact]
+        public void Reset_display_keeps_the_attached_screen()
+        {
+            Assert.Equal(0, (int)JObject.Parse(_host.SendJson(true, "MM_RESET_DISPLAY", ""))["mmStatus"]);
+            Assert.Equal(11, (int)JObject.Parse(_host.SendJson(true, "MM_GET_DISPLAY_CONFIG", ""))["mmResult"]["mmDisplayFormat"]["MatrixCode"]);
+        }
+
+        /// <summary>
+        /// Windows-only hosts (WMI, the licence server) are absent: each job
         /// answers with the error of the code's own path, and activation is refused.
         /// </summary>
         [Theory]
         [InlineData("MM_GET_NIC_CONFIG", null, -1)]
         [InlineData("MM_SET_NIC_CONFIG", "{\"ID\":\"x\",\"DHCPEnabled\":true}", -1)]
-        [InlineData("MM_GET_DISPLAY_CONFIG", null, 0)]
-        [InlineData("MM_GET_DISPLAY_CONFIG_LIST", null, -1)]
-        [InlineData("MM_SET_DISPLAY_CONFIG", "{\"mmDisplayFormat\":{\"Width\":1920,\"Height\":1080,\"MatrixCode\":11}}", -1)]
-        [InlineData("MM_RESET_DISPLAY", null, -1)]
         [InlineData("MM_ACTIVATE_REQUEST", "{\"OEM\":\"x\",\"Product\":\"y\",\"Email\":\"a@b\",\"Count\":\"1\"}", -1)]
         [InlineData("MM_ACTIVATE", "KEY-1234", -1)]
         [InlineData("MM_NO_SUCH_MESSAGE", null, -1)]
