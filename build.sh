@@ -42,10 +42,11 @@ publish projects/NorroVo/NorroVo.csproj app && launcher app NorroVo
 
 if [ "${1:-}" = test ]; then
   if [ -z "${DISPLAY:-}" ]; then run=(xvfb-run -a -s "-screen 0 1920x1080x24"); else run=(); fi
-  # One test project at a time, each on its own virtual display (windows of one don't meet another's).
+  # One test project at a time, each on its own virtual display (windows of one don't meet another's);
+  # a test that stops moving for 5 minutes fails under its name.
   rc=0
   for t in tests/*/*.Tests.csproj; do
-    "${run[@]}" dotnet test "$t" -c Release --no-build -nologo || rc=1
+    "${run[@]}" dotnet test "$t" -c Release --no-build -nologo --blame-hang-timeout 5m --blame-hang-dump-type none || rc=1
   done
   exit $rc
 fi

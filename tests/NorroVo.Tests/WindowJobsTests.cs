@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -35,6 +36,8 @@ namespace NorroVo.Tests
         /// <summary>Answers the next file dialog with this file, as a user typing its name.</summary>
         static void AnswerFileDialog(string file)
         {
+            // Mono's dialog opens on the desktop folder, which a fresh machine's home lacks.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             Timer t = new Timer { Interval = 200 };
             t.Tick += (s, e) =>
             {
