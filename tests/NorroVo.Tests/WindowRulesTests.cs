@@ -1,9 +1,8 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using BrabeMex.Tests;
 using Xunit;
 
 // Mono's Windows Forms takes one UI thread at a time.
@@ -38,16 +37,6 @@ namespace NorroVo.Tests
         public static object Call(Window w, string method, params object[] args) => typeof(Window).GetMethod(method, Private).Invoke(w, args);
 
         public static void Click(Window w, string handler) => Call(w, handler, w, EventArgs.Empty);
-
-        /// <summary>A port nothing listens on: the Window's start-up query fails at once.</summary>
-        public static int ClosedPort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
     }
 
     public class WindowRulesTests
@@ -65,7 +54,7 @@ namespace NorroVo.Tests
             string argv = null;
             Ui.Run(() =>
             {
-                using (Window w = new Window(Ui.ClosedPort()))
+                using (Window w = new Window(BrabeMexHost.FreePort()))
                 {
                     if (changeAll)
                     {
@@ -105,7 +94,7 @@ namespace NorroVo.Tests
             string sent = null;
             Ui.Run(() =>
             {
-                using (Window w = new Window(Ui.ClosedPort()))
+                using (Window w = new Window(BrabeMexHost.FreePort()))
                 {
                     Ui.Get<RadioButton>(w, transport).Checked = true;
                     Ui.Get<TextBox>(w, "textBox_username").Text = user;
