@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,6 +28,8 @@ namespace VmsStandIn
         public int UdpPort { get; private set; }
         /// <summary>Each camera's own ONVIF port, in list order.</summary>
         public List<int> CameraPorts { get; } = new List<int>();
+        /// <summary>The certificate made at start, served over HTTPS.</summary>
+        public X509Certificate2 Certificate { get; private set; }
 
         WebApplication _app;
 
@@ -58,7 +61,7 @@ namespace VmsStandIn
             foreach (Camera cam in list.cameras)
                 s.CameraPorts.Add(FreePort());
 
-            var cert = Tls.SelfSigned();
+            var cert = s.Certificate = Tls.SelfSigned();
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.ConfigureKestrel(k =>
