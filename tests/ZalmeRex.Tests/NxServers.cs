@@ -128,6 +128,8 @@ namespace ZalmeRex.Tests
     /// <summary>
     /// The Nx server (VmsStandIn, run as its own process on a free port with two cameras) and the
     /// core, shared by the job tests; each test starts its own ZalmeRex.exe for an appliance of its own.
+    /// The clients run with a HOME of this run, whose Mono trust store holds the certificate the
+    /// server made at its start.
     /// </summary>
     public sealed class NxServers : IDisposable
     {
@@ -139,6 +141,8 @@ namespace ZalmeRex.Tests
         readonly List<Process> _clients = new List<Process>();
         readonly string _dir = Path.Combine(Path.GetTempPath(), "zalmerex-tests-" + Guid.NewGuid().ToString("N"));
 
+        string Home => Path.Combine(_dir, "home");
+
         static string Root => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
 
         public NxServers()
@@ -149,7 +153,8 @@ namespace ZalmeRex.Tests
                 "{\"id\":\"" + Lobby + "\",\"name\":\"Lobby\"},{\"id\":\"" + CarPark + "\",\"name\":\"Car park\",\"nxName\":\"Car park east\"}]}");
             string config = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
             string dll = Path.Combine(Root, "stubs", "VmsStandIn", "bin", config, "net10.0", "VmsStandIn.dll");
-            _vms = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" \"" + list + "\" --udp 0")
+            string cert = Path.Combine(_dir, "vms.pem");
+            _vms = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" \"" + list + "\" --udp 0 --cert \"" + cert + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -157,10 +162,24 @@ namespace ZalmeRex.Tests
             string line = _vms.StandardOutput.ReadLine();
             Port = int.Parse(System.Text.RegularExpressions.Regex.Match(line, @"127\.0\.0\.1:(\d+)").Groups[1].Value);
             new Thread(() => _vms.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            Process.Start(InHome(new ProcessStartInfo("cert-sync", "--quiet --user \"" + cert + "\""), Home)).WaitForExit();
         }
 
-        /// <summary>Starts ZalmeRex.exe as LantaTec does: the credential JSON as its argument, quotes escaped.</summary>
-        public Process StartClient(MM_APPLIANCE appliance)
+        /// <summary>Mono keeps the user's trust store under HOME (~/.config/.mono).</summary>
+        static ProcessStartInfo InHome(ProcessStartInfo start, string home)
+        {
+            Directory.CreateDirectory(home);
+            start.UseShellExecute = false;
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            return start;
+        }
+
+        /// <summary>
+        /// Starts ZalmeRex.exe as LantaTec does: the credential JSON as its argument, quotes escaped;
+        /// untrusted, with a HOME whose trust store lacks the server's certificate.
+        /// </summary>
+        public Process StartClient(MM_APPLIANCE appliance, bool trusted = true)
         {
             MM_CREDENTIALS cred = new MM_CREDENTIALS
             {
@@ -174,12 +193,11 @@ namespace ZalmeRex.Tests
                 MM_CRD_FRIENDLY_NAME = appliance.mmApplianceID,
             };
             string json = JsonConvert.SerializeObject(cred).Replace("\"", "\\\"");
-            Process p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZalmeRex.exe") + "\" " + json)
+            Process p = Process.Start(InHome(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZalmeRex.exe") + "\" " + json)
             {
-                UseShellExecute = false,
                 RedirectStandardOutput = true,
                 WorkingDirectory = _dir,
-            });
+            }, trusted ? Home : Path.Combine(_dir, "untrusted")));
             new Thread(() => p.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
             lock (_clients)
                 _clients.Add(p);
