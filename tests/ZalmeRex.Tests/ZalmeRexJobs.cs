@@ -150,6 +150,21 @@ namespace ZalmeRex.Tests
             Assert.Equal(a.mmRegionList[1].mmRegionID, JsonConvert.DeserializeObject<MM_LABEL>(m.mmResult.ToString()).mmRegionLabel);
         }
 
+        /// <summary>
+        /// The wall is registered over HTTPS as before, but the wall bus refuses the certificate this
+        /// machine does not trust, so the server's layouts never reach the core.
+        /// </summary>
+        [Fact]
+        public void UntrustedServerIsRefused()
+        {
+            MM_APPLIANCE a = _nx.Core.AddAppliance("Untrusted", 1);
+            _nx.StartClient(a, false);
+            for (int i = 0; i < 40 && !_nx.Get("/ec2/getVideowalls").Contains(a.mmApplianceID); i++)
+                System.Threading.Thread.Sleep(500);
+            Assert.Contains(a.mmApplianceID, _nx.Get("/ec2/getVideowalls"));
+            Assert.Null(_nx.Core.Await(m => m.mmMessage == a.mmApplianceID, 15000));
+        }
+
         [Fact]
         public void RemovedWallEndsTheClient()
         {

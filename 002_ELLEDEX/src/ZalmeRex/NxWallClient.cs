@@ -304,11 +304,12 @@ namespace ZalmeRex {
 
 				using (WebSocket ws = new WebSocket(uri.ToString())) {
 					ws.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
-					// Servers make their own certificates: as on the screen sockets and in MMWebReq,
-					// a certificate error is logged and bypassed.
+					// Any certificate policy error rejects the connection, so the server needs a
+					// certificate that validates on this machine.
 					ws.SslConfiguration.ServerCertificateValidationCallback = (sender, cert, chain, error) => {
 						if (error != SslPolicyErrors.None) {
 							MMDebug.ConsoleWriteLineDbg(DEBUG_NX_API, ConsoleColor.Black, "Socket certificate error: " + error);
+							return false;
 						}
 						return true;
 					};
