@@ -14,13 +14,13 @@ namespace RemoteViewing.Hosting
 {
     public class VncServerOptions
     {
-        /// <summary>TCP port the server listens on (or the viewer listens on, when reverse).</summary>
+        /// <summary>TCP port the server listens on.</summary>
         public int Port { get; set; } = 5900;
 
-        /// <summary>IP address the server binds to (or the viewer's address, when reverse).</summary>
+        /// <summary>IP address the server binds to.</summary>
         public string Address { get; set; } = "127.0.0.1";
 
-        /// <summary>Connect out to a listening viewer instead of listening.</summary>
+        /// <summary>Connect out to a listening viewer instead of listening: not served, BBVNCServer sets it false.</summary>
         public bool Reverse { get; set; }
     }
 
@@ -49,7 +49,7 @@ namespace RemoteViewing.Hosting
 
         public Task StartAsync(CancellationToken cancellationToken)
         {
-            _server.Start(new IPEndPoint(IPAddress.Parse(_options.Address), _options.Port), _options.Reverse);
+            _server.Start(new IPEndPoint(IPAddress.Parse(_options.Address), _options.Port));
             return Task.CompletedTask;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the RemoteViewing VNC server (not served here), written from BBVNCServer's use of
-// it and the RFB protocol (version 3.8, also answering 3.3 and 3.7 viewers): a managed server with
+// it and the RFB protocol (version 3.8): a managed server with
 // security type None and the Raw encoding. Each client gets the framebuffer source's captures on
 // its FramebufferUpdateRequests (an incremental request is answered once the requested area has
 // changed, with the band of rows that changed) in the pixel format the client sets; its pointer
@@ -36,18 +36,9 @@ namespace RemoteViewing.LibVnc
             _logger = logger;
         }
 
-        public void Start(IPEndPoint endPoint, bool reverse)
+        public void Start(IPEndPoint endPoint)
         {
             _running = true;
-            if (reverse)
-            {
-                var client = new TcpClient(endPoint.AddressFamily);
-                client.Connect(endPoint);
-                _logger.LogInformation("VNC server connected to the viewer at {EndPoint}", endPoint);
-                Open(client);
-                return;
-            }
-
             _listener = new TcpListener(endPoint);
             _listener.Start();
             _logger.LogInformation("VNC server listening on {EndPoint}", endPoint);
@@ -232,24 +223,17 @@ namespace RemoteViewing.LibVnc
         {
             Write(Encoding.ASCII.GetBytes("RFB 003.008\n"));
             string version = Encoding.ASCII.GetString(ReadBytes(12));
-            if (!version.StartsWith("RFB ") || !int.TryParse(version.Substring(8, 3), out int minor))
-                throw new InvalidDataException("Not an RFB client: " + version.Trim());
+            if (version != "RFB 003.008\n")
+                throw new InvalidDataException("Not an RFB 3.8 client: " + version.Trim());
 
-            if (minor >= 7)
+            Write(new byte[] { 1, 1 });                     // one security type: None
+            int chosen = _stream.ReadByte();
+            if (chosen != 1)
             {
-                Write(new byte[] { 1, 1 });                 // one security type: None
-                int chosen = _stream.ReadByte();
-                if (chosen != 1)
-                {
-                    if (minor >= 8) WriteFailure("Security type None only");
-                    throw new InvalidDataException("Client chose security type " + chosen);
-                }
-                if (minor >= 8) Write(new byte[] { 0, 0, 0, 0 });   // SecurityResult OK
+                WriteFailure("Security type None only");
+                throw new InvalidDataException("Client chose security type " + chosen);
             }
-            else
-            {
-                Write(new byte[] { 0, 0, 0, 1 });           // RFB 3.3: the server names None
-            }
+            Write(new byte[] { 0, 0, 0, 0 });               // SecurityResult OK
 
             ReadBytes(1);                                   // ClientInit: every client shares the screen
             VncFramebuffer fb = _server.Capture();

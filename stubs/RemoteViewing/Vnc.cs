@@ -74,8 +74,8 @@ namespace RemoteViewing.Vnc
     /// <summary>A VNC server the host starts and stops.</summary>
     public interface IVncServer
     {
-        /// <summary>Listens on the end point, or connects out to a listening viewer there when reverse.</summary>
-        void Start(IPEndPoint endPoint, bool reverse);
+        /// <summary>Listens on the end point.</summary>
+        void Start(IPEndPoint endPoint);
 
         void Stop();
     }

@@ -82,7 +82,6 @@ namespace WebSocketSharp
         private Thread _reader;
         private int _closeRaised;
         private NetworkCredential _credentials;
-        private bool _preAuth;
 
         public WebSocket(string url)
         {
@@ -109,12 +108,11 @@ namespace WebSocketSharp
         }
 
         /// <summary>
-        /// With preAuth the Basic credentials go with the handshake; otherwise they answer a challenge.
+        /// The Basic credentials go with the handshake (preAuth: every caller passes true).
         /// </summary>
         public void SetCredentials(string username, string password, bool preAuth)
         {
             _credentials = new NetworkCredential(username, password ?? "");
-            _preAuth = preAuth;
         }
 
         public void Connect()
@@ -201,15 +199,8 @@ namespace WebSocketSharp
         {
             if (_credentials != null)
             {
-                if (_preAuth)
-                {
-                    string basic = Convert.ToBase64String(Encoding.UTF8.GetBytes(_credentials.UserName + ":" + _credentials.Password));
-                    options.SetRequestHeader("Authorization", "Basic " + basic);
-                }
-                else
-                {
-                    options.Credentials = _credentials;
-                }
+                string basic = Convert.ToBase64String(Encoding.UTF8.GetBytes(_credentials.UserName + ":" + _credentials.Password));
+                options.SetRequestHeader("Authorization", "Basic " + basic);
             }
             if (CustomHeaders != null)
             {

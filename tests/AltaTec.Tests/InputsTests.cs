@@ -15,7 +15,7 @@ namespace AltaTec.Tests
 {
     /// <summary>
     /// VmsStandIn on 127.0.0.1 with two cameras (three profiles), and a database made from LantaTec's
-    /// schema (bb_org.sql); ONVIF discovery probes the stand-in.
+    /// schema (bb_org.sql); ONVIF discovery probes the stand-in on WS-Discovery's port, 3702.
     /// </summary>
     public sealed class VmsFixture : IAsyncLifetime
     {
@@ -36,7 +36,7 @@ namespace AltaTec.Tests
                 id = "7c8d9e0f-2222-4a1b-9c2d-3e4f5a6b7c8d", name = "Car park", nxName = "Car park east", mfr = "Acme", model = "Bullet",
                 profiles = { new CameraProfile() { name = "Main", width = 2560, height = 1440, fps = 20 } }
             });
-            Vms = await StandIn.StartAsync(List);
+            Vms = await StandIn.StartAsync(List, 0, 3702);
 
             _dir = Path.Combine(Path.GetTempPath(), "altatec-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
@@ -50,7 +50,6 @@ namespace AltaTec.Tests
             }
             LantaTec.Program._broadcastAddr = IPAddress.Loopback;
             LantaTec.Program.ONVIF_BUILD_SECS = 1;
-            MMDiscovery._wsdPort = Vms.UdpPort;
         }
 
         public async Task DisposeAsync()

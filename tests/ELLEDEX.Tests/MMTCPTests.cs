@@ -41,7 +41,7 @@ namespace ELLEDEX.Tests
                 while (reply == null && sw.ElapsedMilliseconds < 20000)
                 {
                     if (server == null || !server._bListening)
-                        server = new MMTCPServer(handler, IPAddress.Loopback);
+                        server = new MMTCPServer(handler);
                     Thread.Sleep(200);
                     string r = new MMTCPClient("127.0.0.1", server._port).Send("-INFO=-desktop", true);
                     if (!r.StartsWith("error="))

@@ -36,7 +36,7 @@ namespace LantaTec.Tests
     [CollectionDefinition("registered")]
     public class RegisteredCollection : ICollectionFixture<RegisteredHost> { }
 
-    /// <summary>The jobs of /quanomex, /mmvb and /Json against one started server (issue 5).</summary>
+    /// <summary>The jobs of /quanomex, /mmvb and /Json against one started server.</summary>
     [Collection("registered")]
     public class ApiTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace LantaTec.Tests
 {
-    /// <summary>The screens and the Ajax jobs their scripts call (issue 6), against the shared server.</summary>
+    /// <summary>The screens and the Ajax jobs their scripts call, against the shared server.</summary>
     [Collection("registered")]
     public class PageTests
     {

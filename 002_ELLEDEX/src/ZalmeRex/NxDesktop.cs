@@ -20,7 +20,6 @@ namespace ZalmeRex
         /// </summary>
         private const float NX_CELL_ASPECT_RATIO = 16.0f / 9.0f;
 
-        private int _desktopIndex;
         private string _startTimeDefault;
         private string _applianceID;
         /// <summary>
@@ -40,7 +39,6 @@ namespace ZalmeRex
         /// </summary>
         public NxDesktop(int desktopIndex, string startTimeDefault, nxVideowall nxWall)
         {
-            _desktopIndex = desktopIndex;
             _startTimeDefault = startTimeDefault;
             _applianceID = TrimID(nxWall.id);
 

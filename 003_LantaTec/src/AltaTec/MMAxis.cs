@@ -133,8 +133,8 @@ namespace AltaTec
         /// </summary>
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            // MM_NONE (no saved credentials yet, or shared data) queries nothing.
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            // A NEW input has no saved credentials yet, so nothing is queried.
+            if (mode == AltaTecHelper.MM_MODE.NEW)
             {
                 _status = "";
                 return true;

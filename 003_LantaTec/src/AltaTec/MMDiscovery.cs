@@ -24,14 +24,14 @@ namespace AltaTec
         private static readonly XNamespace WS_ADDR = "http://schemas.xmlsoap.org/ws/2004/08/addressing";
         private static readonly XNamespace WS_DISC = "http://schemas.xmlsoap.org/ws/2005/04/discovery";
         private static readonly IPAddress WSD_MULTICAST = IPAddress.Parse("239.255.255.250");
-        public static int _wsdPort = 3702;
+        private const int WSD_PORT = 3702;
 
-        // The probe goes to the LAN broadcast target when the setting names one (MM_CFG_TXT_2; runs here
-        // point it at 127.0.0.1), else to the WS-Discovery multicast group.
+        // The probe goes to the LAN broadcast target when the setting names one (MM_CFG_TXT_2), else to
+        // the WS-Discovery multicast group.
         private static IPEndPoint Target()
         {
             IPAddress addr = Program._broadcastAddr.Equals(IPAddress.Broadcast) ? WSD_MULTICAST : Program._broadcastAddr;
-            return new IPEndPoint(addr, _wsdPort);
+            return new IPEndPoint(addr, WSD_PORT);
         }
 
         // Probes for secs seconds, then the devices that answered replace the known list. With bWait

@@ -113,7 +113,7 @@ namespace AltaTec
         private static readonly string _applicationId = ";YOUR_APPLICATION_ID";
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            if (mode == AltaTecHelper.MM_MODE.NEW)
             {
                 _status = "";
                 return true;

@@ -65,8 +65,8 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            // MM_NONE only reports success and adds no sources.
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            // QUERY mode only reports success and adds no sources.
+            if (mode == AltaTecHelper.MM_MODE.QUERY)
             {
                 _status = "";
                 return true;

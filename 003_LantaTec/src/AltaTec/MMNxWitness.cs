@@ -47,7 +47,7 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            if (mode == AltaTecHelper.MM_MODE.QUERY)
             {
                 _status = "";
                 return true;

@@ -37,9 +37,9 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            if (mode == AltaTecHelper.MM_MODE.NEW)
             {
-                // MM_NONE here sets an error status but still returns true, unlike the server
+                // NEW mode here sets an error status but still returns true, unlike the server
                 // inputs.
                 _status = strings.MM_ERROR + ": " + strings.MM_UNKNOWN;
                 return true;
@@ -84,7 +84,7 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            if (mode == AltaTecHelper.MM_MODE.NEW)
             {
                 _status = strings.MM_ERROR + ": " + strings.MM_UNKNOWN;
                 return true;
@@ -128,7 +128,7 @@ namespace AltaTec
 
         protected override bool GetInputs(AltaTecHelper.MM_MODE mode)
         {
-            if (mode == AltaTecHelper.MM_MODE.MM_NONE)
+            if (mode == AltaTecHelper.MM_MODE.NEW)
             {
                 _status = "";
                 return true;

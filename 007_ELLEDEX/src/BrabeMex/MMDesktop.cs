@@ -15,7 +15,6 @@ namespace BrabeMex
     {
         List<BBRegionHandler> _regionHandlers = new List<BBRegionHandler>();
         List<MM_REGION> _regionList;        // last update of each region, same index as the handlers
-        DateTime _lastPlaylist = DateTime.MinValue;
         object _desktopLock = new object();
 
         public MMDesktop(List<MM_REGION> mmRegionList)
@@ -59,13 +58,8 @@ namespace BrabeMex
                         return true;
 
                     case "MM_PLAYLIST":
-                        // The core's heartbeat, at least 30 s apart: each region is shown again as
-                        // last updated, so sessions that ended or crashed are opened again.
-                        if (DateTime.Now.Subtract(_lastPlaylist).TotalMilliseconds < 30000)
-                        {
-                            return true;
-                        }
-                        _lastPlaylist = DateTime.Now;
+                        // The core's heartbeat: each region is shown again as last updated, so
+                        // sessions that ended or crashed are opened again.
                         for (int i = 0; i < _regionList.Count; i++)
                         {
                             UpdateRegion(i, _regionList[i]);

@@ -1516,7 +1516,7 @@ namespace BrabeMex
                     }
                 }
 #endregion Layout
-            return addResult(result, onError(status));
+                return addResult(result, onError(status));
             }
         }
 #endregion TCPInteraction

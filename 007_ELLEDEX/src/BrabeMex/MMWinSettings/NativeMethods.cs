@@ -86,8 +86,7 @@ namespace BrabeMex.MMWinSettings
     }
 
     /// <summary>
-    /// user32 display enumeration and change calls. Windows only: under Mono on Linux they throw,
-    /// and the callers' catch blocks report no outputs.
+    /// user32 display enumeration and change calls.
     /// </summary>
     public static class NativeMethods
     {

@@ -6,9 +6,8 @@ using System.Runtime.CompilerServices;
 namespace ELLEDEX.COMMON
 {
     /// <summary>
-    /// Copies an object graph field by field: classes, structs and arrays are copied, strings,
-    /// pointers and delegates (native handles and callbacks) are shared. An object met twice is
-    /// copied once.
+    /// Copies an object graph field by field: classes and structs are copied, strings, pointers and
+    /// delegates (native handles and callbacks) are shared. An object met twice is copied once.
     /// </summary>
     public static class MMDeepClone
     {
@@ -28,26 +27,6 @@ namespace ELLEDEX.COMMON
                 return source;
             if (!type.IsValueType && copied.TryGetValue(source, out object done))
                 return done;
-            if (source is Array array)
-            {
-                Array arrayCopy = (Array)array.Clone();
-                copied[source] = arrayCopy;
-                if (!type.GetElementType().IsPrimitive)
-                {
-                    int[] index = new int[array.Rank];
-                    for (int i = 0; i < array.Length; i++)
-                    {
-                        int rest = i;
-                        for (int d = array.Rank - 1; d >= 0; d--)
-                        {
-                            index[d] = array.GetLowerBound(d) + rest % array.GetLength(d);
-                            rest /= array.GetLength(d);
-                        }
-                        arrayCopy.SetValue(Copy(array.GetValue(index), copied), index);
-                    }
-                }
-                return arrayCopy;
-            }
             object copy = _memberwiseClone.Invoke(source, null);
             if (!type.IsValueType)
                 copied[source] = copy;

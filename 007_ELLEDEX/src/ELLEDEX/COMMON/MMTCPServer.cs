@@ -21,13 +21,13 @@ namespace ELLEDEX.COMMON
         TcpListener _tcpListener;
         Thread _tcpServerThread;
 
-        public MMTCPServer(MMTCPServerHandler tcpHandler, IPAddress bindAddr = null)
+        public MMTCPServer(MMTCPServerHandler tcpHandler)
         {
             _port = FindFreeTCPPort(27015);
             if (_port != 0)
             {
                 _tcpHandler = tcpHandler;
-                _ipV4Addr = bindAddr ?? IPAddress.Any;
+                _ipV4Addr = IPAddress.Any;
                 _tcpServerThread = new Thread(new ThreadStart(this.Start));
                 _bListening = true;
                 _tcpServerThread.Start();
