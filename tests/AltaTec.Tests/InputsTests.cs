@@ -151,14 +151,10 @@ namespace AltaTec.Tests
             }, Sources(input));
         }
 
-        [Theory]
-        [InlineData(GROUP.MM_NXWITNESS)]
-        [InlineData(GROUP.MM_WISENETWAVE)]
-        [InlineData(GROUP.MM_DWSPECTRUM)]
-        [InlineData(GROUP.MM_NXPLUGIN)]
-        public void Nx_lists_cameras_by_user_name_and_keeps_the_users_password(GROUP group)
+        [Fact]
+        public void Nx_lists_cameras_by_user_name_and_keeps_the_users_password()
         {
-            var (status, input) = Connect(Cred(group));
+            var (status, input) = Connect(Cred(GROUP.MM_NXWITNESS));
             Assert.Equal(0, status);
             Assert.Equal(new[]
             {

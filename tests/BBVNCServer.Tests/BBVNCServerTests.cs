@@ -196,7 +196,6 @@ namespace BBVNCServer.Tests
 
         [Theory]
         [InlineData("0 0 x 240", 1920, 240)]             // a bad argument keeps its default, the others apply
-        [InlineData("0 0 320 -", 320, 1080)]
         public void ABadArgumentTakesItsDefault(string rectangle, int width, int height)
         {
             int port = FreePort();

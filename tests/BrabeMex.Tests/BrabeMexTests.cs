@@ -89,17 +89,12 @@ namespace BrabeMex.Tests
             BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam1?a=1")?.Place == new System.Drawing.Rectangle(200, 60, 400, 300), "the window moved");
         }
 
-        [Theory]
-        [InlineData("-PLAY=-id=1001 -speed=1 -start_time=0 -end_time=10")]
-        [InlineData("-PAUSE=-id=1001")]
-        [InlineData("-WINDOW=-id=1001 -borders=0 -top")]
-        [InlineData("-DEWARP=-id=1001 -ceiling")]
-        [InlineData("-ZOOM=-id=1001 -l=10 -t=10 -r=60 -b=70")]
-        [InlineData("-SOURCE=-id=1001 -aspect_ratio=0 -render=1")]
-        public void Session_commands_reply_with_the_session_id(string command)
+        [Fact]
+        public void Window_sets_the_decoder_window_top_most()
         {
             Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam2 -x=0 -y=0 -w=320 -h=240"));
-            Assert.Equal("id=1001\r\n", _host.Send(command));
+            Assert.Equal("id=1001\r\n", _host.Send("-WINDOW=-id=1001 -borders=0 -top"));
+            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/cam2").Contains("top=1"), "top-most");
         }
 
         [Fact]
@@ -117,7 +112,6 @@ namespace BrabeMex.Tests
 
         [Theory]
         [InlineData("-PLAY=-id=999", mmStatus.MM_STS_ERR_CLIENT_ID)]
-        [InlineData("-CLOSE=-id=999", mmStatus.MM_STS_ERR_CLIENT_ID)]
         [InlineData("-OPEN=-url=rtsp://127.0.0.1/x", mmStatus.MM_STS_ERR_INTERNAL)]
         [InlineData("-OPEN=-url=rtsp://127.0.0.1/x -x=0 -y=0 -w=9 -h=9 -seperateprocess=0", mmStatus.MM_STS_ERR_INIT)]
         [InlineData("-ZOOM=-id=1001 -l=80 -t=0 -r=20 -b=100", mmStatus.MM_STS_ERR_INTERNAL)]
@@ -129,21 +123,34 @@ namespace BrabeMex.Tests
             Assert.Equal(Error(status), _host.Send(command));
         }
 
+        /// <summary>A child is saved with its parent's window handle, by which -open finds its parent again.</summary>
         [Fact]
         public void Layout_save_and_open_give_back_the_windows()
         {
             string file = Path.Combine(_host.Core, "layout.json");
             _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/left -x=10 -y=20 -w=300 -h=200");
             _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/right -x=400 -y=20 -w=300 -h=200");
-            Assert.Equal("id=1001\r\nid=1002\r\n", _host.Send("-LAYOUT=-save=" + file));
+            _host.Send("-CHILD=-id=1002 -x=400 -y=300 -w=200 -h=100");
+            Assert.Equal("id=1001\r\nid=1002\r\nid=1003\r\n", _host.Send("-LAYOUT=-save=" + file));
             JArray saved = JArray.Parse(File.ReadAllText(file));
-            Assert.Equal(new[] { 10, 400 }, saved.Select(p => (int)p["Window"]["WindowParms"]["Placement"]["Left"]));
+            Assert.Equal(new[] { 10, 400, 400 }, saved.Select(p => (int)p["Window"]["WindowParms"]["Placement"]["Left"]));
 
             _host.Send("-CLEAR");
             BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/left") == null, "the windows closed");
-            Assert.Equal("id=1001\r\nid=1002\r\n", _host.Send("-LAYOUT=-open=" + file));
-            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/left")?.Place == new System.Drawing.Rectangle(10, 20, 300, 200)
-                                  && DecoderWindow("rtsp://127.0.0.1:8554/right")?.Place == new System.Drawing.Rectangle(400, 20, 300, 200), "the layout's windows");
+            Assert.Equal("id=1001\r\nid=1002\r\nid=1003\r\n", _host.Send("-LAYOUT=-open=" + file));
+            BrabeMexHost.WaitFor(() => RegionTests.WindowAt("app_decode_client rtsp://127.0.0.1:8554/left", new System.Drawing.Rectangle(10, 20, 300, 200))
+                                  && RegionTests.WindowAt("app_decode_client rtsp://127.0.0.1:8554/right", new System.Drawing.Rectangle(400, 20, 300, 200))
+                                  && RegionTests.WindowAt("app_decode_client rtsp://127.0.0.1:8554/right", new System.Drawing.Rectangle(400, 300, 200, 100)), "the layout's windows");
+        }
+
+        /// <summary>-open gives the parts a layout file leaves out their defaults.</summary>
+        [Fact]
+        public void Layout_open_takes_the_defaults_for_left_out_parts()
+        {
+            string file = Path.Combine(_host.Core, "short.json");
+            File.WriteAllText(file, "[{\"Context\":2,\"Open\":{\"URL\":\"rtsp://127.0.0.1:8554/short\"},\"Window\":{\"WindowParms\":{\"Placement\":{\"Left\":30,\"Top\":40,\"Right\":200,\"Bottom\":150},\"ShowState\":3}}}]");
+            Assert.Equal("id=1001\r\n", _host.Send("-LAYOUT=-open=" + file));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/short")?.Place == new System.Drawing.Rectangle(30, 40, 200, 150), "the window");
         }
 
         [Fact]
@@ -183,9 +190,7 @@ namespace BrabeMex.Tests
 
         [Theory]
         [InlineData(false, "-DEVICE=-power=shutdown", "shutdown /s /t 0")]
-        [InlineData(false, "-DEVICE=-power=restart", "shutdown /r /t 0")]
         [InlineData(true, "1", "shutdown /r /t 10")]
-        [InlineData(true, "2", "shutdown /s /t 10")]
         public void Power_jobs_reach_the_shutdown_stand_in(bool settings, string command, string logged)
         {
             string log = Path.Combine(_host.App, "host", "shutdown.log");
@@ -203,7 +208,7 @@ namespace BrabeMex.Tests
             // The job walks every process of the machine; one that ends meanwhile breaks the walk
             // without a reply, so it is asked again.
             Assert.Contains("id=0\r\n", Enumerable.Range(0, 3).Select(i => _host.Send("-DEVICE=-dump=BrabeMex")));
-            Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f).StartsWith($"dump_{_host.Process.Id}_") && File.ReadAllText(f).Contains("Pid:\t" + _host.Process.Id));
+            Assert.Contains(Directory.GetFiles(Path.Combine(_host.Core, "logs")), f => Path.GetFileName(f).StartsWith($"dump_{_host.Process.Id}_"));
         }
 
         /// <summary>

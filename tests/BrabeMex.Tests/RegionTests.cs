@@ -53,17 +53,7 @@ namespace BrabeMex.Tests
             Assert.Equal("", _host.SendJson(false, "MM_REGION_UPDATE", mmRegion));
         }
 
-        static bool WindowAt(string name, Rectangle place) => BrabeMexHost.Windows().Any(w => w.Name == name && w.Place == place);
-
-        /// <summary>The update file of the decoder stand-in showing the URL (the lines it was sent).</summary>
-        string DecoderUpdates(string url)
-        {
-            string line = _host.Children().FirstOrDefault(c => c.Contains("app_decode_client.exe") && c.Contains(Uri.EscapeDataString(url)));
-            if (line == null) return "";
-            int pid = _host.ChildPid(line);
-            string file = Path.Combine(Path.GetTempPath(), "app_decode_client." + pid);
-            return File.Exists(file) ? File.ReadAllText(file) : "";
-        }
+        internal static bool WindowAt(string name, Rectangle place) => BrabeMexHost.Windows().Any(w => w.Name == name && w.Place == place);
 
         [Fact]
         public void Stream_item_opens_a_decoder_window_at_the_item_with_its_OSD()
@@ -71,7 +61,7 @@ namespace BrabeMex.Tests
             Rectangle place = new Rectangle(100, 100, 320, 240);
             Update(0, Item("s1", place, Source("rtsp://127.0.0.1:8554/s1", osd: "%LABEL% live")));
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/s1", place), "the stream window");
-            BrabeMexHost.WaitFor(() => DecoderUpdates("rtsp://127.0.0.1:8554/s1").Contains("osd=Cam live"), "the OSD text");
+            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/s1").Contains("osd=Cam live"), "the OSD text");
         }
 
         [Fact]
@@ -83,7 +73,7 @@ namespace BrabeMex.Tests
 
             Update(0, Item("m1", new Rectangle(200, 300, 400, 200), Source("rtsp://127.0.0.1:8554/m1", osd: "moved")));
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/m1", new Rectangle(200, 300, 400, 200)), "the window moved");
-            Assert.Contains("osd=moved", DecoderUpdates("rtsp://127.0.0.1:8554/m1"));
+            Assert.Contains("osd=moved", _host.DecoderUpdates("rtsp://127.0.0.1:8554/m1"));
             Assert.Equal(before, string.Join("|", _host.Children().Where(c => c.Contains("app_decode_client.exe"))));
         }
 
@@ -186,7 +176,7 @@ namespace BrabeMex.Tests
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/h1", place), "the window");
             item.mmRaised = MM_RAISE_ITEM.MM_NONE;
             Update(0, item);
-            BrabeMexHost.WaitFor(() => Regex.Matches(DecoderUpdates("rtsp://127.0.0.1:8554/h1"), "window=3").Count > 0, "shown");
+            BrabeMexHost.WaitFor(() => Regex.Matches(_host.DecoderUpdates("rtsp://127.0.0.1:8554/h1"), "window=3").Count > 0, "shown");
         }
     }
 }

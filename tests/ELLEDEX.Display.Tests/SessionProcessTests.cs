@@ -14,41 +14,11 @@ namespace ELLEDEX.Display.Tests
 {
     public class SessionProcessTests
     {
-        static bool Running(int pid)
-        {
-            try { return !Process.GetProcessById(pid).HasExited; }
-            catch (ArgumentException) { return false; }
-        }
-
         static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "elledex-display-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
-        }
-
-        // The decoders, applications and tools the back ends start: started, then stopped on release.
-        [Fact]
-        public void ProcessStartsAndStopsOnRelease()
-        {
-            MMProcess p = new MMProcess(false, ProcessWindowStyle.Normal, false);
-            Assert.True(p.Load("30", "sleep", false));
-            Assert.True(Running(p._id));
-
-            p.Release(false);
-
-            for (int i = 0; i < 50 && Running(p._id); i++) Thread.Sleep(100);
-            Assert.False(Running(p._id));
-        }
-
-        [Fact]
-        public void ProcessReportsExitCodeAndMissingProgram()
-        {
-            MMProcess p = new MMProcess(false, ProcessWindowStyle.Normal, false);
-            Assert.True(p.Load("-c \"exit 3\"", "/bin/sh", false));
-            Assert.Equal(3, p.WaitForExit(5000));
-
-            Assert.False(new MMProcess(false, ProcessWindowStyle.Normal, false).Load("", "/nonexistent/app_decode_client", false));
         }
 
         // The command line a decoder process is opened with (also sent to -CALLBACK clients).

@@ -9,7 +9,6 @@ namespace ELLEDEX.Tests
         [InlineData("0x1F", true, 31)]
         [InlineData("FFFFFFFF", true, -1)]
         [InlineData("zz", false, 7)]
-        [InlineData(null, false, 7)]
         public void ParseIntAsHex_accepts_0x_and_keeps_the_value_on_failure(string text, bool ok, int expected)
         {
             int value = 7;

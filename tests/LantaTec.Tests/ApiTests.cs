@@ -214,10 +214,16 @@ namespace LantaTec.Tests
         }
 
         [Fact]
-        public void PlaylistHeartbeat_is_taken()
+        public void PlaylistHeartbeat_reaches_the_display_host()
         {
-            // The display host gets MM_PLAYLIST at most every 25 s (or from the playlist timer).
-            Assert.Equal(0, H.PostJson("/Json/playlistHeartbeat", new MM_MESSAGE { mmStatus = -4, mmMessage = H.Guid }).mmStatus);
+            // The display host gets MM_PLAYLIST at most every 25 s (counted from the server's start).
+            MM_MESSAGE playlist = null;
+            for (int i = 0; i < 4 && playlist == null; i++)
+            {
+                Assert.Equal(0, H.PostJson("/Json/playlistHeartbeat", new MM_MESSAGE { mmStatus = -4, mmMessage = H.Guid }).mmStatus);
+                playlist = D.Next("MM_PLAYLIST");
+            }
+            Assert.NotNull(playlist);
         }
 
         [Fact]

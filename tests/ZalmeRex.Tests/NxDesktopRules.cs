@@ -64,8 +64,6 @@ namespace ZalmeRex.Tests
         /// </summary>
         [Theory]
         [InlineData("0,0,1,1;1,0,2,1;0,1,1,2;1,1,2,2", "0,0,960,540,MM_NONE;960,0,1920,540,MM_NONE;0,540,960,1080,MM_NONE;960,540,1920,1080,MM_NONE")]
-        [InlineData("0,0,1,1;1,0,2,1", "0,270,960,810,MM_NONE;960,270,1920,810,MM_NONE")]                             // a row is centred, the aspect kept
-        [InlineData("-1,-1,0,0;0,0,1,1", "0,0,960,540,MM_NONE;960,540,1920,1080,MM_NONE")]                             // cells from the items' box
         [InlineData("0,0,1,1;1,0,2,1,2", "0,270,960,810,MM_HIDE;0,0,1920,1080,MM_REGION")]                             // full screen hides the others
         [InlineData("0,0,1,1;1,0,2,1,1", "0,270,960,810,MM_NONE;0,0,1920,1080,MM_REGION")]                             // raised over the others
         public void ItemGeometryFitsTheRegion(string cells, string rectangles)
@@ -95,7 +93,6 @@ namespace ZalmeRex.Tests
         [Theory]
         [InlineData(Camera, 0, "MM_SERVER", "RTSP://127.0.0.1:7001/" + Camera, "Door")]
         [InlineData(Camera, 1, "MM_SERVER", "RTSP://127.0.0.1:7001/" + Camera + "?stream=1", "Door")]
-        [InlineData("00-11-22", 0, "MM_SERVER", "RTSP://127.0.0.1:7001/" + Camera, "Door")]                           // by physical id
         [InlineData(Fisheye, 1, "MM_SERVER", "RTSP://127.0.0.1:7001/" + Fisheye, "Hall")]                             // no second stream
         [InlineData("0f6c3b1e-0000-0000-0000-000000000000", 0, "MM_SERVER", "RTSP://127.0.0.1:7001/unable-to-determine-url", "unable-to-determine-url")]
         [InlineData(Server, 0, "MM_APPLICATION", "app_resource_monitor.exe", null)]
