@@ -27,6 +27,8 @@ printf '#!/bin/sh\nd="$(cd "$(dirname "$0")" && pwd)"\nPATH="$d/host:$PATH" MONO
 chmod +x "$CORE/app/BrabeMex"
 # Stand-in for the user32 display-settings calls (BrabeMex.exe.config maps them to it), from the X display.
 cc -shared -fPIC -O2 -o "$CORE/app/libuser32_display.so" stubs/user32_display/user32_display.c -lXrandr -lX11
+# Stand-in for the native decoder API (mmAPI) that the display layer loads from app/: its own version, no in-process interface.
+cc -shared -fPIC -O2 -o "$CORE/app/libmmAPI.so" stubs/mmAPI/mmAPI.c
 # Stand-in for the VNC viewer that a region's VNC item runs.
 cp stubs/BBVNCClient/BBVNCClient.exe "$CORE/vnc/"
 # Stand-in for the native decoder, started by the display layer from the MultiMedia path (app/).

@@ -35,7 +35,7 @@ namespace ELLEDEX.SDK
 				{
 					return false;
 				}
-				return NativeLoadEx(ref load) == mmStatus.MM_STS_NO_ERROR && load.HInterface != IntPtr.Zero;
+				return NativeLoadEx(ref load) == mmStatus.MM_STS_NO_ERROR;
 			}
 			catch (Exception e)
 			{
