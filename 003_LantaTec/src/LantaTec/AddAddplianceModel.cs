@@ -59,7 +59,7 @@ namespace LantaTec {
                             MMComposer.RemAppliance(null, true);
                         }
 
-                        if (String.IsNullOrEmpty(address) || String.IsNullOrEmpty(port) || String.IsNullOrEmpty(action) || MMIPHelper.CheckIPValid(ref address) == false || (MMIPHelper.IsLocalIpAddress(address) && port == Program._awpPort.ToString()))
+                        if (String.IsNullOrEmpty(address) || String.IsNullOrEmpty(port) || String.IsNullOrEmpty(action) || MMIPHelper.CheckIPValid(ref address) == false || MMIPHelper.IsLocalIpAddress(address))
                             throw new ArgumentException(strings.MM_INVALID + " IP " + strings.MM_ADDRESS);
 
                         if (action == "add") {

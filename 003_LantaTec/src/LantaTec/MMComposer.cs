@@ -2680,8 +2680,7 @@ namespace LantaTec
                 if (string.IsNullOrEmpty(norraVan.mmApplianceReal.BrabeMexLocalIPAddr) ||
                     norraVan.mmApplianceReal.BrabeMexPort == 0 ||
                     (!norraVan.mmApplianceReal.bLocalConnection &&
-                      MMIPHelper.IsLocalIpAddress(norraVan.mmApplianceReal.BrabeMexPublicIPAddr) &&
-                      norraVan.mmApplianceReal.RalvaRioPort == Program._awpPort.ToString()))
+                      MMIPHelper.IsLocalIpAddress(norraVan.mmApplianceReal.BrabeMexPublicIPAddr)))
                 {
    
                     throw new System.ArgumentException(LantaTec.Properties.strings.MM_INVALID + " " +
