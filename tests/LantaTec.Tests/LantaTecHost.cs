@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,7 +20,8 @@ namespace LantaTec.Tests
 {
     /// <summary>
     /// The installed LantaTec started from a temp copy of &lt;core&gt;/svr, on a free 127.0.0.1 port, with
-    /// BrabeMex off and the LAN broadcast kept on a free local UDP port.
+    /// BrabeMex off and the LAN broadcast kept on a free local UDP port. In a host of its own (a
+    /// TwoHosts namespace) it runs as an appliance does: with its app/ copy, it starts BrabeMex.
     /// </summary>
     public sealed class LantaTecHost : IDisposable
     {
@@ -46,25 +48,28 @@ namespace LantaTec.Tests
             }
         }
 
-        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null)
+        /// <param name="host">a process of the TwoHosts host the server runs in (0: this machine)</param>
+        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null, int host = 0)
         {
             Core = Path.Combine(Directory.CreateTempSubdirectory("lantatec").FullName, "core");
             foreach (string d in new[] { "svr", "local", "app", "enc", "vnc", "docs" })
                 Directory.CreateDirectory(Path.Combine(Core, d));
-            foreach (string f in Directory.GetFiles(Path.Combine(InstalledCore, "svr"), "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(Core, "svr", Path.GetRelativePath(Path.Combine(InstalledCore, "svr"), f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
+            foreach (string d in host != 0 ? new[] { "svr", "app" } : new[] { "svr" })
+                foreach (string f in Directory.GetFiles(Path.Combine(InstalledCore, d), "*", SearchOption.AllDirectories))
+                {
+                    string to = Path.Combine(Core, d, Path.GetRelativePath(Path.Combine(InstalledCore, d), f));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(f, to);
+                }
+            File.Delete(Path.Combine(Core, "app", "devconfig.ini"));   // a first start: one region per screen
             foreach (string f in Directory.GetFiles(Path.Combine(InstalledCore, "docs")))
                 File.Copy(f, Path.Combine(Core, "docs", Path.GetFileName(f)));
 
             Port = FreeTcpPort();
             UdpPort = FreeUdpPort();
             Guid = guid ?? System.Guid.NewGuid().ToString().ToUpper();
-            Sql("UPDATE config SET MM_CFG_CORE_SERVER_PORT=$p, MM_CFG_STARTUP_FLAG=0, MM_CFG_ENABLE_LOGIN=$l, MM_CFG_TXT_2=$t, MM_CFG_APPLIANCE_GUID=$g",
-                ("$p", Port), ("$l", login), ("$t", "127.0.0.1:" + UdpPort), ("$g", Guid));
+            Sql("UPDATE config SET MM_CFG_CORE_SERVER_PORT=$p, MM_CFG_STARTUP_FLAG=$f, MM_CFG_ENABLE_LOGIN=$l, MM_CFG_TXT_2=$t, MM_CFG_APPLIANCE_GUID=$g",
+                ("$p", Port), ("$f", host != 0 ? 64 : 0), ("$l", login), ("$t", "127.0.0.1:" + UdpPort), ("$g", Guid));
             if (setup != null)
                 using (var c = Open()) setup(c);
 
@@ -75,13 +80,26 @@ namespace LantaTec.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
+            if (host != 0)
+            {
+                psi.FileName = "nsenter";
+                psi.Arguments = $"-t {host} -n -m --wd={psi.WorkingDirectory} dotnet LantaTec.dll";
+            }
             _process = Process.Start(psi);
             _process.OutputDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
             _process.ErrorDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
 
-            Http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false })
+            var handler = new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false };
+            if (host != 0)
+                handler.ConnectCallback = async (c, ct) =>
+                {
+                    Socket socket = TwoHosts.Socket(host);
+                    await socket.ConnectAsync(c.DnsEndPoint, ct);
+                    return new NetworkStream(socket, true);
+                };
+            Http = new HttpClient(handler)
             {
                 BaseAddress = new Uri("http://127.0.0.1:" + Port),
                 Timeout = TimeSpan.FromSeconds(60),
@@ -196,6 +214,97 @@ namespace LantaTec.Tests
     }
 
     /// <summary>
+    /// Two hosts on this machine for a pair of appliances: network namespaces made by the test
+    /// (unshare), the first appliance's and the peer's, joined by a veth pair with private addresses
+    /// picked at random. Each has its own sysfs (a mount namespace), where its programs see its own
+    /// interfaces. This machine's own network is left as it is; on Dispose every process in the
+    /// namespaces is ended, and with them the namespaces and the veth pair go.
+    /// </summary>
+    public sealed class TwoHosts : IDisposable
+    {
+        /// <summary>A process of each host, for nsenter -t.</summary>
+        public readonly int[] Pid = new int[2];
+        public readonly string[] Address = new string[2];
+        readonly Process _holder;
+
+        // Run by unshare in the first host's new namespaces; $1 and $2 are the addresses. Prints the
+        // process that holds the peer's namespaces once both ends of the veth pair are up.
+        const string Script = @"
+mount -t sysfs sysfs /sys && ip link set lo up || exit 1
+unshare --net --mount sh -c 'mount -t sysfs sysfs /sys && exec sleep infinity' & p=$!
+while [ ""$(readlink /proc/$p/ns/net)"" = ""$(readlink /proc/$$/ns/net)"" ]; do sleep 0.1; done
+ip link add va type veth peer name vb netns $p && ip addr add $1/24 dev va && ip link set va up || exit 1
+nsenter -t $p -n -m sh -c ""ip link set lo up && ip addr add $2/24 dev vb && ip link set vb up"" || exit 1
+until [ ""$(cat /sys/class/net/va/operstate)"" = up ] && [ ""$(nsenter -t $p -n -m cat /sys/class/net/vb/operstate)"" = up ]; do sleep 0.1; done
+echo $p
+exec sleep infinity";
+
+        public TwoHosts()
+        {
+            var r = new Random();
+            string net = $"10.{r.Next(256)}.{r.Next(256)}.";
+            Address[0] = net + "1";
+            Address[1] = net + "2";
+            var psi = new ProcessStartInfo("unshare") { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (string a in new[] { "--net", "--mount", "sh", "-c", Script, "sh", Address[0], Address[1] })
+                psi.ArgumentList.Add(a);
+            _holder = Process.Start(psi);
+            Pid[0] = _holder.Id;
+            if (!int.TryParse(_holder.StandardOutput.ReadLine(), out Pid[1]))
+            {
+                Dispose();
+                throw new InvalidOperationException("the two hosts were not made (unshare, ip and mount need root)");
+            }
+        }
+
+        static string Namespace(int pid)
+        {
+            try { return new FileInfo($"/proc/{pid}/ns/net").LinkTarget; } catch (Exception) { return null; }
+        }
+
+        /// <summary>The processes of a host (its network namespace; none where it was not made).</summary>
+        IEnumerable<int> Processes(int i)
+        {
+            string ns = Namespace(Pid[i]);
+            if (ns == null || ns == Namespace(Environment.ProcessId))
+                yield break;
+            foreach (string d in Directory.GetDirectories("/proc"))
+                if (int.TryParse(Path.GetFileName(d), out int pid) && Namespace(pid) == ns)
+                    yield return pid;
+        }
+
+        /// <summary>Whether a process of that host runs with this text in its command line.</summary>
+        public bool Runs(int i, string text) => Processes(i).Any(pid =>
+        {
+            try { return File.ReadAllText($"/proc/{pid}/cmdline").Contains(text); } catch (Exception) { return false; }
+        });
+
+        [DllImport("libc", SetLastError = true)]
+        static extern int setns(int fd, int nstype);
+
+        /// <summary>A TCP socket in the network of the host of that process: this thread enters its namespace while making it.</summary>
+        public static Socket Socket(int pid)
+        {
+            using (var own = File.OpenHandle("/proc/thread-self/ns/net"))
+            using (var ns = File.OpenHandle($"/proc/{pid}/ns/net"))
+            {
+                if (setns((int)ns.DangerousGetHandle(), 0) != 0)
+                    throw new IOException("setns: " + Marshal.GetLastPInvokeError());
+                try { return new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); }
+                finally { setns((int)own.DangerousGetHandle(), 0); }
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (int pid in Processes(0).Concat(Processes(1)).ToList())
+                try { Process.GetProcessById(pid).Kill(); } catch (Exception) { }
+            try { _holder.Kill(); } catch (Exception) { }
+            _holder.WaitForExit(10000);
+        }
+    }
+
+    /// <summary>
     /// Stands in for BrabeMex: a TCP listener that records each command (-AWP_B= blocking, -AWP_NB=
     /// fire and forget) and answers the blocking ones, and the registration with /Json/saveVideowall.
     /// </summary>
@@ -263,13 +372,12 @@ namespace LantaTec.Tests
 
         /// <summary>The public address the display host reports ("" keeps the LAN broadcast off).</summary>
         public string PublicIP = "";
-        public string RegionID = "R1";
 
         public APPLIANCE_REAL Real(string label = "VideoWall")
         {
             var app = new MM_APPLIANCE { mmApplianceID = _host.Guid, mmApplianceLabel = label, mmApplianceSerial = "00000001" };
             app.mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 };
-            app.mmRegionList.Add(new MM_REGION { mmRegionID = RegionID, mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 } });
+            app.mmRegionList.Add(new MM_REGION { mmRegionID = "R1", mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 } });
             var real = new APPLIANCE_REAL
             {
                 mmAppliance = app,

@@ -163,68 +163,72 @@ namespace LantaTec.Tests
             }
         }
 
-        [Fact]
-        public void ShareDataIn_replaces_layouts_and_users_then_restarts()
+        static bool Poll(Func<bool> condition, int ms)
         {
-            using (var h = new LantaTecHost())
-            using (var d = new FakeDisplayHost(h))
+            for (var sw = System.Diagnostics.Stopwatch.StartNew(); !condition(); System.Threading.Thread.Sleep(200))
+                if (sw.ElapsedMilliseconds > ms)
+                    return false;
+            return true;
+        }
+
+        [Fact]
+        public void Appliances_on_two_hosts_pair_both_ways_bridge_a_region_update_to_the_peer_and_sync()
+        {
+            // The first appliance has a credential of a server (none answers: it is kept all the same).
+            const string credential = "C0C0C0C0-1111-4E5F-8A9B-0C1D2E3F4A5B";
+            Action<Microsoft.Data.Sqlite.SqliteConnection> withCredential = c =>
             {
-                d.Register();
-                var share = new APPLIANCE_SHARE_DATA
+                using (var cmd = c.CreateCommand())
                 {
-                    mmVersionMMAPI = "1.0.0", mmApplianceID = "peer",
-                    MM_CREDENTIALS = new System.Collections.Generic.List<MM_CREDENTIALS>(),
-                    mmLayoutList = new System.Collections.Generic.List<MM_LAYOUT> { new MM_LAYOUT { mmLayoutID = "SHARED", mmLayoutLabel = "Shared" } },
-                    altaTecList = new System.Collections.Generic.List<MM_INPUT>(),
-                    mmUserList = new System.Collections.Generic.List<MM_USER> { new MM_USER { MM_USR_ACCOUNTNAME = "User", MM_USR_USERNAME = "op", MM_USR_PASSWORD = "x", MM_USR_ROLE = "Operator" } },
-                    MM_CFG_TIMEOUT_MS = 7000,
-                };
-                Assert.Equal(0, h.PostJson("/Json/shareDataIn", share).mmStatus);
-                Assert.Equal(1L, h.Scalar("SELECT COUNT(*) FROM layouts WHERE MM_LAY_GUID='SHARED'"));
-                Assert.Equal(1L, h.Scalar("SELECT COUNT(*) FROM users WHERE MM_USR_USERNAME='op'"));
-                Assert.Equal(7000L, h.Scalar("SELECT MM_CFG_TIMEOUT_MS FROM config"));
-            }
-        }
-
-        [Fact]
-        public void Sync_shares_the_configuration_with_a_peer_appliance()
-        {
-            using (var a = new LantaTecHost())
-            using (var b = new LantaTecHost())
-            using (var da = new FakeDisplayHost(a))
-            using (var db = new FakeDisplayHost(b))
+                    cmd.CommandText = "INSERT INTO credentials (MM_CRD_FRIENDLY_NAME, MM_CRD_IPV4_ADDRESS, MM_CRD_PORT_ACCESS, MM_CRD_USER_NAME, MM_CRD_PASSWORD, MM_CRD_ACCESS_GROUP, MM_CRD_GUID) " +
+                                      "VALUES ('Digifort', '127.0.0.1', 1, 'operator', 'secret', 3, $g)";
+                    cmd.Parameters.AddWithValue("$g", credential);
+                    cmd.ExecuteNonQuery();
+                }
+            };
+            using (var net = new TwoHosts())
+            using (var a = new LantaTecHost(host: net.Pid[0], setup: withCredential))
+            using (var b = new LantaTecHost(host: net.Pid[1]))
             {
-                da.Register();
-                db.Register();
-                a.PostJson("/quanomex/layoutAdd", new { mmLayoutID = "FROM-A", mmLayoutLabel = "A", mmMinGridSizeX = 1, mmMinGridSizeY = 1, mmItemList = new object[0] });
-                var m = a.PostJson("/Json/shareDataOut", new[] { "http://127.0.0.1:" + b.Port });
-                Assert.True(m.mmStatus == 0, m.mmMessage);
-                Assert.Equal(1L, b.Scalar("SELECT COUNT(*) FROM layouts WHERE MM_LAY_GUID='FROM-A'"));
-            }
-        }
+                // Each display host registers, with the version of the mmAPI stand-in (stubs/mmAPI).
+                foreach (var h in new[] { a, b })
+                    Assert.True(Poll(() => h.GetJson("/quanomex/compositionList").mmResult?.ToString().Contains(h.Guid) == true, 60000), "registration:\n" + h.Log);
+                Assert.StartsWith("0.1.0.", (string)a.GetJson("/quanomex/version").mmResult);
 
-        [Fact]
-        public void Two_appliances_on_one_host_pair_and_a_region_update_reaches_the_peer()
-        {
-            // B admits only the peers of its pair list (MM_MULTI), which names A's web address.
-            using (var a = new LantaTecHost())
-            using (var b = new LantaTecHost(setup: c => { using (var cmd = c.CreateCommand()) { cmd.CommandText = "UPDATE config SET MM_CFG_STARTUP_FLAG=16, MM_CFG_TXT_1='127.0.0.1:" + a.Port + "'"; cmd.ExecuteNonQuery(); } }))
-            using (var da = new FakeDisplayHost(a) { PublicIP = "127.0.0.1", RegionID = "RA" })
-            using (var db = new FakeDisplayHost(b) { PublicIP = "127.0.0.1", RegionID = "RB" })
-            {
-                da.Register();
-                db.Register();
-                Assert.Equal(-1, a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + a.Port + "&action=add").mmStatus);   // not itself
-                var m = a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + b.Port + "&action=add");
+                // A local address is no peer, at any port, nor a peer whose display host reports one; the peer's address pairs both ways.
+                Assert.Contains("Invalid IP Address", a.GetJson("/Ajax/AddAppliance?addr=127.0.0.1:" + b.Port + "&action=add").mmMessage);
+                var local = new APPLIANCE_REAL { mmAppliance = new MM_APPLIANCE { mmApplianceID = "LOCAL" }, BrabeMexPort = 27015, BrabeMexLocalIPAddr = "127.0.0.1", BrabeMexPublicIPAddr = "127.0.0.1", RalvaRioPort = b.Port.ToString() };
+                Assert.Contains("Invalid Local Appliance Address", a.PostJson("/Json/saveVideoWall", new MM_MESSAGE { mmStatus = -2, mmMessage = "LOCAL", mmResult = JsonConvert.SerializeObject(local) }).mmMessage);
+                var m = a.GetJson("/Ajax/AddAppliance?addr=" + net.Address[1] + ":" + b.Port + "&action=add");
                 Assert.True(m.mmStatus == 0, m.mmMessage);
                 foreach (var h in new[] { a, b })
                     Assert.Equal(new[] { a.Guid, b.Guid }.OrderBy(g => g), h.Composition()["mmApplianceList"].Select(x => (string)x["mmApplianceID"]).OrderBy(g => g));
+                Assert.Equal("0.1.0", (string)((JObject)a.PostJson("/quanomex/applianceLoadInfo", b.Guid).mmResult)["VersionMMAPI"]);
 
-                // A region of B sent to A goes on to B's /mmvb/applianceBridge and B's display host.
-                string region = JsonConvert.SerializeObject(new MM_REGION { mmRegionID = "RB", mmRegionLabel = "Region 1", mmArea = new MM_AREA { mmWidth = 1920, mmHeight = 1080 },
-                                                                            mmLayout = new MM_LAYOUT { mmLayoutID = "L-peer", mmLayoutLabel = "Peer" } });
-                Assert.Equal(0, a.PostJson("/mmvb/applianceBridge", new MM_MESSAGE { mmStatus = 8, mmMessage = b.Guid, mmResult = region }).mmStatus);
-                Assert.Equal("L-peer", (string)((JObject)db.Next("MM_REGION_UPDATE").mmResult)["mmLayout"]["mmLayoutID"]);
+                // A region update for the peer's region, sent to the first appliance, opens its window on the peer's display.
+                string url = "rtsp://" + net.Address[1] + ":8554/peer" + b.Port;
+                var region = b.Composition()["mmApplianceList"].First(x => (string)x["mmApplianceID"] == b.Guid)["mmRegionList"][0];
+                var update = new MM_MESSAGE { mmStatus = 8, mmMessage = b.Guid, mmResult = JsonConvert.SerializeObject(new
+                {
+                    mmRegionID = (string)region["mmRegionID"],
+                    mmLayout = new { mmMinGridSizeX = 1, mmMinGridSizeY = 1, mmItemList = new[] { new { mmItemID = "p1", mmPosition = new { mmLeft = 0, mmTop = 0, mmRight = 1, mmBottom = 1 }, mmPlayList = new[] { new { mmResource = url, mmType = 1 } } } } },
+                }) };
+                Func<bool> shown = () =>
+                {
+                    var x = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xwininfo", "-root -children") { RedirectStandardOutput = true });
+                    return x.StandardOutput.ReadToEnd().Contains("\"app_decode_client " + url + "\"") && net.Runs(1, "peer" + b.Port);
+                };
+                // The peer's first start shows its help page in that region, which may come after this update.
+                for (int i = 0; i < 6 && (i == 0 || !Poll(shown, 10000)); i++)
+                    Assert.Equal(0, a.PostJson("/mmvb/applianceBridge", update).mmStatus);
+                Assert.True(Poll(shown, 10000), "the window on the peer's display");
+
+                // Sync copies credentials and layouts to the peer.
+                a.PostJson("/quanomex/layoutAdd", new { mmLayoutID = "FROM-A", mmLayoutLabel = "A", mmMinGridSizeX = 1, mmMinGridSizeY = 1, mmItemList = new object[0] });
+                var s = a.PostJson("/Json/shareDataOut", new[] { "http://" + net.Address[1] + ":" + b.Port });
+                Assert.True(s.mmStatus == 0, s.mmMessage);
+                Assert.Equal(1L, b.Scalar("SELECT COUNT(*) FROM layouts WHERE MM_LAY_GUID='FROM-A'"));
+                Assert.Equal(1L, b.Scalar("SELECT COUNT(*) FROM credentials WHERE MM_CRD_GUID=$g", ("$g", credential)));
             }
         }
 
