@@ -173,6 +173,15 @@ namespace LantaTec.Tests
         }
 
         [Fact]
+        public void SourceMediaAdd_of_a_stored_source_replaces_its_row()
+        {
+            string id = "S-" + Guid.NewGuid();
+            H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = id, mmSourceLabel = "Page", mmResource = "http://127.0.0.1/p.html", mmType = 2 });
+            Assert.Equal(0, H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = id, mmSourceLabel = "Edited", mmResource = "http://127.0.0.1/e.html", mmType = 2 }).mmStatus);
+            Assert.Equal("Edited", H.Scalar("SELECT group_concat(MM_MDA_LABEL) FROM media WHERE MM_MDA_GUID=$g", ("$g", id)));
+        }
+
+        [Fact]
         public void ScheduleAdd_stores_the_task_and_ScheduleRemove_deletes_it()
         {
             string id = "T-" + Guid.NewGuid();

@@ -406,6 +406,8 @@ namespace AltaTec
                 sqlColumn += ", MM_MDA_PASSWORD";
                 sqlSecondary += ", '" + SqlEscape(mmSource.mmPassword) + "'";
             }
+            // An edited source (its GUID already stored) replaces its row.
+            MMDatabaseAccess.WriteToTable("DELETE FROM " + table + " WHERE MM_MDA_GUID=@guid;", new List<SqliteParameter> { new SqliteParameter("@guid", mmSource.mmSourceID) });
             string dbCmd = "INSERT INTO " + table + " (" + sqlColumn + ") VALUES (" + sqlSecondary + ");";
             // A write result of 0 counts as failure.
             if (MMDatabaseAccess.WriteToTable(dbCmd) == 0)
