@@ -201,15 +201,18 @@ namespace LantaTec.Tests
             Assert.Contains(H.Guid, m.mmResult.ToString());
         }
 
-        [Fact]
-        public void Mmvb_sourceUpload_saves_the_file_in_local_and_adds_it_as_a_source()
+        [Theory]
+        [InlineData("upload.html", MM_INPUT_TYPE.MM_WEBPAGE)]
+        [InlineData("upload.png", MM_INPUT_TYPE.MM_LOCAL)]
+        public void Mmvb_sourceUpload_saves_the_file_in_local_and_adds_it_as_a_source(string file, MM_INPUT_TYPE group)
         {
             var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<html>hi</html>")), "SourceUpload", "upload.html");
+            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<html>hi</html>")), "SourceUpload", file);
             string r = H.Http.PostAsync("/mmvb/sourceUpload", form).Result.Content.ReadAsStringAsync().Result;
             Assert.Equal(0, JsonConvert.DeserializeObject<MM_MESSAGE>(r).mmStatus);
-            Assert.True(File.Exists(Path.Combine(H.Core, "local", "upload.html")));
-            Assert.Contains("upload.html", H.Composition().ToString());
+            Assert.True(File.Exists(Path.Combine(H.Core, "local", file)));
+            var input = H.Composition()["altaTecList"].Single(i => (string)i["altaTecID"] == (int.MaxValue - (int)group).ToString());
+            Assert.Contains(input["mmSourceList"], s => (string)s["mmSourceID"] == file);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace ELLEDEX.COMMON
 		/// </summary>
 		MM_GROUP = 7,
 		MM_VNCCLIENT,
-		MM_IMAGE
+		MM_IMAGE = MM_LOCAL
 	}
 
 	public enum APPLIANCE_MODEL
