@@ -208,6 +208,19 @@ namespace LantaTec.Tests
             finally { vms.DisposeAsync().AsTask().Wait(); }
         }
 
+        [Fact]
+        public void EncoderDownload_sends_enc_DrateTec_exe()
+        {
+            string exe = Path.Combine(H.Core, "enc", "DrateTec.exe");
+            File.WriteAllText(exe, "MZ encoder");
+            try
+            {
+                Assert.Contains("rtsp_encoder_button_id", H.GetString("/Settings"));
+                Assert.Equal("MZ encoder", H.GetString("/Settings/EncoderDownload"));
+            }
+            finally { File.Delete(exe); }
+        }
+
         [Theory]
         [InlineData("core_server_port=abc&network_timeout=8000&playlist_interval=0")]
         [InlineData("core_server_port={port}&network_timeout=100&playlist_interval=0")]

@@ -26,7 +26,7 @@ namespace LantaTec
                 if (engine_dir_exists == true)
                 {
                     string displayFileName = "rtspencoder.exe";
-                    string filePath = path + "\\DrateTec.exe";
+                    string filePath = Path.Combine(path, "DrateTec.exe");
                     byte[] fileBytes;
                     fileBytes = await System.IO.File.ReadAllBytesAsync(filePath);
 

@@ -102,7 +102,7 @@ using static LantaTec.MMComposer;
             strLastError = null;
         }
 
-        if (System.IO.File.Exists(System.IO.Path.Combine(LantaTec.Program.DIR_CORE, "enc\\dratetec.exe")))
+        if (System.IO.File.Exists(System.IO.Path.Combine(LantaTec.Program.DIR_CORE, "enc", "DrateTec.exe")))
         {
             EncoderFolderExists = true;
         }
