@@ -35,6 +35,8 @@ publish projects/ZalmeRex/ZalmeRex.csproj app && launcher app ZalmeRex
 # LantaTec (with wwwroot) into svr/; its database template bb_org.db from the schema, bb.db where missing.
 LT=003_LantaTec/src/LantaTec
 publish $LT/LantaTec.csproj svr && cp $LT/LantaTec "$CORE/svr/" && cp -r $LT/docs "$CORE/"
+# LantaTec's launcher puts svr/host (stand-ins for date -s and timedatectl) first on PATH.
+mkdir -p "$CORE/svr/host" && cp stubs/clock_host/* "$CORE/svr/host/"
 rm -f "$CORE/svr/bb_org.db" && sqlite3 "$CORE/svr/bb_org.db" < $LT/bb_org.sql
 [ -f "$CORE/svr/bb.db" ] || cp "$CORE/svr/bb_org.db" "$CORE/svr/bb.db"
 # NorroVo, the BrabeMex test client, started by hand.

@@ -46,7 +46,8 @@ namespace LantaTec.Tests
             }
         }
 
-        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null)
+        /// <param name="launcher">Start svr/LantaTec (the launcher, with its PATH) without the right to set the clock.</param>
+        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null, bool launcher = false)
         {
             Core = Path.Combine(Directory.CreateTempSubdirectory("lantatec").FullName, "core");
             foreach (string d in new[] { "svr", "local", "app", "enc", "vnc", "docs" })
@@ -68,7 +69,7 @@ namespace LantaTec.Tests
             if (setup != null)
                 using (var c = Open()) setup(c);
 
-            var psi = new ProcessStartInfo("dotnet", "LantaTec.dll")
+            var psi = new ProcessStartInfo(launcher ? "setpriv" : "dotnet", launcher ? "--bounding-set -sys_time ./LantaTec" : "LantaTec.dll")
             {
                 WorkingDirectory = Path.Combine(Core, "svr"),
                 RedirectStandardOutput = true,

@@ -251,6 +251,21 @@ namespace LantaTec.Tests
         }
 
         [Fact]
+        public void UpdateGlobalSettings_sets_date_time_and_zone_through_the_launchers_stand_ins()
+        {
+            using (var h = new LantaTecHost(launcher: true))
+            {
+                string log = Path.Combine(h.Core, "svr", "host", "clock.log");
+                File.Delete(log);   // copied from the install, if a run there left one
+                var m = h.GetJson("/Ajax/UpdateGlobalSettings?enable_login=0&enable_vnc=0&enable_oled=0&ar_enforce_off=0&core_server_port=" + h.Port +
+                                  "&network_timeout=5000&playlist_interval=0&sys_date=2030-01-02&sys_time=03:04:05&sys_zone=Europe/Vienna");
+                Assert.True(m.mmStatus == 0, m.mmMessage);
+                Assert.Matches(@"^\S+ \S+ timedatectl set-timezone Europe/Vienna\n\S+ \S+ date -s 2030-01-02 \d\d:\d\d:\d\d\n\S+ \S+ date -s \d{4}-\d\d-\d\d 03:04:05\n$",
+                               File.ReadAllText(log));
+            }
+        }
+
+        [Fact]
         public void UpdateConfig_writes_every_column_and_restarts()
         {
             using (var h = new LantaTecHost())
