@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using ELLEDEX.COMMON;
 using MultiMedia;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -68,6 +69,15 @@ namespace BrabeMex.Tests
         public void Info_desktop_gives_the_virtual_screen()
         {
             Assert.Equal($"x=0\r\ny=0\r\nw={BrabeMexHost.ScreenWidth}\r\nh={BrabeMexHost.ScreenHeight}\r\n", _host.Send("-INFO=-desktop"));
+        }
+
+        [Fact]
+        public void After_an_empty_command_the_next_client_is_answered()
+        {
+            // NorroVo's "Send Top Line Command" with a blank top line: MMTCPClient sends "" and waits
+            // for the reply until its read times out (90 s).
+            Assert.StartsWith("error=", new MMTCPClient("127.0.0.1", _host.TcpPort).Send("", true));
+            Assert.Equal($"x=0\r\ny=0\r\nw={BrabeMexHost.ScreenWidth}\r\nh={BrabeMexHost.ScreenHeight}\r\n", new MMTCPClient("127.0.0.1", _host.TcpPort).Send("-INFO=-desktop", true));
         }
 
         [Fact]

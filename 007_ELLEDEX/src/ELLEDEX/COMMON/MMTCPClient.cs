@@ -60,7 +60,7 @@ namespace ELLEDEX.COMMON
                     return $"error=0x{WSAHOST_NOT_FOUND:X}" + "\r\n";
                 }
 
-                TcpClient client = new System.Net.Sockets.TcpClient(_af);
+                using TcpClient client = new System.Net.Sockets.TcpClient(_af);
 
                 client.Connect(_Server, _Port);
                 Byte[] data = System.Text.Encoding.UTF8.GetBytes(message);
