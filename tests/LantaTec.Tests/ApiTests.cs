@@ -173,6 +173,15 @@ namespace LantaTec.Tests
         }
 
         [Fact]
+        public void SourceMediaAdd_of_a_stored_source_replaces_its_row()
+        {
+            string id = "S-" + Guid.NewGuid();
+            H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = id, mmSourceLabel = "Page", mmResource = "http://127.0.0.1/p.html", mmType = 2 });
+            Assert.Equal(0, H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = id, mmSourceLabel = "Edited", mmResource = "http://127.0.0.1/e.html", mmType = 2 }).mmStatus);
+            Assert.Equal("Edited", H.Scalar("SELECT group_concat(MM_MDA_LABEL) FROM media WHERE MM_MDA_GUID=$g", ("$g", id)));
+        }
+
+        [Fact]
         public void ScheduleAdd_stores_the_task_and_ScheduleRemove_deletes_it()
         {
             string id = "T-" + Guid.NewGuid();
@@ -192,15 +201,18 @@ namespace LantaTec.Tests
             Assert.Contains(H.Guid, m.mmResult.ToString());
         }
 
-        [Fact]
-        public void Mmvb_sourceUpload_saves_the_file_in_local_and_adds_it_as_a_source()
+        [Theory]
+        [InlineData("upload.html", MM_INPUT_TYPE.MM_WEBPAGE)]
+        [InlineData("upload.png", MM_INPUT_TYPE.MM_LOCAL)]
+        public void Mmvb_sourceUpload_saves_the_file_in_local_and_adds_it_as_a_source(string file, MM_INPUT_TYPE group)
         {
             var form = new MultipartFormDataContent();
-            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<html>hi</html>")), "SourceUpload", "upload.html");
+            form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("<html>hi</html>")), "SourceUpload", file);
             string r = H.Http.PostAsync("/mmvb/sourceUpload", form).Result.Content.ReadAsStringAsync().Result;
             Assert.Equal(0, JsonConvert.DeserializeObject<MM_MESSAGE>(r).mmStatus);
-            Assert.True(File.Exists(Path.Combine(H.Core, "local", "upload.html")));
-            Assert.Contains("upload.html", H.Composition().ToString());
+            Assert.True(File.Exists(Path.Combine(H.Core, "local", file)));
+            var input = H.Composition()["altaTecList"].Single(i => (string)i["altaTecID"] == (int.MaxValue - (int)group).ToString());
+            Assert.Contains(input["mmSourceList"], s => (string)s["mmSourceID"] == file);
         }
 
         [Fact]

@@ -49,7 +49,8 @@ namespace LantaTec.Tests
         }
 
         /// <param name="host">a process of the TwoHosts host the server runs in (0: this machine)</param>
-        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null, int host = 0)
+        /// <param name="launcher">Start svr/LantaTec (the launcher, with its PATH) without the right to set the clock.</param>
+        public LantaTecHost(int login = 0, string guid = null, Action<SqliteConnection> setup = null, int host = 0, bool launcher = false)
         {
             Core = Path.Combine(Directory.CreateTempSubdirectory("lantatec").FullName, "core");
             foreach (string d in new[] { "svr", "local", "app", "enc", "vnc", "docs" })
@@ -73,7 +74,7 @@ namespace LantaTec.Tests
             if (setup != null)
                 using (var c = Open()) setup(c);
 
-            var psi = new ProcessStartInfo("dotnet", "LantaTec.dll")
+            var psi = new ProcessStartInfo(launcher ? "setpriv" : "dotnet", launcher ? "--bounding-set -sys_time ./LantaTec" : "LantaTec.dll")
             {
                 WorkingDirectory = Path.Combine(Core, "svr"),
                 RedirectStandardOutput = true,

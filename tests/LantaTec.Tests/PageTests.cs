@@ -208,6 +208,19 @@ namespace LantaTec.Tests
             finally { vms.DisposeAsync().AsTask().Wait(); }
         }
 
+        [Fact]
+        public void EncoderDownload_sends_enc_DrateTec_exe()
+        {
+            string exe = Path.Combine(H.Core, "enc", "DrateTec.exe");
+            File.WriteAllText(exe, "MZ encoder");
+            try
+            {
+                Assert.Contains("rtsp_encoder_button_id", H.GetString("/Settings"));
+                Assert.Equal("MZ encoder", H.GetString("/Settings/EncoderDownload"));
+            }
+            finally { File.Delete(exe); }
+        }
+
         [Theory]
         [InlineData("core_server_port=abc&network_timeout=8000&playlist_interval=0")]
         [InlineData("core_server_port={port}&network_timeout=100&playlist_interval=0")]
@@ -234,6 +247,21 @@ namespace LantaTec.Tests
                 Assert.Equal(60000L, h.Scalar("SELECT MM_CFG_INT_1 FROM config"));
                 Assert.Equal(0x112233L, h.Scalar("SELECT MM_CFG_RGB_THEME FROM config"));
                 Assert.Equal(2L, (long)h.Scalar("SELECT MM_CFG_STARTUP_FLAG FROM config") & 2);
+            }
+        }
+
+        [Fact]
+        public void UpdateGlobalSettings_sets_date_time_and_zone_through_the_launchers_stand_ins()
+        {
+            using (var h = new LantaTecHost(launcher: true))
+            {
+                string log = Path.Combine(h.Core, "svr", "host", "clock.log");
+                File.Delete(log);   // copied from the install, if a run there left one
+                var m = h.GetJson("/Ajax/UpdateGlobalSettings?enable_login=0&enable_vnc=0&enable_oled=0&ar_enforce_off=0&core_server_port=" + h.Port +
+                                  "&network_timeout=5000&playlist_interval=0&sys_date=2030-01-02&sys_time=03:04:05&sys_zone=Europe/Vienna");
+                Assert.True(m.mmStatus == 0, m.mmMessage);
+                Assert.Matches(@"^\S+ \S+ timedatectl set-timezone Europe/Vienna\n\S+ \S+ date -s 2030-01-02 \d\d:\d\d:\d\d\n\S+ \S+ date -s \d{4}-\d\d-\d\d 03:04:05\n$",
+                               File.ReadAllText(log));
             }
         }
 
