@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Windows.Forms;
 
 using ELLEDEX.SDK;
 
@@ -34,11 +33,6 @@ namespace ELLEDEX.COMMON
       if (hwnd == IntPtr.Zero)
       {
         return IntPtr.Zero;
-      }
-      // A window of this process gets the block directly (Mono has no Win32 message delivery).
-      if (Control.FromHandle(hwnd) is WindowParent window)
-      {
-        return (IntPtr)window.Invoke(new Func<IntPtr>(() => window.Receive(id, data)));
       }
       if (Environment.OSVersion.Platform == PlatformID.Unix)
       {
@@ -90,11 +84,7 @@ namespace ELLEDEX.COMMON
       {
         if (lines != null)
         {
-          // The first change of this decoder replaces a file an ended process of the same id left
-          // (the start time read from /proc may be up to a second late, hence the margin).
-          string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd);
-          if (System.IO.File.Exists(file) && System.IO.File.GetLastWriteTime(file) < System.Diagnostics.Process.GetProcessById((int)hwnd).StartTime.AddSeconds(-2)) System.IO.File.WriteAllText(file, lines);
-          else System.IO.File.AppendAllText(file, lines);
+          System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "app_decode_client." + hwnd), lines);
         }
       }
       catch (Exception e)

@@ -99,37 +99,26 @@ namespace ELLEDEX.COMMON
       this.Show();
     }
 
-    /// <summary>
-    /// Applies one message MMSendMessage sends: the window placement, the title or the on-screen
-    /// text.
-    /// </summary>
-    public IntPtr Receive(uint id, IntPtr data)
-    {
-      switch (id)
-      {
-        case (uint)MM_WIN_COMM.MM_UPDATE_WINDOWFIRST:
-        case (uint)MM_WIN_COMM.MM_UPDATE_WINDOWOTHERS:
-          ApplyWindow((MM_WINDOW)Marshal.PtrToStructure(data, typeof(MM_WINDOW)));
-          break;
-        case (uint)MMSendMessage.MM_WIN_TXT_FLAG.MM_TITLE:
-          this.Text = Marshal.PtrToStringUni(data);
-          break;
-        case (uint)MMSendMessage.MM_WIN_TXT_FLAG.MM_OSD:
-          _osd = Marshal.PtrToStringUni(data);
-          this.Invalidate();
-          break;
-        default:
-          return IntPtr.Zero;
-      }
-      return new IntPtr(1);
-    }
-
     protected override void WndProc(ref Message m)
     {
       if (m.Msg == (int)MMSendMessage.WM_COPYDATA && m.LParam != IntPtr.Zero)
       {
         MMSendMessage.COPYDATASTRUCT cds = (MMSendMessage.COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(MMSendMessage.COPYDATASTRUCT));
-        m.Result = Receive((uint)cds.dwData.ToInt64(), cds.lpData);
+        switch ((uint)cds.dwData.ToInt64())
+        {
+          case (uint)MM_WIN_COMM.MM_UPDATE_WINDOWFIRST:
+          case (uint)MM_WIN_COMM.MM_UPDATE_WINDOWOTHERS:
+            ApplyWindow((MM_WINDOW)Marshal.PtrToStructure(cds.lpData, typeof(MM_WINDOW)));
+            break;
+          case (uint)MMSendMessage.MM_WIN_TXT_FLAG.MM_TITLE:
+            this.Text = Marshal.PtrToStringUni(cds.lpData);
+            break;
+          case (uint)MMSendMessage.MM_WIN_TXT_FLAG.MM_OSD:
+            _osd = Marshal.PtrToStringUni(cds.lpData);
+            this.Invalidate();
+            break;
+        }
+        m.Result = new IntPtr(1);
         return;
       }
       base.WndProc(ref m);
