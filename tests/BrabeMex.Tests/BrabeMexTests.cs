@@ -90,16 +90,27 @@ namespace BrabeMex.Tests
         }
 
         [Theory]
-        [InlineData("-PLAY=-id=1001 -speed=1 -start_time=0 -end_time=10")]
-        [InlineData("-PAUSE=-id=1001")]
         [InlineData("-WINDOW=-id=1001 -borders=0 -top")]
         [InlineData("-DEWARP=-id=1001 -ceiling")]
-        [InlineData("-ZOOM=-id=1001 -l=10 -t=10 -r=60 -b=70")]
         [InlineData("-SOURCE=-id=1001 -aspect_ratio=0 -render=1")]
         public void Session_commands_reply_with_the_session_id(string command)
         {
             Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam2 -x=0 -y=0 -w=320 -h=240"));
             Assert.Equal("id=1001\r\n", _host.Send(command));
+        }
+
+        /// <summary>
+        /// Play, pause and zoom reach the decoder: on Linux as lines of its update file, under the
+        /// names of its command line.
+        /// </summary>
+        [Fact]
+        public void Play_pause_and_zoom_reach_the_decoder()
+        {
+            Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam5 -x=0 -y=0 -w=320 -h=240"));
+            Assert.Equal("id=1001\r\n", _host.Send("-PLAY=-id=1001 -speed=4 -start_time=5 -end_time=10"));
+            Assert.Equal("id=1001\r\n", _host.Send("-PAUSE=-id=1001"));
+            Assert.Equal("id=1001\r\n", _host.Send("-ZOOM=-id=1001 -l=10 -t=20 -r=60 -b=70"));
+            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/cam5").EndsWith("\nplay=1\nspeed=4\nreverse=0\nstart_time=5\nend_time=10\nplay=0\nzl=10\nzt=20\nzr=60\nzb=70\n"), "the decoder's updates");
         }
 
         [Fact]

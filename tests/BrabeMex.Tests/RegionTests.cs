@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using ELLEDEX.COMMON;
 using Xunit;
 
@@ -55,23 +54,13 @@ namespace BrabeMex.Tests
 
         static bool WindowAt(string name, Rectangle place) => BrabeMexHost.Windows().Any(w => w.Name == name && w.Place == place);
 
-        /// <summary>The update file of the decoder stand-in showing the URL (the lines it was sent).</summary>
-        string DecoderUpdates(string url)
-        {
-            string line = _host.Children().FirstOrDefault(c => c.Contains("app_decode_client.exe") && c.Contains(Uri.EscapeDataString(url)));
-            if (line == null) return "";
-            int pid = _host.ChildPid(line);
-            string file = Path.Combine(Path.GetTempPath(), "app_decode_client." + pid);
-            return File.Exists(file) ? File.ReadAllText(file) : "";
-        }
-
         [Fact]
         public void Stream_item_opens_a_decoder_window_at_the_item_with_its_OSD()
         {
             Rectangle place = new Rectangle(100, 100, 320, 240);
             Update(0, Item("s1", place, Source("rtsp://127.0.0.1:8554/s1", osd: "%LABEL% live")));
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/s1", place), "the stream window");
-            BrabeMexHost.WaitFor(() => DecoderUpdates("rtsp://127.0.0.1:8554/s1").Contains("osd=Cam live"), "the OSD text");
+            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/s1").Contains("osd=Cam live"), "the OSD text");
         }
 
         [Fact]
@@ -83,7 +72,7 @@ namespace BrabeMex.Tests
 
             Update(0, Item("m1", new Rectangle(200, 300, 400, 200), Source("rtsp://127.0.0.1:8554/m1", osd: "moved")));
             BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/m1", new Rectangle(200, 300, 400, 200)), "the window moved");
-            Assert.Contains("osd=moved", DecoderUpdates("rtsp://127.0.0.1:8554/m1"));
+            Assert.Contains("osd=moved", _host.DecoderUpdates("rtsp://127.0.0.1:8554/m1"));
             Assert.Equal(before, string.Join("|", _host.Children().Where(c => c.Contains("app_decode_client.exe"))));
         }
 
@@ -183,10 +172,22 @@ namespace BrabeMex.Tests
             MM_ITEM item = Item("h1", place, Source("rtsp://127.0.0.1:8554/h1"));
             item.mmRaised = MM_RAISE_ITEM.MM_HIDE;
             Update(0, item);
-            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/h1", place), "the window");
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("app_decode_client.exe") && c.Contains("h1")), "the decoder");
             item.mmRaised = MM_RAISE_ITEM.MM_NONE;
             Update(0, item);
-            BrabeMexHost.WaitFor(() => Regex.Matches(DecoderUpdates("rtsp://127.0.0.1:8554/h1"), "window=3").Count > 0, "shown");
+            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/h1", place) && Viewable("app_decode_client rtsp://127.0.0.1:8554/h1"), "shown");
+            item.mmRaised = MM_RAISE_ITEM.MM_HIDE;
+            Update(0, item);
+            BrabeMexHost.WaitFor(() => !Viewable("app_decode_client rtsp://127.0.0.1:8554/h1"), "hidden again");
+        }
+
+        /// <summary>Whether the window of the name is mapped (shown) on the display.</summary>
+        static bool Viewable(string name)
+        {
+            System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xwininfo", $"-name \"{name}\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string text = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return text.Contains("IsViewable");
         }
     }
 }

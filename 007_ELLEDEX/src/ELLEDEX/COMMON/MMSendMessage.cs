@@ -60,8 +60,10 @@ namespace ELLEDEX.COMMON
     /// Linux: window messages don't cross processes under Mono. The decoder stand-in
     /// (stubs/app_decode_client) takes its changes as key=value lines in
     /// &lt;temp&gt;/app_decode_client.&lt;pid&gt;, hwnd being the process id here (MMProcess.GetHWND).
-    /// What its windows show is handed on: place, show state and top-most (of a child session as
-    /// child&lt;N&gt;.&lt;key&gt;), URL, title and OSD text.
+    /// What its windows show is handed on (of a child session as child&lt;N&gt;.&lt;key&gt;): place, show
+    /// state and top-most, URL, title and OSD text, play (speed, reverse, start and end time) and
+    /// pause, zoom, dewarp, and the source's aspect ratio and render flags, under the names of the
+    /// decoder's command line (MMCommsExternal.ParmsToCmdlne).
     /// </summary>
     static IntPtr SendToDecoderStandIn(uint child, IntPtr hwnd, uint id, IntPtr data)
     {
@@ -79,6 +81,36 @@ namespace ELLEDEX.COMMON
       else if (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE || id == (uint)MM_WIN_TXT_FLAG.MM_OSD)
       {
         lines = (id == (uint)MM_WIN_TXT_FLAG.MM_TITLE ? "title=" : "osd=") + Marshal.PtrToStringUni(data).Replace('\n', ' ') + "\n";
+      }
+      else if (id == MMInterop.MM_PLAY)
+      {
+        // The block: MM_CLIENT_PLAY, then the start and end time as zero-terminated strings.
+        MultiMedia.MM_CLIENT_PLAY p = (MultiMedia.MM_CLIENT_PLAY)Marshal.PtrToStructure(data, typeof(MultiMedia.MM_CLIENT_PLAY));
+        IntPtr times = new IntPtr(data.ToInt64() + Marshal.SizeOf(typeof(MultiMedia.MM_CLIENT_PLAY)));
+        string start = Marshal.PtrToStringUni(times), end = Marshal.PtrToStringUni(new IntPtr(times.ToInt64() + (start.Length + 1) * 2));
+        lines = $"{prefix}play=1\n{prefix}speed={(int)p.Speed}\n{prefix}reverse={p.BReverse}\n{prefix}start_time={start}\n{prefix}end_time={end}\n";
+      }
+      else if (id == MMInterop.MM_PAUSE)
+      {
+        lines = $"{prefix}play=0\n";
+      }
+      else if (id == MMInterop.MM_ZOOM)
+      {
+        MultiMedia.MM_RECT z = (MultiMedia.MM_RECT)Marshal.PtrToStructure(data, typeof(MultiMedia.MM_RECT));
+        lines = $"{prefix}zl={z.Left}\n{prefix}zt={z.Top}\n{prefix}zr={z.Right}\n{prefix}zb={z.Bottom}\n";
+      }
+      else if (id == MMInterop.MM_DEWARP)
+      {
+        MultiMedia.MM_CLIENT_DEWARP d = (MultiMedia.MM_CLIENT_DEWARP)Marshal.PtrToStructure(data, typeof(MultiMedia.MM_CLIENT_DEWARP));
+        lines = $"{prefix}se={d.BSessionEnabled}\n{prefix}pf={d.PanoFactor}\n{prefix}fov={d.FOV}\n{prefix}xa={d.XAngle}\n{prefix}xab={d.XAngleB}\n{prefix}ya={d.YAngle}\n{prefix}hv={d.BHorViewMode}\n"
+              + $"{prefix}fovr={d.FOVRot}\n{prefix}xc={d.XCenter}\n{prefix}yc={d.YCenter}\n{prefix}ra={d.Radius}\n{prefix}hs={d.HStretch}\n";
+      }
+      else if (id == MMInterop.MM_SOURCE)
+      {
+        // Only what the flags ask for is applied.
+        MultiMedia.MM_CLIENT_SOURCE c = (MultiMedia.MM_CLIENT_SOURCE)Marshal.PtrToStructure(data, typeof(MultiMedia.MM_CLIENT_SOURCE));
+        lines = ((c.Flags & MultiMedia.MM_CLIENT_SOURCE_REQUEST.MM_CS_REQUEST_PARM_AR) != 0 ? $"{prefix}aspect_ratio={c.BEnforceAR}\n" : "")
+              + ((c.Flags & MultiMedia.MM_CLIENT_SOURCE_REQUEST.MM_CS_REQUEST_PARM_RENDER) != 0 ? $"{prefix}render={c.BRender}\n" : "");
       }
       try
       {
