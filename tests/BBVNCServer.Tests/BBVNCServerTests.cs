@@ -194,6 +194,33 @@ namespace BBVNCServer.Tests
             }
         }
 
+        [Fact]
+        public void AtScale50TheViewIsHalfTheRectangleAndAClickLandsOnItsScreenPoint()
+        {
+            var bounds = new Rectangle(400, 300, 160, 120);
+            Color colour = Color.FromArgb(90, 160, 60);
+            Process window = Show(bounds, colour);
+            int port = FreePort();
+            Process p = Start($"{port} {FreePort()} {bounds.X} {bounds.Y} {bounds.Width} {bounds.Height} 50 0");
+            try
+            {
+                using (var vnc = RfbClient.Connect(() => RfbClient.Tcp(port)))
+                {
+                    AssertShows(vnc, new Rectangle(bounds.X, bounds.Y, bounds.Width / 2, bounds.Height / 2), colour);
+                    var at = new Point(bounds.X + 20, bounds.Y + 16);
+                    vnc.Pointer(10, 8, 1);              // left button down at 10,8 of the half-size framebuffer
+                    Assert.True(SpinWait.SpinUntil(() => X.Pointer(out bool left) == at && left, 5000), "pointer not at " + at + " with the left button down");
+                    vnc.Pointer(10, 8, 0);
+                    Assert.True(SpinWait.SpinUntil(() => X.Pointer(out bool left) == at && !left, 5000), "left button still down");
+                }
+            }
+            finally
+            {
+                End(p);
+                End(window);
+            }
+        }
+
         [Theory]
         [InlineData("0 0 x 240", 1920, 240)]             // a bad argument keeps its default, the others apply
         [InlineData("0 0 320 -", 320, 1080)]
