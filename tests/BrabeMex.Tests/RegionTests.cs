@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using ELLEDEX.COMMON;
 using Xunit;
 
@@ -173,10 +172,22 @@ namespace BrabeMex.Tests
             MM_ITEM item = Item("h1", place, Source("rtsp://127.0.0.1:8554/h1"));
             item.mmRaised = MM_RAISE_ITEM.MM_HIDE;
             Update(0, item);
-            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/h1", place), "the window");
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("app_decode_client.exe") && c.Contains("h1")), "the decoder");
             item.mmRaised = MM_RAISE_ITEM.MM_NONE;
             Update(0, item);
-            BrabeMexHost.WaitFor(() => Regex.Matches(_host.DecoderUpdates("rtsp://127.0.0.1:8554/h1"), "window=3").Count > 0, "shown");
+            BrabeMexHost.WaitFor(() => WindowAt("app_decode_client rtsp://127.0.0.1:8554/h1", place) && Viewable("app_decode_client rtsp://127.0.0.1:8554/h1"), "shown");
+            item.mmRaised = MM_RAISE_ITEM.MM_HIDE;
+            Update(0, item);
+            BrabeMexHost.WaitFor(() => !Viewable("app_decode_client rtsp://127.0.0.1:8554/h1"), "hidden again");
+        }
+
+        /// <summary>Whether the window of the name is mapped (shown) on the display.</summary>
+        static bool Viewable(string name)
+        {
+            System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xwininfo", $"-name \"{name}\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string text = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return text.Contains("IsViewable");
         }
     }
 }
