@@ -150,6 +150,9 @@ namespace ELLEDEX.COMMON
             delegates.Add(handler);
         }
 
+        // taskkill's /T on Linux: the sh function t ends a process and its tree, each stopped first so that it starts no new child
+        const string KILL_TREE = "t() { kill -STOP $1; for c in $(pgrep -P $1); do t $c; done; kill -9 $1; }";
+
         public void KillProcessID(int processId)
         {
             ProcessStartInfo procStartInfo;
@@ -159,7 +162,7 @@ namespace ELLEDEX.COMMON
             }
             else
             {
-                procStartInfo = new ProcessStartInfo("kill", $"-9 {processId}");
+                procStartInfo = new ProcessStartInfo("sh", $"-c \"{KILL_TREE}; t {processId}\"");
             }
             procStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             procStartInfo.CreateNoWindow = true;
@@ -254,7 +257,8 @@ namespace ELLEDEX.COMMON
             }
             else
             {
-                process.Load($"-KILL {image} /T", "killall", true);
+                // as /IM: the image in the command line, in any case (mono X.exe, sh X.sh); its first letter as "[x]" keeps this sh out
+                process.Load($"-c \"{KILL_TREE}; for p in $(pgrep -i -f '[{image[0]}]{image.Substring(1)}'); do t $p; done\"", "sh", false);
             }
             process.WaitForExit(20000);
         }
