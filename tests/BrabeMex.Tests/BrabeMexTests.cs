@@ -237,12 +237,19 @@ namespace BrabeMex.Tests
         }
 
         [Fact]
-        public void Script_instance_starts_the_script()
+        public void Script_instance_starts_the_script_and_stops_it()
         {
             JObject reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "bmxscript", mmScriptArgs = "hello", mmExecute = true })));
             Assert.Equal(0, (int)reply["mmStatus"]);
             Assert.True((bool)reply["mmResult"][0]["mmExecute"]);
             BrabeMexHost.WaitFor(() => File.Exists(Path.Combine(_host.Core, "script.out")), "the script's output");
+            Assert.Contains(_host.Children(), c => c.EndsWith("bmxscript.sh hello"));
+
+            // A stop (mmExecute false), as LantaTec's /Json/scriptInstance passes it on.
+            reply = JObject.Parse(_host.SendJson(true, "MM_SCRIPT_INSTANCE", JsonConvert.SerializeObject(new { mmScriptID = "bmxscript", mmExecute = false })));
+            Assert.Equal(0, (int)reply["mmStatus"]);
+            Assert.False((bool)reply["mmResult"][0]["mmExecute"]);
+            BrabeMexHost.WaitFor(() => !_host.Children().Any(c => c.Contains("bmxscript.sh")), "the script to end");
         }
 
         [Fact]

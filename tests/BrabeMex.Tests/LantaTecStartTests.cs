@@ -10,13 +10,17 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+// One collection at a time: LantaTec ends every BrabeMex.exe at its start, and a BrabeMex every decoder at
+// its own, so this test does not run beside the shared BrabeMex.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrabeMex.Tests
 {
     /// <summary>
     /// LantaTec as installed (out/core/svr) starts BrabeMex (MMUpdate: app/BrabeMex "port GUID NAME
     /// SERIAL"), BrabeMex registers, and a region update sent to LantaTec's API shows its item.
     /// </summary>
-    [Collection("BrabeMex")]
+    [Collection("LantaTec")]
     public class LantaTecStartTests
     {
         [Fact]
