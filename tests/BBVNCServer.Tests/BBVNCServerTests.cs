@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -40,13 +41,19 @@ namespace BBVNCServer.Tests
         /// <summary>Ends a process started here and what it started (BBVNCServer, websockify).</summary>
         static void End(Process p)
         {
-            var children = Process.Start(new ProcessStartInfo("pgrep", "-P " + p.Id) { UseShellExecute = false, RedirectStandardOutput = true });
-            foreach (string child in children.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (int child in Pgrep("-P " + p.Id))
             {
-                try { End(Process.GetProcessById(int.Parse(child))); } catch (ArgumentException) { }
+                try { End(Process.GetProcessById(child)); } catch (ArgumentException) { }
             }
             try { p.Kill(); } catch (InvalidOperationException) { }
             p.WaitForExit();
+        }
+
+        /// <summary>The ids of the processes pgrep finds.</summary>
+        static int[] Pgrep(string args)
+        {
+            var pgrep = Process.Start(new ProcessStartInfo("pgrep", args) { UseShellExecute = false, RedirectStandardOutput = true });
+            return pgrep.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
         }
 
         /// <summary>Shows a window of one colour over the rectangle (xmessage, in its own process).</summary>
@@ -126,6 +133,9 @@ namespace BBVNCServer.Tests
             var bounds = new Rectangle(700, 300, 240, 180);
             Color colour = Color.FromArgb(200, 60, 90);
             Process window = Show(bounds, colour);
+            var next = new Rectangle(200, 600, 320, 200);
+            Color nextColour = Color.FromArgb(40, 170, 60);
+            Process nextWindow = Show(next, nextColour);
             // A copy of the install: its own port, appliance id and LAN broadcast port (UDP, on 127.0.0.1),
             // KVM allowed (startup flag MM_BBVNC) and no display host.
             string core = Path.Combine(Path.GetTempPath(), "bbvnc-" + Guid.NewGuid().ToString("N"));
@@ -148,19 +158,27 @@ namespace BBVNCServer.Tests
                 lantaTec.Start();
                 lantaTec.BeginOutputReadLine();
                 Assert.True(listening.Wait(60000), "LantaTec is not listening");
-                // The KVM page's request: the display is "x y w h scale".
-                string answer = new WebClient().DownloadString($"http://127.0.0.1:{port}/Ajax/OpenVNC?id={bounds.X}%20{bounds.Y}%20{bounds.Width}%20{bounds.Height}%20100");
-                Match ws = Regex.Match(answer, "\"mmStatus\":0,.*\"mmResult\":(\\d+)");
-                Assert.True(ws.Success, answer);
-                using (var vnc = RfbClient.Connect(() => RfbClient.WebSocket(int.Parse(ws.Groups[1].Value))))
+                // The KVM page's request: the display is "x y w h scale"; then the next display.
+                foreach (var (shown, shownColour) in new[] { (bounds, colour), (next, nextColour) })
                 {
-                    AssertShows(vnc, bounds, colour);
+                    string answer = new WebClient().DownloadString($"http://127.0.0.1:{port}/Ajax/OpenVNC?id={shown.X}%20{shown.Y}%20{shown.Width}%20{shown.Height}%20100");
+                    Match ws = Regex.Match(answer, "\"mmStatus\":0,.*\"mmResult\":(\\d+)");
+                    Assert.True(ws.Success, answer);
+                    using (var vnc = RfbClient.Connect(() => RfbClient.WebSocket(int.Parse(ws.Groups[1].Value))))
+                    {
+                        AssertShows(vnc, shown, shownColour);
+                    }
                 }
+                // The first BBVNCServer has ended, and its websockify with it: one of each runs, the last started.
+                int server = Assert.Single(Pgrep($"-P {lantaTec.Id} -f BBVNCServer.exe"));
+                int websockify = Assert.Single(Pgrep($"-P {server} -f websockify"));
+                Assert.Equal(new[] { websockify }, Pgrep("-f \"websockify --web ../svr/wwwroot/vnc 58[0-9]{2} \""));     // LantaTec's ports, from 5880
             }
             finally
             {
                 try { End(lantaTec); } catch (InvalidOperationException) { }     // not started
                 End(window);
+                End(nextWindow);
                 Directory.Delete(core, true);
             }
         }
