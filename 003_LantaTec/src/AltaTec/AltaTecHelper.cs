@@ -407,7 +407,7 @@ namespace AltaTec
                 sqlSecondary += ", '" + SqlEscape(mmSource.mmPassword) + "'";
             }
             // An edited source (its GUID already stored) replaces its row.
-            MMDatabaseAccess.WriteToTable("DELETE FROM " + table + " WHERE MM_MDA_GUID=@guid;", new List<SqliteParameter> { new SqliteParameter("@guid", mmSource.mmSourceID) });
+            RemDataBaseSource(mmSource.mmSourceID, table);
             string dbCmd = "INSERT INTO " + table + " (" + sqlColumn + ") VALUES (" + sqlSecondary + ");";
             // A write result of 0 counts as failure.
             if (MMDatabaseAccess.WriteToTable(dbCmd) == 0)

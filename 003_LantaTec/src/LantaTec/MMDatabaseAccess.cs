@@ -383,7 +383,7 @@ namespace LantaTec
             return WriteToTable(cmdTxt, null);
         }
 
-        public static int WriteToTable(string cmdTxt, List<SqliteParameter> parameters)
+        static int WriteToTable(string cmdTxt, List<SqliteParameter> parameters)
         {
             var connectionStringBuilder = new SqliteConnectionStringBuilder();
             connectionStringBuilder.DataSource = Program.SQL_FILE;
