@@ -108,8 +108,7 @@ namespace BrabeMex.Tests
         }
 
         /// <summary>
-        /// Play, pause and zoom reach the decoder: on Linux as lines of its update file, under the
-        /// names of its command line.
+        /// Play, pause, zoom, dewarp and source reach the decoder: on Linux as lines of its update file.
         /// </summary>
         [Fact]
         public void Play_pause_and_zoom_reach_the_decoder()
@@ -118,7 +117,10 @@ namespace BrabeMex.Tests
             Assert.Equal("id=1001\r\n", _host.Send("-PLAY=-id=1001 -speed=4 -start_time=5 -end_time=10"));
             Assert.Equal("id=1001\r\n", _host.Send("-PAUSE=-id=1001"));
             Assert.Equal("id=1001\r\n", _host.Send("-ZOOM=-id=1001 -l=10 -t=20 -r=60 -b=70"));
-            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/cam5").EndsWith("\nplay=1\nspeed=4\nreverse=0\nstart_time=5\nend_time=10\nplay=0\nzl=10\nzt=20\nzr=60\nzb=70\n"), "the decoder's updates");
+            Assert.Equal("id=1001\r\n", _host.Send("-DEWARP=-id=1001 -ceiling"));
+            Assert.Equal("id=1001\r\n", _host.Send("-SOURCE=-id=1001 -aspect_ratio=0 -render=0"));
+            BrabeMexHost.WaitFor(() => _host.DecoderUpdates("rtsp://127.0.0.1:8554/cam5").EndsWith("\nplay=1\nspeed=4\nreverse=0\nstart_time=5\nend_time=10\nplay=0\nzl=10\nzt=20\nzr=60\nzb=70\n"
+                + "se=1\npf=2\nfov=3.336919\nxa=0\nxab=3\nya=0.6108652\nhv=1\nfovr=0\nxc=0.5\nyc=0.5\nra=0.36\nhs=1.35\naspect_ratio=0\nrender=0\n"), "the decoder's updates");
         }
 
         [Fact]

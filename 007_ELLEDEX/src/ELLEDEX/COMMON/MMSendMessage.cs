@@ -60,10 +60,7 @@ namespace ELLEDEX.COMMON
     /// Linux: window messages don't cross processes under Mono. The decoder stand-in
     /// (stubs/app_decode_client) takes its changes as key=value lines in
     /// &lt;temp&gt;/app_decode_client.&lt;pid&gt;, hwnd being the process id here (MMProcess.GetHWND).
-    /// What its windows show is handed on (of a child session as child&lt;N&gt;.&lt;key&gt;): place, show
-    /// state and top-most, URL, title and OSD text, play (speed, reverse, start and end time) and
-    /// pause, zoom, dewarp, and the source's aspect ratio and render flags, under the names of the
-    /// decoder's command line (MMCommsExternal.ParmsToCmdlne).
+    /// A child session's keys are child&lt;N&gt;.&lt;key&gt;; the keys are the decoder's command-line names.
     /// </summary>
     static IntPtr SendToDecoderStandIn(uint child, IntPtr hwnd, uint id, IntPtr data)
     {
