@@ -10,6 +10,8 @@ namespace ELLEDEX.COMMON
     public class MMProcess
     {
         const int EXIT_CODE_UNINITIALIZED = 233494118;
+        // taskkill /T on Linux: t stops a process, ends its tree, then it
+        const string KILL_TREE = "t() { kill -STOP $1; for c in $(pgrep -P $1); do t $c; done; kill -9 $1; }";
 
         bool _bValidProcess = false;
         Process _Process = new Process();
@@ -150,9 +152,6 @@ namespace ELLEDEX.COMMON
             delegates.Add(handler);
         }
 
-        // taskkill's /T on Linux: the sh function t ends a process and its tree, each stopped first so that it starts no new child
-        const string KILL_TREE = "t() { kill -STOP $1; for c in $(pgrep -P $1); do t $c; done; kill -9 $1; }";
-
         public void KillProcessID(int processId)
         {
             ProcessStartInfo procStartInfo;
@@ -257,7 +256,7 @@ namespace ELLEDEX.COMMON
             }
             else
             {
-                // as /IM: the image in the command line, in any case (mono X.exe, sh X.sh); its first letter as "[x]" keeps this sh out
+                // as /IM: the image in the command line, any case; "[x]" keeps this sh out
                 process.Load($"-c \"{KILL_TREE}; for p in $(pgrep -i -f '[{image[0]}]{image.Substring(1)}'); do t $p; done\"", "sh", false);
             }
             process.WaitForExit(20000);
