@@ -56,7 +56,8 @@ namespace ELLEDEX.COMMON
                 if (!success && (timeOutMS != -1))
                 {
                     MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Red, $"Error: Process wait for timeout exit reached {_Process.StartInfo.FileName}");
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                 }
            }
             // The Exited event can fire after WaitForExit returns, so poll up to about 2 seconds
