@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using ELLEDEX.COMMON;
 using Microsoft.Data.Sqlite;
@@ -37,6 +38,8 @@ namespace AltaTec.Tests
                 profiles = { new CameraProfile() { name = "Main", width = 2560, height = 1440, fps = 20 } }
             });
             Vms = await StandIn.StartAsync(List, 0, 3702);
+            // MMWebReq refuses a certificate that does not validate, so the run trusts the stand-in's.
+            Root(s => s.Add(Vms.Certificate));
 
             _dir = Path.Combine(Path.GetTempPath(), "altatec-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dir);
@@ -52,8 +55,18 @@ namespace AltaTec.Tests
             LantaTec.Program.ONVIF_BUILD_SECS = 1;
         }
 
+        static void Root(Action<X509Store> change)
+        {
+            using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                change(store);
+            }
+        }
+
         public async Task DisposeAsync()
         {
+            Root(s => s.Remove(Vms.Certificate));
             await Vms.DisposeAsync();
             SqliteConnection.ClearAllPools();
             Directory.Delete(_dir, true);

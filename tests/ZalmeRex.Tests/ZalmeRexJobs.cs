@@ -151,18 +151,16 @@ namespace ZalmeRex.Tests
         }
 
         /// <summary>
-        /// The wall is registered over HTTPS as before, but the wall bus refuses the certificate this
-        /// machine does not trust, so the server's layouts never reach the core.
+        /// The REST calls and the wall bus refuse the certificate this machine does not trust, so the
+        /// wall is never registered and the server's layouts never reach the core.
         /// </summary>
         [Fact]
         public void UntrustedServerIsRefused()
         {
             MM_APPLIANCE a = _nx.Core.AddAppliance("Untrusted", 1);
             _nx.StartClient(a, false);
-            for (int i = 0; i < 40 && !_nx.Get("/ec2/getVideowalls").Contains(a.mmApplianceID); i++)
-                System.Threading.Thread.Sleep(500);
-            Assert.Contains(a.mmApplianceID, _nx.Get("/ec2/getVideowalls"));
             Assert.Null(_nx.Core.Await(m => m.mmMessage == a.mmApplianceID, 15000));
+            Assert.DoesNotContain(a.mmApplianceID, _nx.Get("/ec2/getVideowalls"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Security;
 using System.Net.Sockets;
 
 namespace ELLEDEX.COMMON
@@ -36,8 +37,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing POST certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "POST certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
@@ -121,8 +122,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing POST certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "POST certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
@@ -200,8 +201,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing DELETE certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "DELETE certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
@@ -271,8 +272,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing GET certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "GET certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
@@ -342,8 +343,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing GET certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "GET certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
@@ -417,8 +418,8 @@ namespace ELLEDEX.COMMON
 
                 httpWebRequest.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
                 {
-                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing PATCH certificate error - please address: {0}", error);
-                    return true;
+                    MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "PATCH certificate validation result: {0}", error);
+                    return error == SslPolicyErrors.None;
                 };
 
                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
