@@ -124,7 +124,7 @@ namespace ELLEDEX.COMMON
         {
             try
             {
-                if (decimal.TryParse(_in, out decimal result))
+                if (decimal.TryParse(_in, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal result))
                 {
                     _out = result;
                     return true;
