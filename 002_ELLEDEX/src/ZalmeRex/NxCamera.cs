@@ -218,13 +218,12 @@ namespace ZalmeRex
                             if (MatchIDs(property.resourceId, _BBCameras[i].cameraId))
                             {
                                  // Reads the ten characters after the "hasDualStreaming" key and
-                                 // looks for "true" in them. If the key is absent, IndexOf gives
-                                 // -1, so the read starts at offset 15. A string shorter than the
-                                 // window throws and is logged by the catch.
+                                 // looks for "true" in them. If the key is absent, the flag is
+                                 // cleared, and a value ending early shortens the window.
                                  string Data = property.value.ToString();
                                  int StartIndex = Data.IndexOf(DualStreamAddedManually, 0);
                                  StartIndex += DualStreamAddedManually.Length;
-                                 string value = Data.Substring(StartIndex, 10);
+                                 string value = (StartIndex < DualStreamAddedManually.Length) ? "" : Data.Substring(StartIndex, Math.Min(10, Data.Length - StartIndex));
                                 _BBCameras[i].autoAddedDualStreaming = (value.Contains("true")) ? true : false;
                                 return true;
                             }
@@ -235,7 +234,7 @@ namespace ZalmeRex
                             string Data = property.value.ToString();
                             int StartIndex = Data.IndexOf(DualStreamAddedManually, 0);
                             StartIndex += DualStreamAddedManually.Length;
-                            string value = Data.Substring(StartIndex, 10);
+                            string value = (StartIndex < DualStreamAddedManually.Length) ? "" : Data.Substring(StartIndex, Math.Min(10, Data.Length - StartIndex));
                             t.autoAddedDualStreaming = (value.Contains("true")) ? true : false;
                         }
                         _BBCameras.Add(t);
