@@ -133,6 +133,7 @@ namespace AltaTec
                 String hResp = MMWebReq.Get_s("text/json", url, userName, passWord);
                 if (!String.IsNullOrEmpty(hResp))
                 {
+                    _status = "";
                     List<KeyValuePair<string, string>> inputList = new List<KeyValuePair<string, string>>();
 
                     GenetecCameraRoot gc = JsonConvert.DeserializeObject<GenetecCameraRoot>(hResp);
@@ -191,7 +192,7 @@ namespace AltaTec
                                 catch (Exception guidExcep)
                                 {
                                     // One failed camera is recorded and the loop moves on; the
-                                    // reset after the loop clears the message again.
+                                    // recorded message is kept for the result.
                                     _status = strings.MM_ERROR + ": " + guidExcep.Message;
                                 }
 
@@ -219,10 +220,8 @@ namespace AltaTec
                         _input.mmSourceList.Add(src);
                     }
 
-                    // Overwrites any per-camera or list error set above whenever a response body
-                    // was received.
-                    _status = "";
-                    return true;
+                    // Succeeds only if no per-camera or list error was set above.
+                    return String.IsNullOrEmpty(_status);
                 }
             }
             catch (Exception excep)
