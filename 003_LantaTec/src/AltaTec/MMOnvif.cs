@@ -385,7 +385,7 @@ namespace AltaTec
                             label = label + $"{profile.VideoEncoderConfiguration.Encoding} " +
                                     $"{profile.VideoEncoderConfiguration.Resolution.Width}x" +
                                     $"{profile.VideoEncoderConfiguration.Resolution.Height} " +
-                                    $"{profile.VideoEncoderConfiguration.RateControl.FrameRateLimit} FPS";
+                                    $"{profile.VideoEncoderConfiguration.RateControl?.FrameRateLimit} FPS";
 
                             // The lock is static, so it covers all instances. List<T> is not
                             // thread safe.
