@@ -26,6 +26,7 @@ namespace ELLEDEX.COMMON
         private EXEC_STATE _state;          /* The state of this thread job */
         private bool _escape = true;        /* Escape reserved characters */
         private bool _bWindowz = true;      /* Windows/Linux process */
+        private readonly object _stateLock = new object();  /* Guards changes to _state between the threads */
 
         enum EXEC_STATE : int
         {
@@ -69,7 +70,11 @@ namespace ELLEDEX.COMMON
 
                 if (_process.Load(_cmdlne_in, _app, _escape))
                 {
-                    _state = EXEC_STATE.EXEC;
+                    lock (_stateLock)
+                    {
+                        if (_state != EXEC_STATE.END)
+                            _state = EXEC_STATE.EXEC;
+                    }
                     // Waits without a timeout. The loop advances only when the child exits or
                     // ProcessEnd releases it.
                     _exitCode = _process.WaitForExit(-1);
@@ -109,7 +114,10 @@ namespace ELLEDEX.COMMON
         {
             if (_thread.IsAlive)                    /* Is the thread still running? */
             {
-                _state = EXEC_STATE.END;
+                lock (_stateLock)
+                {
+                    _state = EXEC_STATE.END;
+                }
 
                 // If no process has been created yet, the END state alone stops the loop before it
                 // starts another one.
