@@ -48,11 +48,17 @@ namespace LantaTec
                     WebSocketReceiveResult wRes;
                     if (MM_WS_FUNCTION.MM_UPDATE_MODEL.ToString() == clientFunc)
                     {
-                        _webSocketConnectionsModel.Add(mmWS);
+                        lock (_webSocketConnectionsModel)
+                        {
+                            _webSocketConnectionsModel.Add(mmWS);
+                        }
                     }
                     else
                     {
-                        _webSocketConnectionsHealth.Add(mmWS);
+                        lock (_webSocketConnectionsHealth)
+                        {
+                            _webSocketConnectionsHealth.Add(mmWS);
+                        }
                         // Starts at most one health loop; the flag is cleared again when the loop
                         // finds no clients left.
                         if (!_bStatusLoop)
@@ -103,6 +109,7 @@ namespace LantaTec
                 {
                     string msg = null;
                     byte[] msgBytes = null;
+                    lock (_webSocketConnectionsHealth)
                     for (int i = _webSocketConnectionsHealth.Count - 1; i >= 0; --i)
                     {
                         if (_webSocketConnectionsHealth[i].mmWebSocket.State != WebSocketState.Open)
@@ -142,13 +149,21 @@ namespace LantaTec
             {
                 string msg = null;
                 byte[] msgBytes = null;
-                for (int i = _webSocketConnectionsModel.Count - 1; i >= 0; --i)
+                List<MM_WEBSOCKET> clients;
+                lock (_webSocketConnectionsModel)
                 {
-                    if (MMComposer.MatchID(sessionID, _webSocketConnectionsModel[i].mmWebSocketID))
+                    clients = new List<MM_WEBSOCKET>(_webSocketConnectionsModel);
+                }
+                for (int i = clients.Count - 1; i >= 0; --i)
+                {
+                    if (MMComposer.MatchID(sessionID, clients[i].mmWebSocketID))
                         continue;
-                    if (_webSocketConnectionsModel[i].mmWebSocket.State != WebSocketState.Open)
+                    if (clients[i].mmWebSocket.State != WebSocketState.Open)
                     {
-                        _webSocketConnectionsModel.Remove(_webSocketConnectionsModel[i]);
+                        lock (_webSocketConnectionsModel)
+                        {
+                            _webSocketConnectionsModel.Remove(clients[i]);
+                        }
                         continue;
                     }
                     if (null == msg)
@@ -156,7 +171,7 @@ namespace LantaTec
                         msg = JsonConvert.SerializeObject(MMComposer.CompositionList(), Formatting.None);
                         msgBytes = System.Text.Encoding.UTF8.GetBytes(sessionID + " " + msg);
                     }
-                    await _webSocketConnectionsModel[i].mmWebSocket.SendAsync(new ArraySegment<byte>(msgBytes, 0, msgBytes.Length), WebSocketMessageType.Text, true, CancellationToken.None);
+                    await clients[i].mmWebSocket.SendAsync(new ArraySegment<byte>(msgBytes, 0, msgBytes.Length), WebSocketMessageType.Text, true, CancellationToken.None);
                 }
             }
             catch (Exception e)
