@@ -182,6 +182,32 @@ namespace LantaTec.Tests
         }
 
         [Fact]
+        public void SourceMediaRemove_of_a_local_source_deletes_its_file_in_local_only()
+        {
+            File.WriteAllText(Path.Combine(H.Core, "local", "gone.png"), "x");
+            File.WriteAllText(Path.Combine(H.Core, "kept.png"), "x");
+            foreach (string file in new[] { "gone.png", "../kept.png" })
+            {
+                Assert.Equal(0, H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = file, mmSourceLabel = file, mmResource = file, mmType = 4 }).mmStatus);
+                Assert.Equal(0, H.PostJson("/quanomex/sourceMediaRemove", new { mmSourceID = file }).mmStatus);
+            }
+            Assert.False(File.Exists(Path.Combine(H.Core, "local", "gone.png")));
+            Assert.True(File.Exists(Path.Combine(H.Core, "kept.png")));
+        }
+
+        [Fact]
+        public void Sync_leaves_no_stored_password_on_a_web_page_of_the_composition()
+        {
+            string id = "S-" + Guid.NewGuid();
+            string B64(string s) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s));
+            H.PostJson("/quanomex/sourceMediaAdd", new { mmSourceID = id, mmSourceLabel = "Login", mmResource = "http://127.0.0.1/l.html", mmType = 2,
+                                                         mmUsername = B64("user"), mmPassword = B64("secret") });
+            Assert.Equal(0, H.PostJson("/Json/shareDataOut", new string[0]).mmStatus);
+            var source = H.Composition()["altaTecList"].SelectMany(i => i["mmSourceList"]).Single(s => (string)s["mmSourceID"] == id);
+            Assert.Null((string)source["mmPassword"]);
+        }
+
+        [Fact]
         public void ScheduleAdd_stores_the_task_and_ScheduleRemove_deletes_it()
         {
             string id = "T-" + Guid.NewGuid();

@@ -2868,7 +2868,7 @@ namespace LantaTec
                 if (!(string.IsNullOrEmpty(source.mmUsername)) &&
                     !(string.IsNullOrEmpty(source.mmPassword)))
                 {
-                    return; // leave off local scrape if passed in
+                    continue; // leave off local scrape if passed in
                 }
 
                 if (source.mmType == MM_INPUT_TYPE.MM_STREAM || source.mmType == MM_INPUT_TYPE.MM_WEBPAGE
@@ -3362,7 +3362,12 @@ namespace LantaTec
             {
                 case MM_INPUT_TYPE.MM_LOCAL:
                     {
-                        System.IO.File.Delete(Program.DIR_CORE + "/local/" + sourceFoundAndDelete.mmResource);
+                        string localDir = System.IO.Path.GetFullPath(Program.DIR_CORE + "/local/");
+                        string localPath = System.IO.Path.GetFullPath(localDir + sourceFoundAndDelete.mmResource);
+                        if (localPath.StartsWith(localDir, StringComparison.OrdinalIgnoreCase))
+                        {
+                            System.IO.File.Delete(localPath);
+                        }
                     }
                     break;
                 case MM_INPUT_TYPE.MM_STREAM:
@@ -4424,10 +4429,12 @@ namespace LantaTec
                         mmShareData.MM_CFG_TIMEOUT_MS = _db._config.MM_CFG_TIMEOUT_MS;
 
                         string postData = JsonConvert.SerializeObject(mmShareData, Formatting.Indented);
-                        // clean up password protection on streams
+                        // clean up password protection on streams, webpages and remote desktops
                         foreach (AltaTec.AltaTecBase input in _privateWorkerInputList)
                         {
-                            if (input._input.mmType == MM_INPUT_TYPE.MM_STREAM)
+                            if (input._input.mmType == MM_INPUT_TYPE.MM_STREAM ||
+                                input._input.mmType == MM_INPUT_TYPE.MM_WEBPAGE ||
+                                input._input.mmType == MM_INPUT_TYPE.MM_VNCCLIENT)
                             {
                                 foreach (MM_SOURCE mmSource in input._input.mmSourceList)
                                 {
