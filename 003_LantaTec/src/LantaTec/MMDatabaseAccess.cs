@@ -248,7 +248,7 @@ namespace LantaTec
                                     else if ((fieldType == typeof(Int32)) ||
                                              (fieldType == typeof(Int64)))
                                     {
-                                        value = rdr1.GetInt32(i).ToString();
+                                        value = rdr1.GetInt64(i).ToString();
                                     }
                                 }
                                 if (value == "")
@@ -333,7 +333,7 @@ namespace LantaTec
                                     else if ((fieldType == typeof(Int32)) ||
                                              (fieldType == typeof(Int64)))
                                     {
-                                        value = rdr1.GetInt32(i).ToString();
+                                        value = rdr1.GetInt64(i).ToString();
                                     }
                                 }
                                 if (value == "")
