@@ -231,7 +231,7 @@ namespace LantaTec
                     try
                     {
                         string temppath = Path.Combine(destDirName, file.Name);
-                        file.CopyTo(temppath, false);
+                        file.CopyTo(temppath, true);
                     }
                     catch
                     {
