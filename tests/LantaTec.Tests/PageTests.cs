@@ -86,7 +86,7 @@ namespace LantaTec.Tests
         [Theory]
         [InlineData("/Ajax/PowerCommand?option=reboot")]
         [InlineData("/Ajax/IdentifyDisplay")]
-        [InlineData("/Ajax/OpenVNC?id=1")]            // VNC off (startup flag)
+        [InlineData("/Ajax/OpenVNC?id=0 0 9 9 100")]  // VNC off (startup flag)
         [InlineData("/Ajax/OpenVNC")]
         [InlineData("/Ajax/Activation?request=1&email=nobody&count=2")]
         [InlineData("/Ajax/Activation?request=1&email=a@b.c&count=0")]

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using ELLEDEX.COMMON;
@@ -17,7 +18,7 @@ namespace LantaTec
             {
                 string mux;
                 string pid = (string)HttpContext.Request.Query["id"];
-                if (string.IsNullOrEmpty(pid))
+                if (string.IsNullOrEmpty(pid) || pid.Split(' ').Length != 5 || !pid.Split(' ').All(n => int.TryParse(n, out int v)))
                 {
                     throw new ArgumentException("VNC " + LantaTec.Properties.strings.MM_INVALID + " " + LantaTec.Properties.strings.MM_ARGUMENTS);
                 }
