@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -82,6 +83,27 @@ namespace LantaTec.Tests
                 var req = new HttpRequestMessage(HttpMethod.Get, "/Settings");
                 req.Headers.Add("Cookie", cookies);
                 Assert.Equal(HttpStatusCode.OK, h.Http.SendAsync(req).Result.StatusCode);
+            }
+        }
+
+        [Fact]
+        public void An_operator_can_neither_create_change_nor_delete_accounts()
+        {
+            using (var h = new LantaTecHost(login: 1, setup: c => { AddUser(c, "admin", "secret12", "Administrator"); AddUser(c, "oper", "secret12", "Operator"); }))
+            {
+                var r = h.Http.PostAsync("/Account/Login", new FormUrlEncodedContent(new[] {
+                    new KeyValuePair<string, string>("username", "oper"), new KeyValuePair<string, string>("password", "secret12") })).Result;
+                string cookies = string.Join("; ", r.Headers.GetValues("Set-Cookie").Select(v => v.Split(';')[0]));
+                foreach (string form in new[] { "handler=Create&NewAccount.UserName=boss&NewAccount.NewPassword=secret34&NewAccount.ConfirmPassword=secret34&NewAccount.Role=Administrator",
+                                                "handler=Update&Input.UserName=admin&Input.NewPassword=secret34&Input.ConfirmPassword=secret34",
+                                                "handler=Delete&Input.UserName=admin" })
+                {
+                    var req = new HttpRequestMessage(HttpMethod.Post, "/User?" + form.Split('&')[0]) { Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded") };
+                    req.Headers.Add("Cookie", cookies);
+                    h.Http.SendAsync(req).Wait();
+                }
+                Assert.Equal(0L, h.Scalar("SELECT COUNT(*) FROM users WHERE MM_USR_USERNAME='boss'"));
+                Assert.Equal(MMCipher.Encrypt("secret12", "admin", MMCipher.GetSalt("admin")), h.Scalar("SELECT MM_USR_PASSWORD FROM users WHERE MM_USR_USERNAME='admin'"));
             }
         }
 

@@ -56,6 +56,11 @@ namespace LantaTec.Pages
 
         public async Task<IActionResult> OnPostUpdate()
         {
+            if (HttpContext.User.HasClaim("mm_role", "Operator"))
+            {
+                return new RedirectToPageResult("Index");
+            }
+
             if (!ModelState.IsValid || string.IsNullOrEmpty(Input.ConfirmPassword))
             {
                 return RedirectToPage("/User", new { id = "Fail" });
@@ -86,6 +91,11 @@ namespace LantaTec.Pages
 
         public async Task<IActionResult> OnPostCreate()
         {
+            if (HttpContext.User.HasClaim("mm_role", "Operator"))
+            {
+                return new RedirectToPageResult("Index");
+            }
+
             if (!ModelState.IsValid)
             {
                 return RedirectToPage("/User", new { id = "CreateFail" });
@@ -139,6 +149,11 @@ namespace LantaTec.Pages
 
         public async Task<IActionResult> OnPostDelete()
         {
+            if (HttpContext.User.HasClaim("mm_role", "Operator"))
+            {
+                return new RedirectToPageResult("Index");
+            }
+
             if(!ModelState.IsValid)
             {
                 return RedirectToPage("/User", new { id = "DeleteFail" });
