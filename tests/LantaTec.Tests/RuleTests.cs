@@ -67,6 +67,8 @@ namespace LantaTec.Tests
                 Assert.Equal("/Account/Login", page.Headers.Location.OriginalString);
                 // The peer registration stays open.
                 Assert.Equal(HttpStatusCode.OK, h.Http.PostAsync("/Json/saveVideowall", new StringContent("{}")).Result.StatusCode);
+                using (var ws = new System.Net.WebSockets.ClientWebSocket())
+                    Assert.ThrowsAny<Exception>(() => ws.ConnectAsync(new Uri("ws://127.0.0.1:" + h.Port + "/?id=T1&func=MM_UPDATE_MODEL"), System.Threading.CancellationToken.None).Wait());
             }
         }
 

@@ -171,6 +171,10 @@ namespace LantaTec {
             app.UseWebSockets();
             app.Use(async (context, next) => {
                 if (context.WebSockets.IsWebSocketRequest) {
+                    if (Configuration.GetValue<int>("LoginEnable") == 1 && !(await context.AuthenticateAsync()).Succeeded) {
+                        context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                        return;
+                    }
                     using (WebSocket webSocket = await context.WebSockets.AcceptWebSocketAsync()) {
                         await MMCallbackWS.RegisterClient(context, webSocket);
                     }
