@@ -223,6 +223,7 @@ namespace LantaTec.Tests
 
         [Theory]
         [InlineData("core_server_port=abc&network_timeout=8000&playlist_interval=0")]
+        [InlineData("enable_login=0&enable_vnc=0&enable_oled=0&ar_enforce_off=0&core_server_port=0&network_timeout=8000&rgb_theme=112233&playlist_interval=0&enable_usb=1")]
         [InlineData("core_server_port={port}&network_timeout=100&playlist_interval=0")]
         [InlineData("core_server_port={port}&network_timeout=8000&playlist_interval=1000")]
         public void UpdateGlobalSettings_refuses_bad_values(string query)

@@ -28,7 +28,7 @@ namespace LantaTec {
                 string sys_culture = HttpContext.Request.Query["sys_culture"];
                 int pval = 0; int hex = 0x63C2DE; int usb = 1; int vnc = 0; int locale = 0;
 
-                if (!MMJsonHelper.ParseInt(core_server_port, ref pval))
+                if (!MMJsonHelper.ParseInt(core_server_port, ref pval) || (pval < 1024 || pval > 65300))
                 {
                     retString = MMJsonHelper.WebResponse(-1, LantaTec.Properties.strings.MM_ERROR + ": " + "'" + LantaTec.Properties.strings.MM_PORTAL + " " + LantaTec.Properties.strings.MM_SERVER + " " + LantaTec.Properties.strings.MM_PORT + "'" + " " + string.Format(LantaTec.Properties.strings.MM_ERROR_NUMBER, 1024, 65300));
                 }
