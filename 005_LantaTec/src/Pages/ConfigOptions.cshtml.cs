@@ -101,7 +101,7 @@ namespace LantaTec.Pages
                             {
                                 // Integer columns are shown as decimal text, so the input holds a
                                 // plain number.
-                                strVal = reader.GetInt32(n).ToString();
+                                strVal = reader.GetInt64(n).ToString();
                             }
                         }
                         List<string> configEntry = new List<string>();
@@ -296,7 +296,7 @@ WriteAttributeValue("", 7941, entry[1], 7941, 12, false);
 				if (objElementInput != null)
 				{
     				strQuery += ""&"";
-					strQuery += strElement + ""="" + objElementInput.value;
+					strQuery += strElement + ""="" + encodeURIComponent(objElementInput.value);
 				}
 			});
 
