@@ -544,8 +544,11 @@ namespace BrabeMex
                 System.Runtime.InteropServices.Marshal.PtrToStructure(media.formatPtr, VIHeader);
 
                 // Integer frames per second, truncated. For example, 333333 gives 30 and 166833
-                // gives 59. A zero AvgTimePerFrame throws, and the exception ends the caller's
-                // whole enumeration.
+                // gives 59. Formats with a zero AvgTimePerFrame are skipped.
+                if (0 == VIHeader.AvgTimePerFrame)
+                {
+                    continue;
+                }
                 int FPSI = (int)(_FPStime / VIHeader.AvgTimePerFrame);
                 if (VIHeader.BmiHeader.Compression == MakeFourCC('N', 'V', '1', '2') ||
                     VIHeader.BmiHeader.Compression == MakeFourCC('n', 'v', '1', '2'))
