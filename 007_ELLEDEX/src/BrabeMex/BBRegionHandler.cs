@@ -16,6 +16,7 @@ namespace BrabeMex
         string _mmRegionID;
         object _sessionListLock = new object(); // Mutex lock for access to the session list
         MMMultiCast _mmMultiCast;
+        Dictionary<string, int> _eofEmulation = new Dictionary<string, int>(); // Latest emulated EOF per session key
 
         public BBRegionHandler(int indexID, string mmRegionID)
         {
@@ -173,6 +174,14 @@ namespace BrabeMex
             // Timed EOF emulation applies only to multi-item playlists whose first item has a
             // positive play duration. For example, if PlayTimeDurationMS gives 30000,
             // MM_PLAYLIST_EOF is posted about 30 s later.
+            string key = this._mmRegionID + ":" + item.mmItemID;
+            int generation;
+            lock (this._sessionListLock)
+            {
+                _eofEmulation.TryGetValue(key, out generation);
+                generation++;
+                _eofEmulation[key] = generation;
+            }
             if (item.mmPlayList.Count > 1)
             {
                 int playTimeMS = MMJsonHelper.PlayTimeDurationMS(item.mmPlayList[0].mmPlay.mmStartTime, item.mmPlayList[0].mmPlay.mmEndTime);
@@ -182,11 +191,17 @@ namespace BrabeMex
                     MMDebug.ConsoleWriteLineDbg(3, ConsoleColor.Red, "SETUP EMULATE EOF POST " + item.mmPlayList[0].mmResource + " " + item.mmPlayList[0].mmPlay.mmStartTime + " " + item.mmPlayList[0].mmPlay.mmEndTime);
 
                     // The task assignment changes only the local parameter, so the caller's
-                    // _eventTask is never set and the delay cannot be cancelled. An EOF can still
-                    // post after the item has been replaced.
+                    // _eventTask is never set and the delay cannot be cancelled. An EOF is dropped
+                    // if the item has been set up again since.
                     eventTask = Task.Run(async () =>
                     {
                         await Task.Delay(playTimeMS);
+
+                        lock (this._sessionListLock)
+                        {
+                            int current;
+                            if (!_eofEmulation.TryGetValue(key, out current) || current != generation) return;
+                        }
 
                         MM_MESSAGE mmEventMessage = new MM_MESSAGE();
                         // The result uses the same "regionID:itemID" form as the session key,
@@ -369,13 +384,13 @@ namespace BrabeMex
                 foreach (MMSession s in removeExpired)
                 {
                     // Multicast entries and vision IDs are released before closing, so later
-                    // sessions can claim the same arguments or marker. Vision IDs start at 100,
-                    // which is why markers below 100 are never released here.
+                    // sessions can claim the same arguments or marker. Only markers held in the
+                    // vision ID list are released here.
                     if (MMJsonPrivate.IsStreamSource(s._mmType) && !string.IsNullOrEmpty(s._Parms.Open.Arguments))
                     {
                         this._mmMultiCast.Remove(s._Parms.Open.Arguments);
                     }
-                    else if (s._mmType == MM_INPUT_TYPE.MM_CAPTURE && s._Parms.ChildMarker >= 100)
+                    else if (s._mmType == MM_INPUT_TYPE.MM_CAPTURE && this._VisionID.Contains(s._Parms.ChildMarker))
                     {
                         this._VisionID.Remove(s._Parms.ChildMarker);
                     }
