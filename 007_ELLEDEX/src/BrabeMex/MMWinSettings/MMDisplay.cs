@@ -106,7 +106,7 @@ namespace BrabeMex.MMWinSettings
                       };
                     }
                     else
-                      if (resolutionList[y] == APP_DISP_RESOLUTION._3840x2160 && appliance.Name != APPLIANCE_MODEL.MM_EIGHT_1080 && appliance.Name != APPLIANCE_MODEL.MM_NINE_1080 && appliance.Name != APPLIANCE_MODEL.MM_SIX_4k)
+                      if (resolutionList[y] == APP_DISP_RESOLUTION._3840x2160 && appliance.Name != APPLIANCE_MODEL.MM_EIGHT_1080 && appliance.Name != APPLIANCE_MODEL.MM_NINE_1080)
                       {
                         if (matDim * 3840 > 16000 || matDim2 * 2160 > 16000)
                           continue;
