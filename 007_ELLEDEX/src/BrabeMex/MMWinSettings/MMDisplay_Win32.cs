@@ -250,9 +250,9 @@ namespace BrabeMex.MMWinSettings
                 if (output.Display.StateFlags.HasFlag(DisplayDeviceStateFlags.DISPLAY_DEVICE_ATTACHED_TO_DESKTOP))
                 {
                     // The X and Y maxima are taken separately and may come from different outputs.
-                    if (output.Mode.dmPositionX > nDestopStartX)
+                    if (output.Mode.dmPositionX + output.Mode.dmPelsWidth > nDestopStartX)
                     {
-                        nDestopStartX = output.Mode.dmPositionX;
+                        nDestopStartX = output.Mode.dmPositionX + output.Mode.dmPelsWidth;
                     }
                     if (output.Mode.dmPositionY > nDestopStartY)
                     {
