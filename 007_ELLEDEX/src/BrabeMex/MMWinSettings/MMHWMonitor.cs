@@ -59,7 +59,7 @@ namespace BrabeMex.MMWinSettings
                     case MM_CMD_SET.MM_FRONT_PANEL_DISPLAY:
                         // client-server call, return immediately
                         i = 0;
-                        Task.Run(() => CallBBHWMonitor($"enableDisplay {args}"));
+                        Task.Run(() => CallBBHWMonitor($"enableDisplay {QuoteArgument(args)}"));
                         break;
 
                     case MM_CMD_SET.MM_FRONT_PANEL_SYS_INFO:
