@@ -60,7 +60,7 @@ namespace ELLEDEX.COMMON
       using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
       {
         if (fs.Length == 0) return;
-        _image = System.Drawing.Image.FromStream(fs);
+        using (System.Drawing.Image img = System.Drawing.Image.FromStream(fs)) _image = new Bitmap(img);
         fs.Close();
       }
       if (_thread == null)
