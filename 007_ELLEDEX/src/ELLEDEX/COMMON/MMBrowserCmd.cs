@@ -23,7 +23,7 @@ namespace ELLEDEX.COMMON
       {
         String[] split = head.Split(new char[] { '?' }, 2);
         // The file path is made absolute, and the query after the first '?' is kept.
-        head = Path.GetFullPath(split[0].Substring(7));
+        head = Path.GetFullPath(split[0].Substring(split[0].Length > 9 && split[0][7] == '/' && split[0][9] == ':' ? 8 : 7));
         head = head.Insert(0, @"file://");
         if (split.Length > 1 && !String.IsNullOrEmpty(split[1])) head = head.Insert(head.Length, @"?" + split[1]);
       }
@@ -38,7 +38,7 @@ namespace ELLEDEX.COMMON
         int position = temp.IndexOf("://");
         if (position != -1)
         {
-          return temp.Insert(position + 3, user + ":" + pass + "@");
+          return temp.Insert(position + 3, Uri.EscapeDataString(user) + ":" + Uri.EscapeDataString(pass ?? String.Empty) + "@");
         }
       }
       return url;
