@@ -124,6 +124,11 @@ namespace ELLEDEX.COMMON
                 //WE HAVE A DEAD THREAD
                 //not a lot we can do?
                 //we should never really get to here
+                // Release Open in case the pulse above was never reached.
+                lock (_openLock)
+                {
+                    Monitor.PulseAll(_openLock);
+                }
             }
         }
         #endregion
