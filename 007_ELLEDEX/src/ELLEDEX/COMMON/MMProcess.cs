@@ -51,7 +51,8 @@ namespace ELLEDEX.COMMON
                     if (timeOutMS != -1)
                     {
                         MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Red, $"Error: Process wait for timeout exit reached {_Process.StartInfo.FileName}");
-                        Debugger.Break();
+                        if (Debugger.IsAttached)
+                            Debugger.Break();
                     }
                 }
             }
