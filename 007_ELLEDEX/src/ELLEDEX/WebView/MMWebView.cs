@@ -41,7 +41,14 @@ namespace ELLEDEX.WebView
       try
       {
         Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(false);
+        try
+        {
+          Application.SetCompatibleTextRenderingDefault(false);
+        }
+        catch (InvalidOperationException)
+        {
+          // Cannot be set once a window exists in this process; the current setting stays.
+        }
 
         lock (this._openLock)
         {
