@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -301,7 +302,7 @@ namespace ELLEDEX.COMMON
             try
             {
                 decimal _in_out_;
-                if (Decimal.TryParse(_in, out _in_out_))
+                if (Decimal.TryParse(_in, NumberStyles.Number, CultureInfo.InvariantCulture, out _in_out_))
                 {
                     _out = _in_out_;
                     return true;
