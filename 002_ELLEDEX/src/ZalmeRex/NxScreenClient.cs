@@ -764,12 +764,12 @@ namespace ZalmeRex
                     ws.SslConfiguration.EnabledSslProtocols =
   SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default;
 
-                    // accept all certificates - our sites create their own at the moment!
+                    // a certificate with any policy error is refused, as on the wall socket
                     ws.SslConfiguration.ServerCertificateValidationCallback +=
                             (object sender, X509Certificate cert, X509Chain chain, System.Net.Security.SslPolicyErrors error) =>
                             {
-                                ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Bypassing Socket certificate error - please address: " + error);
-                                return true; // bypass
+                                ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Socket certificate validation result: " + error);
+                                return error == System.Net.Security.SslPolicyErrors.None;
                             };
 
                     // Password used not applicable in videowallControl mode
