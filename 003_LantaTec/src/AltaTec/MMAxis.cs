@@ -245,13 +245,13 @@ namespace AltaTec
 
                     // Sources are added only after every camera has been read, so an exception at
                     // that stage leaves the list unchanged.
-                    foreach (KeyValuePair<string, string> rtss in inputList)
+                    foreach (KeyValuePair<string, string> pair in inputList)
                     {
                         MM_SOURCE src = new MM_SOURCE
                         {
-                            mmSourceLabel = rtss.Value,
-                            mmResource = rtss.Key,
-                            mmSourceID = rtss.Key,
+                            mmSourceLabel = pair.Value,
+                            mmResource = pair.Key,
+                            mmSourceID = pair.Key,
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -289,12 +289,12 @@ namespace AltaTec
 
             if (inputList.Count > 0)
             {
-                foreach (KeyValuePair<string, string> rtss in inputList)
+                foreach (KeyValuePair<string, string> pair in inputList)
                 {
                     MM_SOURCE src = new MM_SOURCE
                     {
-                        mmSourceLabel = rtss.Value,
-                        mmResource = rtss.Key,
+                        mmSourceLabel = pair.Value,
+                        mmResource = pair.Key,
                         mmType = _input.mmType
                     };
                     _input.mmSourceList.Add(src);

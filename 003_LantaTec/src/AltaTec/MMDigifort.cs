@@ -90,13 +90,13 @@ namespace AltaTec
                         }
                     }
 
-                    foreach (KeyValuePair<string, string> rtbs in inputList)
+                    foreach (KeyValuePair<string, string> pair in inputList)
                     {
                         MM_SOURCE src = new MM_SOURCE
                         {
-                            mmSourceLabel = rtbs.Value,
-                            mmResource = rtbs.Key,
-                            mmSourceID = rtbs.Key,
+                            mmSourceLabel = pair.Value,
+                            mmResource = pair.Key,
+                            mmSourceID = pair.Key,
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -136,12 +136,12 @@ namespace AltaTec
 
             if (inputList.Count > 0)
             {
-                foreach (KeyValuePair<string, string> rtbs in inputList)
+                foreach (KeyValuePair<string, string> pair in inputList)
                 {
                     MM_SOURCE src = new MM_SOURCE
                     {
-                        mmSourceLabel = rtbs.Value,
-                        mmResource = rtbs.Key,
+                        mmSourceLabel = pair.Value,
+                        mmResource = pair.Key,
                         mmType = _input.mmType,
                         mmSourceGroupID = _cred.MM_CRD_GUID,
                         mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE

@@ -204,13 +204,13 @@ namespace AltaTec
                         }
                     }
 
-                    foreach (KeyValuePair<string, string> rtsc in inputList)
+                    foreach (KeyValuePair<string, string> pair in inputList)
                     {
                         MM_SOURCE src = new MM_SOURCE
                         {
-                            mmSourceLabel = rtsc.Value,
-                            mmResource = rtsc.Key,
-                            mmSourceID = rtsc.Key,
+                            mmSourceLabel = pair.Value,
+                            mmResource = pair.Key,
+                            mmSourceID = pair.Key,
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -245,12 +245,12 @@ namespace AltaTec
 
             if (inputList.Count > 0)
             {
-                foreach (KeyValuePair<string, string> rtsg in inputList)
+                foreach (KeyValuePair<string, string> pair in inputList)
                 {
                     MM_SOURCE src = new MM_SOURCE
                     {
-                        mmSourceLabel = rtsg.Value,
-                        mmResource = rtsg.Key,
+                        mmSourceLabel = pair.Value,
+                        mmResource = pair.Key,
                         mmType = _input.mmType
                     };
                     _input.mmSourceList.Add(src);

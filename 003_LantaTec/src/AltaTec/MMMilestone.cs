@@ -78,13 +78,13 @@ namespace AltaTec
                 // false; _status is set only when an exception occurred.
                 if ((null != inputs) && (inputs.Count > 0))
                 {
-                    foreach (var ssid in inputs)
+                    foreach (var pair in inputs)
                     {
                         MM_SOURCE source = new MM_SOURCE()
                         {
-                            mmSourceLabel = ssid.Value,
-                            mmResource = ssid.Key,
-                            mmSourceID = ssid.Key,
+                            mmSourceLabel = pair.Value,
+                            mmResource = pair.Key,
+                            mmSourceID = pair.Key,
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -112,12 +112,12 @@ namespace AltaTec
             }
             if (inputs.Count > 0)
             {
-                foreach (var ssid in inputs)
+                foreach (var pair in inputs)
                 {
                     MM_SOURCE ms = new MM_SOURCE()
                     {
-                        mmSourceLabel = ssid.Value,
-                        mmResource = ssid.Key,
+                        mmSourceLabel = pair.Value,
+                        mmResource = pair.Key,
                         mmType = _input.mmType,
                         mmSourceGroupID = _cred.MM_CRD_GUID,
                         mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,

@@ -127,9 +127,9 @@ namespace AltaTec
                         foreach (nxCamera cam in paraLst.cameras)
                         {
                             bool bExists = false;
-                            foreach (var istre in inputs)
+                            foreach (var pair in inputs)
                             {
-                                if (cam.id == istre.Key)
+                                if (cam.id == pair.Key)
                                 {
                                     bExists = true;
                                 }
@@ -147,13 +147,13 @@ namespace AltaTec
                         // Sources are sorted by display name, which sets the order of the list.
                         inputs = inputs.OrderBy(x => x.Value).ToList();
                     }
-                    foreach (var ssid in inputs)
+                    foreach (var pair in inputs)
                     {
                         MM_SOURCE source = new MM_SOURCE()
                         {
-                            mmResource = string.Format(@"RTSP://{0}:{1}/{2}", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, ssid.Key.TrimStart('{').TrimEnd('}')),
-                            mmSourceID = string.Format(@"RTSP://{0}:{1}/{2}", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, ssid.Key.TrimStart('{').TrimEnd('}')),
-                            mmSourceLabel = _s1 + " " + ssid.Value,
+                            mmResource = string.Format(@"RTSP://{0}:{1}/{2}", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, pair.Key.TrimStart('{').TrimEnd('}')),
+                            mmSourceID = string.Format(@"RTSP://{0}:{1}/{2}", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, pair.Key.TrimStart('{').TrimEnd('}')),
+                            mmSourceLabel = _s1 + " " + pair.Value,
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -166,9 +166,9 @@ namespace AltaTec
                         {
                             source = new MM_SOURCE()
                             {
-                                mmResource = string.Format(@"RTSP://{0}:{1}/{2}?stream=1", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, ssid.Key.TrimStart('{').TrimEnd('}')),
-                                mmSourceID = string.Format(@"RTSP://{0}:{1}/{2}?stream=1", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, ssid.Key.TrimStart('{').TrimEnd('}')),
-                                mmSourceLabel = _s2 + " " + ssid.Value,
+                                mmResource = string.Format(@"RTSP://{0}:{1}/{2}?stream=1", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, pair.Key.TrimStart('{').TrimEnd('}')),
+                                mmSourceID = string.Format(@"RTSP://{0}:{1}/{2}?stream=1", _cred.MM_CRD_IPV4_ADDRESS, _cred.MM_CRD_PORT_STREAMING, pair.Key.TrimStart('{').TrimEnd('}')),
+                                mmSourceLabel = _s2 + " " + pair.Value,
                                 mmType = _input.mmType,
                                 mmSourceGroupID = _cred.MM_CRD_GUID,
                                 mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
@@ -214,14 +214,14 @@ namespace AltaTec
             }
             if (inputs.Count > 0)
             {
-                foreach (var ssid in inputs)
+                foreach (var pair in inputs)
                 {
                     // Unlike the real path, emulated sources have no group id, cache or source ID
                     // set.
                     MM_SOURCE ms = new MM_SOURCE()
                     {
-                        mmSourceLabel = ssid.Value,
-                        mmResource = ssid.Key,
+                        mmSourceLabel = pair.Value,
+                        mmResource = pair.Key,
                         mmType = _input.mmType,
                     };
                     _input.mmSourceList.Add(ms);
