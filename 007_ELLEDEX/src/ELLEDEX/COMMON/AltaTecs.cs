@@ -53,16 +53,16 @@ namespace ELLEDEX.COMMON
                     path = String.Format("{0}/bb={1}.txt", Environment.CurrentDirectory, count);
                 }
 
-                String stest = Path.Combine(dir, "local");
-                if (Directory.Exists(stest))
+                String localDir = Path.Combine(dir, "local");
+                if (Directory.Exists(localDir))
                 {
-                    var files = Directory.EnumerateFiles(stest, "*.*", SearchOption.AllDirectories);
+                    var files = Directory.EnumerateFiles(localDir, "*.*", SearchOption.AllDirectories);
                     foreach (var file in files)
                     {
                         MM_SOURCE mmSource = new MM_SOURCE();
                         // The label, resource and ID are the path relative to the local folder,
                         // e.g. "clips\a.mp4" for dir\local\clips\a.mp4.
-                        mmSource.mmSourceLabel = file.Substring(stest.Length+1);
+                        mmSource.mmSourceLabel = file.Substring(localDir.Length+1);
                         mmSource.mmResource = mmSource.mmSourceLabel;
                         mmSource.mmSourceID = mmSource.mmSourceLabel;
                         mmSource.mmType = MM_INPUT_TYPE.MM_LOCAL;
@@ -86,10 +86,10 @@ namespace ELLEDEX.COMMON
             {
                 mmScriptList.Clear();
 
-                String stest = Path.Combine(dir, "script");
-                if (Directory.Exists(stest))
+                String scriptDir = Path.Combine(dir, "script");
+                if (Directory.Exists(scriptDir))
                 {
-                    var files = Directory.EnumerateFiles(stest, "*.*", SearchOption.AllDirectories);
+                    var files = Directory.EnumerateFiles(scriptDir, "*.*", SearchOption.AllDirectories);
                     foreach (var file in files)
                     {
                         // Kept as the hash when the name carries no parseable hex hash.
@@ -99,7 +99,7 @@ namespace ELLEDEX.COMMON
                         MM_SCRIPT_INSTANCE mmScript = new MM_SCRIPT_INSTANCE();
                         // The ID is the relative path without its extension. The extension is
                         // stored separately below.
-                        mmScript.mmScriptID = Path.ChangeExtension(file.Substring(stest.Length + 1), null);
+                        mmScript.mmScriptID = Path.ChangeExtension(file.Substring(scriptDir.Length + 1), null);
                         mmScript.mmScriptName = mmScript.mmScriptID;
                         try
                         {
