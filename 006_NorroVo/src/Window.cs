@@ -13,7 +13,7 @@ namespace NorroVo
     public partial class Window : Form
     {
         private string m_ipAddr = "127.0.0.1";
-        private string m_rTsP =  "rtsp";
+        private string m_rtspScheme =  "rtsp";
         private int m_port = 27015;
         private int m_grid_x = 4;
         private int m_grid_y = 2;
@@ -407,7 +407,7 @@ namespace NorroVo
             
             if (index != -1)
             {
-                url = url.Substring(0, index) + m_rTsP + url.Substring(index + "rtsp".Length);
+                url = url.Substring(0, index) + m_rtspScheme + url.Substring(index + "rtsp".Length);
             }
 
             if (!string.IsNullOrEmpty(textBox_username.Text))
@@ -833,12 +833,12 @@ namespace NorroVo
 
         private void radioFFMPEG_CheckedChanged_1(object sender, EventArgs e)
         {
-            m_rTsP = "RTSP";
+            m_rtspScheme = "RTSP";
         }
 
         private void radioLive555_CheckedChanged_1(object sender, EventArgs e)
         {
-            m_rTsP = "rtsp";
+            m_rtspScheme = "rtsp";
         }
     }
 }
