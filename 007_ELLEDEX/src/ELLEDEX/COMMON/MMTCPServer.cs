@@ -187,8 +187,7 @@ namespace ELLEDEX.COMMON
         }
         private void SendServerCallBack(string cmd, string ipAddr, int port)
         {
-            MMTCPClient mmTclClinet = new MMTCPClient(ipAddr, port);
-            mmTclClinet.Send(cmd, false);
+            new MMTCPClient(ipAddr, port).Send(cmd, false);
         }
     }
 
