@@ -224,7 +224,7 @@ namespace LantaTec
                 List<string> l = sres.Split(',').ToList();
                 if (l.Count == 3)
                 {
-                    return X508Certs.LoadCertificate(l[0], l[1], l[2]);
+                    return X509Certs.LoadCertificate(l[0], l[1], l[2]);
                 }
             }
             return null;

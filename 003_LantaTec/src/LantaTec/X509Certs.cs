@@ -5,7 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using ELLEDEX.COMMON;
 
 namespace LantaTec {
-    public static class X508Certs {
+    public static class X509Certs {
         public static X509Certificate2 LoadCertificate(string storeName, string storeLocation, string issuer) {
             try {
                 string filePath = null, password = null;
