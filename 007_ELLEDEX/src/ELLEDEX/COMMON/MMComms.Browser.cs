@@ -84,7 +84,7 @@ namespace ELLEDEX.COMMON
 
             // WebView2 is only used when its runtime is found in the registry; otherwise the Edge
             // host is opened instead.
-            if( Web2Runtime() )
+            if( WebView2Runtime() )
             {
                 //lock out viewers
                 parms.Window.WindowParms.BorderAndTitleBar = (MMDebug._forceDebug > 0 || (parms.Open.URL.Substring(parms.Open.URL.Length - 4).Equals("help")));
@@ -324,7 +324,7 @@ namespace ELLEDEX.COMMON
                 _general_event_handler(this, args);
             }
         }
-        public static bool Web2Runtime()
+        public static bool WebView2Runtime()
         {
             RegistryKey key = null;
 
