@@ -39,9 +39,9 @@ namespace ZalmeRex
                 else
                     dewarp.BSessionEnabled = 0;
                 dewarp.PanoFactor = (uint)dewarpingParams.panoFactor;
-                dewarp.FOV = (float)dewarpingParams.fov;
-                dewarp.XAngle = (float)dewarpingParams.xAngle;
-                dewarp.YAngle = (float)dewarpingParams.yAngle;
+                dewarp.FOV = dewarpingParams.fov;
+                dewarp.XAngle = dewarpingParams.xAngle;
+                dewarp.YAngle = dewarpingParams.yAngle;
             }
         }
         /// <summary>
@@ -60,10 +60,10 @@ namespace ZalmeRex
                     else
                         dewarp.BSessionEnabled = 0;
                     dewarp.PanoFactor = (uint)items.panoFactor;
-                    dewarp.FOV = (float)items.fov;
-                    dewarp.XAngle = (float)items.xAngle;
-                    dewarp.XAngleB = (float)items.xAngleB;
-                    dewarp.YAngle = (float)items.yAngle;
+                    dewarp.FOV = items.fov;
+                    dewarp.XAngle = items.xAngle;
+                    dewarp.XAngleB = items.xAngleB;
+                    dewarp.YAngle = items.yAngle;
                 }
                 catch (Exception ex)
                 {
@@ -87,11 +87,11 @@ namespace ZalmeRex
                     else
                         dewarp.BSessionEnabled = 0;
                     dewarp.BHorViewMode = (uint)Int32.Parse(media.viewMode);
-                    dewarp.FOVRot = (float)media.fovRot;
-                    dewarp.YCenter = (float)media.yCenter;
-                    dewarp.XCenter = (float)media.xCenter;
-                    dewarp.Radius = (float)media.radius;
-                    dewarp.HStretch = (float)media.hStretch;
+                    dewarp.FOVRot = media.fovRot;
+                    dewarp.YCenter = media.yCenter;
+                    dewarp.XCenter = media.xCenter;
+                    dewarp.Radius = media.radius;
+                    dewarp.HStretch = media.hStretch;
 
                 }
                 catch (Exception ex)

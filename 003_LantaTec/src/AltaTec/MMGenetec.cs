@@ -28,7 +28,7 @@ namespace AltaTec
                     MM_CRD_USER_NAME = "user",
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
-                    MM_CRD_FLAGS = (int)0,
+                    MM_CRD_FLAGS = 0,
                     MM_CRD_ACCESS_GROUP = 4,
                     MM_CRD_FRIENDLY_NAME = "GT_EMULATED_" + emu_ip,
                     MM_CRD_PORT_STREAMING = MMConst.AccessGroup[4].RTSPPort,

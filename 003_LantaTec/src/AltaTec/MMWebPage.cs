@@ -60,7 +60,7 @@ namespace AltaTec
             MM_CRD_VIDEO_CACHE = 500,
             MM_CRD_PORT_STREAMING = 554,
             MM_CRD_ACCESS_GROUP = (int)MM_CRED_GROUPS.MM_GROUP_APPLIANCE_WEB,
-            MM_CRD_FLAGS = (int)0,
+            MM_CRD_FLAGS = 0,
             MM_CRD_IPV4_ADDRESS = "",
             MM_CRD_PORT_ACCESS = 0,
             MM_CRD_USER_NAME = "",                                                      // need real values for GUID

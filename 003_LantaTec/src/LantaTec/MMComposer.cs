@@ -1103,7 +1103,7 @@ namespace LantaTec
                                                 }
 
                                                 // fast startup, quickly try and return read layout from DB
-                                                string result = (string)index.GetString(i);
+                                                string result = index.GetString(i);
                                                 MM_REGION regionDB = JsonConvert.DeserializeObject<MM_REGION>(result,
                                                             new JsonSerializerSettings
                                                             {
@@ -3209,7 +3209,7 @@ namespace LantaTec
                 mmSource.mmType == MM_INPUT_TYPE.MM_WEBPAGE ||
                 mmSource.mmType == MM_INPUT_TYPE.MM_VNCCLIENT)
             {
-                mmSource.mmSourceGroupID = ((int)int.MaxValue - (int)mmSource.mmType).ToString(); // (local / webpage / application)
+                mmSource.mmSourceGroupID = (int.MaxValue - (int)mmSource.mmType).ToString(); // (local / webpage / application)
                 // int.MaxValue values are the input types of no actual server group credentials
                 // but they do fall into the local OS user space, unlike MediaScraping remote cores
             }
@@ -3552,14 +3552,14 @@ namespace LantaTec
 
                 MM_CREDENTIALS mmCred = new MM_CREDENTIALS
                 {
-                   MM_ROW_ID = (int)0,
+                   MM_ROW_ID = 0,
                    MM_CRD_FRIENDLY_NAME = Uri.UnescapeDataString(serverGroup.mmServerGroupLabel),
                    MM_CRD_IPV4_ADDRESS = "",
-                   MM_CRD_PORT_ACCESS = (int)0,
+                   MM_CRD_PORT_ACCESS = 0,
                    MM_CRD_USER_NAME = serverGroup.mmUsername,
                    MM_CRD_PASSWORD = serverGroup.mmPassword,
-                   MM_CRD_VIDEO_CACHE = (int)0,
-                   MM_CRD_PORT_STREAMING = (int)0,
+                   MM_CRD_VIDEO_CACHE = 0,
+                   MM_CRD_PORT_STREAMING = 0,
                    MM_CRD_FLAGS = 32, // server group flag
                    MM_CRD_ACCESS_GROUP = (int)MMConst.ACCESS_GROUP_ID.MM_ONVIF,
                    MM_CRD_GUID = serverGroup.mmServerGroupID
@@ -4187,7 +4187,7 @@ namespace LantaTec
                                                 break;
                                             }
 
-                                            string result = (string)index.GetString(i);
+                                            string result = index.GetString(i);
                                             MM_SCHEDULE scheduledTask = JsonConvert.DeserializeObject<MM_SCHEDULE>(result,
                                                         new JsonSerializerSettings
                                                         {

@@ -57,8 +57,8 @@ namespace LantaTec
             int groupCount = 5;
             for (int i = 0; i < groupCount; i++)
             {
-                int hCnt = (int)(i + 1);
-                int vCnt = (int)(i + 1);
+                int hCnt = i + 1;
+                int vCnt = i + 1;
                 int count = hCnt * vCnt;
 
                 // add a regions

@@ -318,9 +318,7 @@ namespace BrabeMex
                 if (MMHelper.MMLoadEx(ref mmLoad, MMHelper.GetMultiMediaPath(baseDir)))
                 {
                     mmLoadInfo.VersionMMAPI = String.Format("{0}.{1}.{2}", mmLoad.Version.Major, mmLoad.Version.Minor, mmLoad.Version.Micro);
-                    // The double cast reinterprets the signed flag bits as unsigned without an
-                    // overflow check.
-                    mmLoadInfo.LoadFlags = (uint)(int)mmLoad.OutFlags;
+                    mmLoadInfo.LoadFlags = (uint)mmLoad.OutFlags;
                     mmLoadInfo.ActivationCount = mmLoad.ActivationCount;
                     // The interface is released once the version details are copied, so nothing
                     // from mmLoad is used after this point.

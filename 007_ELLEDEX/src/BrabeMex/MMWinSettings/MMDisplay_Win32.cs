@@ -116,8 +116,8 @@ namespace BrabeMex.MMWinSettings
                     // Each position is column or row times this output's own size, so the grid
                     // only tiles when all grid outputs share one size. At 1920 × 1080, column 2
                     // row 1 lands at (3840, 1080).
-                    output.Mode.dmPositionX = (int)(i * output.Mode.dmPelsWidth);
-                    output.Mode.dmPositionY = (int)(j * output.Mode.dmPelsHeight);
+                    output.Mode.dmPositionX = i * output.Mode.dmPelsWidth;
+                    output.Mode.dmPositionY = j * output.Mode.dmPelsHeight;
                     // Marks the output as part of the grid; unmarked outputs are detached in the
                     // next loop.
                     output.SetConfigFlag = 1;
@@ -646,7 +646,7 @@ namespace BrabeMex.MMWinSettings
             }
             // Falls back to 60 even when _30 or _50 was requested, and callers then compare
             // against 60.
-            return (int)60;
+            return 60;
         }
 
         private static BBDispAppliance InitAppliance(List<DISPLAY_DEVICE> displays)

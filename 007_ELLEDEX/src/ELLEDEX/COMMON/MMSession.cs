@@ -45,7 +45,7 @@ namespace ELLEDEX.COMMON
                 MMSession parms = (MMSession)this.MemberwiseClone();
                 parms._Parms = new MMParameters();
                 MMHelper.InitClientParms(this._AspectRatio, parms._Parms);
-                parms._Parms = (MMParameters)MMDeepClone.DeepCopy<MMParameters>(this._Parms);
+                parms._Parms = MMDeepClone.DeepCopy<MMParameters>(this._Parms);
                 this._childCounter._count++;
                 parms._Parms.ChildMarker = this._childCounter._count;
                 this._childCounter._MediaWindowChildren.Add(parms);

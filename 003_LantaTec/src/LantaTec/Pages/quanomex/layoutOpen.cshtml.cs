@@ -32,7 +32,7 @@ namespace LantaTec.Pages.quanomex
 
             mmLabel.mmApplianceLabel = (string)HttpContext.Request.Query["mmApplianceID"];
 
-            if ((string)mmLabel.mmApplianceLabel == null)
+            if (mmLabel.mmApplianceLabel == null)
             {
                 // Falls back to mmApplianceLabel only when mmApplianceID is absent.
                 mmLabel.mmApplianceLabel = (string)HttpContext.Request.Query["mmApplianceLabel"];
@@ -40,7 +40,7 @@ namespace LantaTec.Pages.quanomex
 
             mmLabel.mmRegionLabel = (string)HttpContext.Request.Query["mmRegionID"];
 
-            if ((string)mmLabel.mmRegionLabel == null)
+            if (mmLabel.mmRegionLabel == null)
             {
                 // Falls back to mmRegionLabel only when mmRegionID is absent.
                 mmLabel.mmRegionLabel = (string)HttpContext.Request.Query["mmRegionLabel"];
@@ -48,7 +48,7 @@ namespace LantaTec.Pages.quanomex
 
             mmLabel.mmLayoutLabel = (string)HttpContext.Request.Query["mmLayoutID"];
 
-            if ((string)mmLabel.mmLayoutLabel == null)
+            if (mmLabel.mmLayoutLabel == null)
             {
                 // Falls back to mmLayoutLabel only when mmLayoutID is absent.
                 mmLabel.mmLayoutLabel = (string)HttpContext.Request.Query["mmLayoutLabel"];
@@ -61,7 +61,7 @@ namespace LantaTec.Pages.quanomex
 
             // All three labels are required. If any is missing, the reply is an invalid-format
             // error and nothing is dispatched.
-            if ((string)mmLabel.mmLayoutLabel == null || (string)mmLabel.mmRegionLabel == null || mmMsgRSP.mmMessage == null)
+            if (mmLabel.mmLayoutLabel == null || mmLabel.mmRegionLabel == null || mmMsgRSP.mmMessage == null)
             {
                 ViewData["message"] = MMJsonHelper.WebResponse((int)MMSESSION_MSG_STATUS.MMSESSION_MSG_INVALID,
                     string.Concat(strings.MM_ERROR, ": ", strings.MM_INVALID, " ", strings.MM_FORMAT), null);
