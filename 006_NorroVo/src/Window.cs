@@ -194,8 +194,7 @@ namespace NorroVo
         {
             if (tb.Text.Length > 0 && !Regex.IsMatch(tb.Text, "[^0-9]") && tb.Text.Length <= maxDigits)
             {
-                int x = int.Parse(tb.Text);
-                value = x;
+                value = int.Parse(tb.Text);
                 return true;
             }
 
@@ -432,8 +431,7 @@ namespace NorroVo
         }
         private void cleanUp()
         {
-            string cmd = "-CLEAR";
-            sendTCPcmd(cmd,true);
+            sendTCPcmd("-CLEAR",true);
         }
 
         private void buttonClear_Click(object sender, EventArgs e)

@@ -131,9 +131,7 @@ namespace ZalmeRex
             JObject jObj = JObject.Parse(content);
 
             // pull out the tran portion
-            JToken jTran = jObj["tran"];
-
-            return jTran;
+            return jObj["tran"];
         }
 
         private void resetCmdSequenceLists()

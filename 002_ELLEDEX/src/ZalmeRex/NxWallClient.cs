@@ -54,8 +54,7 @@ namespace ZalmeRex {
 		/// follow the same shape.
 		/// </summary>
 		private string MakeUuid() {
-			Guid guid = Guid.NewGuid();
-			return "{" + guid + "}";
+			return "{" + Guid.NewGuid() + "}";
 		}
 
 		private Uri MakeUri(string path, string query, string scheme) {

@@ -193,8 +193,7 @@ namespace AltaTec
                 {
                     // An empty ec2 reply becomes an exception so that the catch below records it
                     // in _status with the server version.
-                    var str = $"communication failure with v{version} server";
-                    throw new System.ArgumentException(str);
+                    throw new System.ArgumentException($"communication failure with v{version} server");
                 }
             }
             catch (Exception e)

@@ -83,8 +83,7 @@ namespace LantaTec
 
         public static string IsCredentialsDBValid()
         {
-            MMDatabase db = new MMDatabase();
-            return ReadCredentialsTable( db );
+            return ReadCredentialsTable(new MMDatabase());
         }
 
         public static string ResetDataBase()

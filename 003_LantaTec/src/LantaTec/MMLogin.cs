@@ -176,8 +176,7 @@ namespace LantaTec
                 ValidateIssuer = false,
                 ValidateAudience = false
             };
-            ClaimsPrincipal principle = myhandler.ValidateToken(token, validationParameters, out _);
-            return principle;
+            return myhandler.ValidateToken(token, validationParameters, out _);
         }
     }
 }

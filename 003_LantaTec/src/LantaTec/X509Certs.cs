@@ -9,8 +9,7 @@ namespace LantaTec {
         public static X509Certificate2 LoadCertificate(string storeName, string storeLocation, string issuer) {
             try {
                 string filePath = null, password = null;
-                X509Certificate2 cert = GetCertificate(storeName, storeLocation, issuer, filePath, password);
-                return cert;
+                return GetCertificate(storeName, storeLocation, issuer, filePath, password);
             } catch (Exception e) {
                 MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Error: Unable to load HTTPS Certificate " + e.Message);
             }
