@@ -253,7 +253,7 @@ namespace ZalmeRex
 
                         switch (e703.tran.videowalldc.operation)
                         {
-                            case 0:
+                            case OP_703_EXIT:
                                 // Is fired by the server to coordinate client exit.
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> EXIT");
                                 Program._restart = false;
@@ -261,7 +261,7 @@ namespace ZalmeRex
                                 break;
 
                             // Comes when a DC layout appears, a region is newly mapped, and other reasons
-                            case 1:
+                            case OP_703_SCREEN_IDENTIFY:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> IDENTIFY");
 
                                 ELLEDEX.COMMON.MM_LABEL region = new ELLEDEX.COMMON.MM_LABEL();
@@ -278,18 +278,18 @@ namespace ZalmeRex
                            Program._coreAddress, Program._cred.MM_CRD_INT_1);
                                 break;
 
-                            case 2:
+                            case OP_703_START_CONTROL:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> START 703");
 
                                 resetCmdSequenceLists();
 
                                 break;
 
-                            case 3:
+                            case OP_703_STOP_CONTROL:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> STOP 703");
                                 break;
 
-                            case 4:
+                            case OP_703_ITEM_WINDOW:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> CHANGE Item ROLE {0} uuid {1}",
                                     e703.tran.videowalldc.cmd.role, e703.tran.videowalldc.cmd.uuid);
 
@@ -366,7 +366,7 @@ namespace ZalmeRex
                                 _NxDesktopClass.DCReviewRegion(_DCLayout);
                                 break;
 
-                            case 6:
+                            case OP_703_ITEM_ADD:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> ++Add Layout Item uuid {0} resource {1} geometry {2} ",
                                     e703.tran.videowalldc.cmd.uuid, e703.tran.videowalldc.cmd.resource, e703.tran.videowalldc.cmd.geometry);
 
@@ -430,7 +430,7 @@ namespace ZalmeRex
                                 }
                                 break;
 
-                            case 7:
+                            case OP_703_ITEM_REM:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> --Rem Layout Item uuid {0} ",
                                     e703.tran.videowalldc.cmd.uuid);
 
@@ -449,7 +449,7 @@ namespace ZalmeRex
                                 break;
 
                             // Update an item's geometry, dewarp, zoom or rotation, selected by role.
-                            case 8:
+                            case OP_703_ITEM_UPDATE:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black,
                                     "\t\t>>>> -+Update Layout Item uuid {0} value {1} role{2}",
                                     e703.tran.videowalldc.cmd.uuid, e703.tran.videowalldc.cmd.value, e703.tran.videowalldc.cmd.role);
@@ -536,7 +536,7 @@ namespace ZalmeRex
                                 }
                                 break;
 
-                            case 16:
+                            case OP_703_MEDIA_UPDATE:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> Update dewarp media {0}",
                                     e703.tran.videowalldc.cmd.value);
 
@@ -560,7 +560,7 @@ namespace ZalmeRex
                                 }
                                 break;
 
-                            case 12:
+                            case OP_703_ITEM_PLAY_PAUSE:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> Layout Item PLAY PAUSE - playing {0} sequence {1}",
                                     e703.tran.videowalldc.cmd.value, iSequence);
 
@@ -607,7 +607,7 @@ namespace ZalmeRex
 
                                 break;
 
-                            case 13:
+                            case OP_703_ITEM_PLAY_SPEED:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> SPEED {0} POSITION {1}",
                                     e703.tran.videowalldc.cmd.speed, e703.tran.videowalldc.cmd.position);
 
@@ -629,7 +629,7 @@ namespace ZalmeRex
                                 // Only a return to normal speed carries on to the position update
                                 goto case 11;
 
-                            case 11:
+                            case OP_703_ITEM_PLAY_POSITION:
                                 ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg(1, System.ConsoleColor.Black, "\t\t>>>> PLAY POSITION - {0} sequence {1}", e703.tran.videowalldc.cmd.position, iSequence);
 
                                 // MAXLONG means the current time; -MAXLONG and MAXLONG+1 are ignored.
