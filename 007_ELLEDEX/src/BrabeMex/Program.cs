@@ -48,7 +48,7 @@ namespace BrabeMex
     {
       // Only close and shutdown trigger cleanup; returning false leaves every event to the next
       // handler, so the default termination still follows.
-      if (eventType == 2 /* CTRL_CLOSE_EVENT */ || eventType == 6 /* CTRL_SHUTDOWN_EVENT */)
+      if (eventType == MMInterop.CTRL_CLOSE_EVENT || eventType == MMInterop.CTRL_SHUTDOWN_EVENT)
       {
         Program.CloseApp(0);
       }

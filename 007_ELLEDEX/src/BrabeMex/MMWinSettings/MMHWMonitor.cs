@@ -189,7 +189,7 @@ namespace BrabeMex.MMWinSettings
                             adapter.OperationalStatus != OperationalStatus.Up)
                         {
                             MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Warning: matched address change repoted to local core, restarting");
-                            Environment.Exit(Program.CloseApp(102));
+                            Environment.Exit(Program.CloseApp((int)PROCESS_EXIT.BBEXEC_RESTART));
                         }
                     }
                 }
@@ -202,7 +202,7 @@ namespace BrabeMex.MMWinSettings
             if (string.IsNullOrEmpty(Program.mmApplianceReal.BrabeMexPublicIPAddrID))
             {
                 MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Warning: new public IP address available, restarting");
-                Environment.Exit(Program.CloseApp(102));
+                Environment.Exit(Program.CloseApp((int)PROCESS_EXIT.BBEXEC_RESTART));
             }
         }
 
@@ -225,7 +225,7 @@ namespace BrabeMex.MMWinSettings
                 // tested Win 10 Home 18.10.1.17763
                 Thread.Sleep(1000);
                 MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Warning: DisplayChangedCallback");
-                Environment.Exit(Program.CloseApp(102));
+                Environment.Exit(Program.CloseApp((int)PROCESS_EXIT.BBEXEC_RESTART));
             }
         }
     }
