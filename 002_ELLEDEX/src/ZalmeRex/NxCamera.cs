@@ -405,13 +405,13 @@ namespace ZalmeRex
                         mmItem.mmPlayList[0].mmSourceLabel = GetCameraLabel(_BBCameras[i]);
                         stream = 0;
                         /* check if we should use second stream option */
-                        if ((Program._cred.MM_CRD_FLAGS & 1) == 1 || (Program._cred.MM_CRD_FLAGS & 2) == 2)
+                        if ((Program._cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN) == (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN || (Program._cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL) == (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL)
                         {
                             if (_BBCameras[i].manuallyAddedDualStreaming || _BBCameras[i].autoAddedDualStreaming)
                             {
                                 if (!_BBCameras[i].disableDualStreaming)
                                 {
-                                    if ((Program._cred.MM_CRD_FLAGS & 2) == 2)
+                                    if ((Program._cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL) == (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL)
                                     {
                                         if (_BBCameras[i].streamFPS != null && _BBCameras[i].streamFPS[0] > 0 &&
                                             _BBCameras[i].streamX != null && _BBCameras[i].streamX[0] > 0 &&
@@ -520,7 +520,7 @@ namespace ZalmeRex
                 mmItem.mmPlayList[0].mmType = MM_INPUT_TYPE.MM_SERVER;
                 mmItem.mmPlayList[0].mmSourceGroupID = Program._cred.MM_CRD_GUID;
                 // Flag bit 4 selects UDP transport.
-                mmItem.mmPlayList[0].mmPreferUDP = ((Program._cred.MM_CRD_FLAGS & 4) == 4) ? ((uint)1) : ((uint)0);
+                mmItem.mmPlayList[0].mmPreferUDP = ((Program._cred.MM_CRD_FLAGS & (int)MMConst.MM_FLAGS.FL_UDP) == (int)MMConst.MM_FLAGS.FL_UDP) ? ((uint)1) : ((uint)0);
             }
         }
     }

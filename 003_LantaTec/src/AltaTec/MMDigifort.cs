@@ -79,7 +79,7 @@ namespace AltaTec
 
                         // Setting either flag bit 1 or bit 2 adds a second, low-resolution stream
                         // for each camera.
-                        if ((_cred.MM_CRD_FLAGS & 1) == 1 || (_cred.MM_CRD_FLAGS & 2) == 2)
+                        if ((_cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN) == (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN || (_cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL) == (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL)
                         {
                             inputList.Add(new KeyValuePair<string, string>(
                                 String.Format(@"rtsp://{0}:{1}/Interface/Cameras/Media?Camera={2}&Profile=Custom&CustomProfile=LowResolution",

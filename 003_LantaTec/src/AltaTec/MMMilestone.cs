@@ -88,7 +88,7 @@ namespace AltaTec
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
-                            mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (1 << 2)) == (1 << 2) ? 1 : 0),
+                            mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (int)(MMConst.MM_FLAGS.FL_UDP)) == (int)(MMConst.MM_FLAGS.FL_UDP) ? 1 : 0),
                         };
                         _input.mmSourceList.Add(source);
                     }

@@ -157,12 +157,12 @@ namespace AltaTec
                             mmType = _input.mmType,
                             mmSourceGroupID = _cred.MM_CRD_GUID,
                             mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
-                            mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (1 << 2)) == (1 << 2) ? 1 : 0),
+                            mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (int)(MMConst.MM_FLAGS.FL_UDP)) == (int)(MMConst.MM_FLAGS.FL_UDP) ? 1 : 0),
                         };
                         _input.mmSourceList.Add(source);
                         // Flag bit 0 or bit 1 adds a second source for the same camera with
                         // "?stream=1", labelled with _s2 and not _s1.
-                        if ((_cred.MM_CRD_FLAGS & (1 << 0)) == (1 << 0) || (_cred.MM_CRD_FLAGS & (1 << 1)) == (1 << 1))
+                        if ((_cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN) == (int)MM_CRD_FLAGS.MM_CRD_FLG_MAIN || (_cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL) == (int)MM_CRD_FLAGS.MM_CRD_FLG_ALL)
                         {
                             source = new MM_SOURCE()
                             {
@@ -172,7 +172,7 @@ namespace AltaTec
                                 mmType = _input.mmType,
                                 mmSourceGroupID = _cred.MM_CRD_GUID,
                                 mmPlaybackCache = (uint)_cred.MM_CRD_VIDEO_CACHE,
-                                mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (1 << 2)) == (1 << 2) ? 1 : 0),
+                                mmPreferUDP = (uint)((_cred.MM_CRD_FLAGS & (int)(MMConst.MM_FLAGS.FL_UDP)) == (int)(MMConst.MM_FLAGS.FL_UDP) ? 1 : 0),
                             };
                             _input.mmSourceList.Add(source);
                         }
