@@ -24,14 +24,14 @@ namespace AltaTec
                 _cred = new MM_CREDENTIALS
                 {
                     MM_CRD_IPV4_ADDRESS = emu_ip,
-                    MM_CRD_PORT_ACCESS = MMConst.AccessGroup[3].AccessPort,
+                    MM_CRD_PORT_ACCESS = MMConst.AccessGroup[(int)MMConst.MM_CRD_ACCESS_GROUP.MM_DIGIFORT].AccessPort,
                     MM_CRD_USER_NAME = "user",
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = 3,
+                    MM_CRD_ACCESS_GROUP = (int)MMConst.MM_CRD_ACCESS_GROUP.MM_DIGIFORT,
                     MM_CRD_FRIENDLY_NAME = "DF_EMULATED_" + emu_ip,
-                    MM_CRD_PORT_STREAMING = MMConst.AccessGroup[3].RTSPPort,
+                    MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)MMConst.MM_CRD_ACCESS_GROUP.MM_DIGIFORT].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
                 };
 

@@ -24,14 +24,14 @@ namespace AltaTec
                 _cred = new MM_CREDENTIALS
                 {
                     MM_CRD_IPV4_ADDRESS = emu_ip,
-                    MM_CRD_PORT_ACCESS = MMConst.AccessGroup[4].AccessPort,
+                    MM_CRD_PORT_ACCESS = MMConst.AccessGroup[(int)MMConst.MM_CRD_ACCESS_GROUP.MM_GENETEC].AccessPort,
                     MM_CRD_USER_NAME = "user",
                     MM_CRD_PASSWORD = "pass",
                     MM_CRD_VIDEO_CACHE = 500,
                     MM_CRD_FLAGS = 0,
-                    MM_CRD_ACCESS_GROUP = 4,
+                    MM_CRD_ACCESS_GROUP = (int)MMConst.MM_CRD_ACCESS_GROUP.MM_GENETEC,
                     MM_CRD_FRIENDLY_NAME = "GT_EMULATED_" + emu_ip,
-                    MM_CRD_PORT_STREAMING = MMConst.AccessGroup[4].RTSPPort,
+                    MM_CRD_PORT_STREAMING = MMConst.AccessGroup[(int)MMConst.MM_CRD_ACCESS_GROUP.MM_GENETEC].RTSPPort,
                     MM_CRD_GUID = _input.altaTecID
                 };
                 GetEmulatedInputs(mode);

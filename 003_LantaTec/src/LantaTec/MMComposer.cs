@@ -3560,7 +3560,7 @@ namespace LantaTec
                    MM_CRD_PASSWORD = serverGroup.mmPassword,
                    MM_CRD_VIDEO_CACHE = 0,
                    MM_CRD_PORT_STREAMING = 0,
-                   MM_CRD_FLAGS = 32, // server group flag
+                   MM_CRD_FLAGS = (int)MM_CRD_FLAGS.MM_CRD_FLG_UP4_MNL, // server group flag
                    MM_CRD_ACCESS_GROUP = (int)MMConst.ACCESS_GROUP_ID.MM_ONVIF,
                    MM_CRD_GUID = serverGroup.mmServerGroupID
                 };
@@ -3594,7 +3594,7 @@ namespace LantaTec
             result = new List<string>();
             foreach (AltaTec.AltaTecBase input in _privateWorkerInputList)
             {
-                if ((input._cred.MM_CRD_FLAGS & 32) == 32) // server group flag
+                if ((input._cred.MM_CRD_FLAGS & (int)MM_CRD_FLAGS.MM_CRD_FLG_UP4_MNL) == (int)MM_CRD_FLAGS.MM_CRD_FLG_UP4_MNL) // server group flag
                 {
                     result.Add(input._cred.MM_CRD_GUID); //  list of server groups from my compositions
                 }

@@ -59,12 +59,12 @@ namespace LantaTec {
                     if (vnc == 0)
                     {
                         /* Disable VNC allow flag */
-                        rootConfig.MM_CFG_STARTUP_FLAG &= ~2;
+                        rootConfig.MM_CFG_STARTUP_FLAG &= ~(int)MMConst.MM_STARTUP_FLAGS.MM_BBVNC;
                     }
                     else
                     {
                         /* Enable VNC allow flag */
-                        rootConfig.MM_CFG_STARTUP_FLAG |= 2;
+                        rootConfig.MM_CFG_STARTUP_FLAG |= (int)MMConst.MM_STARTUP_FLAGS.MM_BBVNC;
                     }
 
                     /* Check if USB setting change needs to be live-updated */
