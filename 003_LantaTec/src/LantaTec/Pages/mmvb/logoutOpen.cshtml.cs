@@ -10,7 +10,7 @@ namespace LantaTec.Pages.mmvb
         public void Body()
         {
             MM_MESSAGE _temp = new MM_MESSAGE();
-            _temp.mmStatus = -8;
+            _temp.mmStatus = (int)MM_STATUS.SESSION_CLOSE;
             _temp.mmMessage = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID);
             _temp.mmResult = HttpContext;
 

@@ -67,7 +67,7 @@ namespace LantaTec.Pages.mmvb
             _source.mmSourceGroupID = (int.MaxValue - (int)_type).ToString();
 
             MM_MESSAGE _temp = new MM_MESSAGE();
-            _temp.mmStatus = 10;
+            _temp.mmStatus = (int)MM_STATUS.SOURCE_ADD;
             _temp.mmMessage = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID);
             _temp.mmResult = JsonConvert.SerializeObject(_source);
 

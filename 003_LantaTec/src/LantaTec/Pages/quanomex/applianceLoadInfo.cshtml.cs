@@ -35,7 +35,7 @@ namespace LantaTec.Pages.quanomex
         void Body(string strJson)
         {
             MM_MESSAGE _temp = new MM_MESSAGE();
-            _temp.mmStatus = 13;
+            _temp.mmStatus = (int)MMConst.MM_EVENT_JSON_ID.MM_APPLIANCE_LOADINFO;
             _temp.mmMessage = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID);
             _temp.mmResult = strJson;
 

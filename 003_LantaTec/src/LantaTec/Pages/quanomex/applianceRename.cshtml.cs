@@ -36,7 +36,7 @@ namespace LantaTec.Pages.quanomex
         void Body(string strJson)
         {
             MM_MESSAGE _temp = new MM_MESSAGE();
-            _temp.mmStatus = 2;
+            _temp.mmStatus = (int)MMConst.MM_EVENT_JSON_ID.MM_APPLIANCE_RENAME;
             _temp.mmMessage = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID);
             _temp.mmResult = strJson;
 

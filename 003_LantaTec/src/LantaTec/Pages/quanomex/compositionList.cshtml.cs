@@ -13,7 +13,7 @@ namespace LantaTec.Pages.quanomex
             try
             {
                 MM_MESSAGE _temp = new MM_MESSAGE();
-                _temp.mmStatus = 1;
+                _temp.mmStatus = (int)MMConst.MM_EVENT_JSON_ID.MM_APPLIANCE_LIST;
                 _temp.mmMessage = (string)MMComposer.ComposerWorkerGet(MMComposer.MM_IDENTIFIER.MM_APPLIANCE_LOCAL, null, MMComposer.MM_IDENTIFIER.MM_APPLIANCE_ID);
                 _temp.mmResult = null;
 
