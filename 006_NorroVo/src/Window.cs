@@ -26,7 +26,7 @@ namespace NorroVo
         private int m_start_time = 0;
         private int m_end_time = 0;
         private int m_seperateProcess = 1;
-        private int m_fisheye = 1;
+        private int m_fisheye = FISHEYE_CEILING;
         private int m_win_x = 0;
         private int m_win_y = 0;
         private int m_win_w = 640;

@@ -136,7 +136,7 @@ namespace ZalmeRex {
 							// changed, so unchanged saves send no report.
 							if (update) {
 								MM_MESSAGE mm_message = new MM_MESSAGE();
-								mm_message.mmStatus = 2;
+								mm_message.mmStatus = (int)MM_EVENT_ID.MM_APPLIANCE_RENAME;
 								mm_message.mmMessage = Program._mmAppliance.mmApplianceID;
 								mm_message.mmResult = JsonConvert.SerializeObject(Program._mmAppliance);
 								MMmvx.ApplianceBridgeNonBlocking(mm_message, Program._coreAddress, Program._cred.MM_CRD_INT_1);

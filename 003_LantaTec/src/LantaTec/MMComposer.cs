@@ -4034,7 +4034,7 @@ namespace LantaTec
 
         private static void RestartServerTask()
         {
-            Program.Restart(2000);
+            Program.Restart(MMConst.MM_VALUE_2_SEC);
             ELLEDEX.COMMON.MMDebug.ConsoleWriteLineDbg((int)MMConst.MM_DEBUG_LEVELS.MM_DEBUG_BASIC,
                                                   ConsoleColor.Black,
                                                   "Info: Scheduler RestartServerTask");
@@ -4666,7 +4666,7 @@ namespace LantaTec
             
             if (bRestartServer)
             {
-                Program.Restart(3000); // we do need to wait for db table ops read before we try and read back
+                Program.Restart(MMConst.MM_VALUE_3_SEC); // we do need to wait for db table ops read before we try and read back
                 return;
             } 
             

@@ -262,7 +262,7 @@ namespace BrabeMex
       {
         // Status -2 marks a registration request; the appliance ID goes in the message and the
         // full real appliance is nested as a JSON string.
-        string realAPP = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = -2, mmMessage = mmApplianceReal.mmAppliance.mmApplianceID, mmResult = JsonConvert.SerializeObject(mmApplianceReal) });
+        string realAPP = JsonConvert.SerializeObject(new MM_MESSAGE { mmStatus = (int)MMConst.MM_EVENT_JSON_ID.MM_USER_ADD_VIDEOWALL, mmMessage = mmApplianceReal.mmAppliance.mmApplianceID, mmResult = JsonConvert.SerializeObject(mmApplianceReal) });
         string response = MMWebReq.Post( realAPP, "application/json; charset=utf-8", coreURL + "/Json/saveVideoWall", user, pass);
         if (response != null)
         {
