@@ -155,7 +155,11 @@ namespace LantaTec.Tests
                              mmPosition = new { mmLeft = 0, mmTop = 0, mmRight = 1, mmBottom = 1 } };
             Assert.Equal(0, H.PostJson("/quanomex/regionUpdate", Region("L-upd", new[] { item })).mmStatus);
             Assert.Single(((JObject)D.Next("MM_REGION_UPDATE").mmResult)["mmLayout"]["mmItemList"]);
-            Assert.Contains("L-upd", (string)H.Scalar("SELECT MM_REG_REGION FROM regions WHERE MM_REG_GUID='R1'"));
+            // The composer stores the region on a task of its own.
+            string stored = null;
+            for (int i = 0; i < 50 && !(stored ?? "").Contains("L-upd"); i++, Thread.Sleep(100))
+                stored = (string)H.Scalar("SELECT MM_REG_REGION FROM regions WHERE MM_REG_GUID='R1'");
+            Assert.Contains("L-upd", stored);
 
             Assert.Equal(0, H.PostJson("/quanomex/regionClear", Region("L-upd", new[] { item })).mmStatus);
             Assert.Empty(((JObject)D.Next("MM_REGION_UPDATE").mmResult)["mmLayout"]["mmItemList"]);
