@@ -260,7 +260,7 @@ namespace BrabeMex.MMWinSettings
                     }
                 }
             }
-            // Also rejects desktops where every attached output lies left of or above the origin.
+            // Also rejects desktops whose attached outputs all end left of, or lie above, the origin.
             if (nDestopStartX < 0 || nDestopStartY < 0)
             {
                 return "Error: ResetAppliance could not find edge of the desktop to add un-attached displays";
