@@ -18,7 +18,7 @@ namespace LantaTec
             {
                 string mux;
                 string pid = (string)HttpContext.Request.Query["id"];
-                if (string.IsNullOrEmpty(pid) || pid.Split(' ').Length != 5 || !pid.Split(' ').All(n => int.TryParse(n, out int v)))
+                if (string.IsNullOrEmpty(pid) || pid.Split(' ').Length != 5 || !pid.Split(' ').All(n => int.TryParse(n, out _)))
                 {
                     throw new ArgumentException("VNC " + LantaTec.Properties.strings.MM_INVALID + " " + LantaTec.Properties.strings.MM_ARGUMENTS);
                 }
