@@ -126,7 +126,8 @@ namespace VmsStandIn
 
         /// <summary>
         /// A bus connection: the transaction bus takes a session token (Bearer), the message bus the
-        /// header of a saved wall. The client first gets the full info, then every transaction.
+        /// header of a saved wall. The client joins the bus before it gets the full info, so no
+        /// transaction made after the client has seen the full info is lost.
         /// </summary>
         async Task NxBus(HttpContext ctx)
         {
@@ -141,8 +142,8 @@ namespace VmsStandIn
             NxPeer peer = new NxPeer { Socket = await ctx.WebSockets.AcceptWebSocketAsync(), Instance = ctx.Request.Query["videoWallInstanceGuid"] };
             try
             {
-                await NxSend(peer, "getFullInfo", JObject.Parse(await NxFullInfoText()));
                 _nxPeers[peer] = true;
+                await NxSend(peer, "getFullInfo", JObject.Parse(await NxFullInfoText()));
                 byte[] buffer = new byte[4096];
                 while (peer.Socket.State == WebSocketState.Open)
                 {
