@@ -15,6 +15,9 @@ namespace LantaTec
 {
     public static class MMLogin
     {
+        // The tokens' signing key, new at each start.
+        internal static readonly string JwtSigningKey = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
+
         //
         //   logout
         //
@@ -117,7 +120,7 @@ namespace LantaTec
             // Create Auth Token
             TimeSpan _expireSeconds = TimeSpan.FromMinutes(60*1);
             JwtSecurityToken jwt_token = MMLogin.GetJwtToken(
-                "YOUR_JWT_SIGNING_KEY_PLACEHOLDER",
+                JwtSigningKey,
                 "https://appliance.example",
                 "https://appliance.example",
                 _expireSeconds,
@@ -166,7 +169,7 @@ namespace LantaTec
 
         public static ClaimsPrincipal GetTokenClaims(string token)
         {
-            string securityKey = "YOUR_JWT_SIGNING_KEY_PLACEHOLDER";
+            string securityKey = JwtSigningKey;
             byte[] symmetricKey = Encoding.ASCII.GetBytes(securityKey);
             JwtSecurityTokenHandler myhandler = new JwtSecurityTokenHandler();
             TokenValidationParameters validationParameters = new TokenValidationParameters

@@ -87,7 +87,7 @@ namespace LantaTec {
                         ValidateAudience = true,
                         ValidAudience = "https://appliance.example",
                         ValidateIssuerSigningKey = true,
-                        IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes("YOUR_JWT_SIGNING_KEY_PLACEHOLDER"))
+                        IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(MMLogin.JwtSigningKey))
                     };
                 })
                 .AddPolicyScheme("JWT_OR_COOKIE", "JWT_OR_COOKIE", options => {
