@@ -136,6 +136,17 @@ namespace BrabeMex.Tests
             BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/cam3") == null, "the windows closed");
         }
 
+        /// <summary>A page window can't take a stream in place: it is closed and a new window opens under its id.</summary>
+        [Fact]
+        public void Open_of_a_stream_on_a_page_window_id_opens_a_new_window()
+        {
+            string url = $"http://127.0.0.1:{_host.CorePort}/open";
+            Assert.Equal("id=1001\r\n", _host.Send($"-OPEN=-url=browse:{url} -x=0 -y=0 -w=320 -h=240"));
+            BrabeMexHost.WaitFor(() => _host.Children().Any(c => c.Contains("chromium") && c.Contains(url)), "the browser", 30000);
+            Assert.Equal("id=1001\r\n", _host.Send("-OPEN=-id=1001 -url=rtsp://127.0.0.1:8554/after -x=0 -y=0 -w=320 -h=240"));
+            BrabeMexHost.WaitFor(() => DecoderWindow("rtsp://127.0.0.1:8554/after")?.Place == new System.Drawing.Rectangle(0, 0, 320, 240), "the stream's window");
+        }
+
         [Theory]
         [InlineData("-PLAY=-id=999", mmStatus.MM_STS_ERR_CLIENT_ID)]
         [InlineData("-OPEN=-url=rtsp://127.0.0.1/x", mmStatus.MM_STS_ERR_INTERNAL)]
@@ -143,6 +154,7 @@ namespace BrabeMex.Tests
         [InlineData("-ZOOM=-id=1001 -l=80 -t=0 -r=20 -b=100", mmStatus.MM_STS_ERR_INTERNAL)]
         [InlineData("-INFO=-other", mmStatus.MM_STS_ERR_PARM)]
         [InlineData("-NOSUCHCOMMAND", mmStatus.MM_STS_ERR_INTERNAL)]
+        [InlineData("-PARMS=-id=1001", mmStatus.MM_STS_ERR_NOT_SUPPORTED)]
         public void Bad_commands_reply_with_an_error(string command, mmStatus status)
         {
             _host.Send("-OPEN=-url=rtsp://127.0.0.1:8554/cam4 -x=0 -y=0 -w=320 -h=240");

@@ -722,6 +722,8 @@ namespace BrabeMex
                             if (status != mmStatus.MM_STS_NO_ERROR)
                             {
                                 s.Close();
+                                _MediaWindows.Remove(s);
+                                s = null;
                             }
                             else
                             {
@@ -1117,7 +1119,6 @@ namespace BrabeMex
 
                 else if (String.Compare(inCmd, 0, "-PARMS", 0, 6, new System.Globalization.CultureInfo("en-US"), System.Globalization.CompareOptions.IgnoreCase) == 0)
                 {
-                    Environment.Exit(666);
                     string[] cmdArray = inCmd.Split(new string[] { "-PARMS=" }, StringSplitOptions.RemoveEmptyEntries);
                     if (cmdArray.Count() == 1)
                     {
