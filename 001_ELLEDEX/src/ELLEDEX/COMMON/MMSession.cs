@@ -80,7 +80,7 @@ namespace ELLEDEX.COMMON
         {
             try 
             {
-                // Close is sent before the null check below; this code is only reached when
+                // Close is sent first, outside the lock; this code is only reached when
                 // Close() saw a non-null _Comms.
                 _Comms.Close(_Parms);
                 lock(_closeLock)
@@ -89,10 +89,8 @@ namespace ELLEDEX.COMMON
                         _childCounter._parentClosed = true;
                     else
                         _childCounter._MediaWindowChildren.Remove(this);
-                }
-                if ((_Comms != null) &&(_childCounter._MediaWindowChildren.Count == 0) && _childCounter._parentClosed)
-                {
-                    _Comms.Release();
+                    if ((_childCounter._MediaWindowChildren.Count == 0) && _childCounter._parentClosed)
+                        _Comms.Release();
                     _Comms = null;
                 }
                 return;

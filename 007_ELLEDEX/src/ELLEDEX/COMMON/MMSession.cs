@@ -88,10 +88,10 @@ namespace ELLEDEX.COMMON
                     {
                         _childCounter._MediaWindowChildren.Remove(this);
                     }
-                }
-                if (_Comms != null && _childCounter._MediaWindowChildren.Count == 0 && _childCounter._parentClosed)
-                {
-                    _Comms.Release();
+                    if (_childCounter._MediaWindowChildren.Count == 0 && _childCounter._parentClosed)
+                    {
+                        _Comms.Release();
+                    }
                     _Comms = null;
                 }
             }
