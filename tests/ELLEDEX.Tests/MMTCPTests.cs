@@ -25,6 +25,48 @@ namespace ELLEDEX.Tests
             }
         }
 
+        /// <summary> Answers every command with one fixed reply. </summary>
+        class ReplyHandler : MMTCPServerHandler
+        {
+            readonly string _reply;
+
+            public ReplyHandler(string reply) => _reply = reply;
+
+            public override List<string> HandleTCPCommand(string inCmd) => new List<string> { _reply };
+        }
+
+        /// <summary> Starts a server on the handler, again while another run takes its port, and sends it the command. </summary>
+        static string Ask(MMTCPServerHandler handler, ref MMTCPServer server, string command)
+        {
+            // The server takes the first free port from 27015; another run may take it first.
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 20000)
+            {
+                if (server == null || !server._bListening)
+                    server = new MMTCPServer(handler);
+                Thread.Sleep(200);
+                string r = new MMTCPClient("127.0.0.1", server._port).Send(command, true);
+                if (!r.StartsWith("error="))
+                    return r;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void Reply_longer_than_a_read_with_characters_across_reads_comes_whole()
+        {
+            string text = "x" + new string('\u00e9', 300) + "\r\n";
+            MMTCPServer server = null;
+            try
+            {
+                Assert.Equal(text, Ask(new ReplyHandler(text), ref server, "-INFO=-desktop"));
+            }
+            finally
+            {
+                server?.Stop();
+            }
+        }
+
         [Fact]
         public void Client_command_is_answered_and_passed_on_to_the_callback_client()
         {
@@ -35,20 +77,7 @@ namespace ELLEDEX.Tests
             MMTCPServer server = null;
             try
             {
-                // The server takes the first free port from 27015; another run may take it first.
-                string reply = null;
-                Stopwatch sw = Stopwatch.StartNew();
-                while (reply == null && sw.ElapsedMilliseconds < 20000)
-                {
-                    if (server == null || !server._bListening)
-                        server = new MMTCPServer(handler);
-                    Thread.Sleep(200);
-                    string r = new MMTCPClient("127.0.0.1", server._port).Send("-INFO=-desktop", true);
-                    if (!r.StartsWith("error="))
-                        reply = r;
-                }
-
-                Assert.Equal("id=1\r\n", reply);
+                Assert.Equal("id=1\r\n", Ask(handler, ref server, "-INFO=-desktop"));
                 Assert.Equal(new[] { "-INFO=-desktop" }, handler.Received.ToArray());
                 callback.Server.ReceiveTimeout = 10000;
                 using (TcpClient c = callback.AcceptTcpClient())

@@ -76,12 +76,16 @@ namespace ELLEDEX.COMMON
                 {
                     data = new Byte[256];
                     String responseData = String.Empty;
+                    // The server closes the connection after its reply; a character may span two reads.
+                    Decoder utf8 = System.Text.Encoding.UTF8.GetDecoder();
+                    char[] chars = new char[data.Length];
+                    Int32 bytes;
                     do
                     {
                         stream.ReadTimeout = 90000;
-                        Int32 bytes = stream.Read(data, 0, data.Length);
-                        responseData += System.Text.Encoding.UTF8.GetString(data, 0, bytes);
-                    } while (stream.DataAvailable);
+                        bytes = stream.Read(data, 0, data.Length);
+                        responseData += new String(chars, 0, utf8.GetChars(data, 0, bytes, chars, 0));
+                    } while (bytes > 0);
 
                     if (MMDebug._forceDebug >= (int)MMDebug.MMF_TRACE_LEVEL.TRACE_3)
                     {
