@@ -187,14 +187,13 @@ namespace NorroVo
 
         /// <summary>
         /// Accepts only non-empty text made of ASCII digits, up to maxDigits long. Nothing else
-        /// changes value. With maxDigits 10, a value above int.MaxValue (such as "9999999999")
-        /// makes int.Parse throw.
+        /// changes value, nor does a value above int.MaxValue (such as "9999999999").
         /// </summary>
         private bool GetTextBoxInt(TextBox tb, int maxDigits, ref int value)
         {
-            if (tb.Text.Length > 0 && !Regex.IsMatch(tb.Text, "[^0-9]") && tb.Text.Length <= maxDigits)
+            if (tb.Text.Length > 0 && !Regex.IsMatch(tb.Text, "[^0-9]") && tb.Text.Length <= maxDigits && int.TryParse(tb.Text, out int parsed))
             {
-                value = int.Parse(tb.Text);
+                value = parsed;
                 return true;
             }
 
@@ -310,7 +309,9 @@ namespace NorroVo
 
         private void CreateWindow()
         {
-            // Only the first line of the URL box is used for a single window.
+            // Only the first line of the URL box is used for a single window; an empty box sends nothing.
+            if (textBox_url.Lines.Length == 0)
+                return;
             string line = InsertUserPass(textBox_url.Lines[0]);
             string cmd = "-OPEN=-url=" + line  + " -x=" + m_win_x + " -y=" + m_win_y + " -w=" + m_win_w + " -h=" + m_win_h;
             cmd = GetArgumentList(cmd);
@@ -368,8 +369,8 @@ namespace NorroVo
             int lines = textBox_url.Lines.Count();
             // A trailing blank line, such as the one after the last URL written by
             // GetServerInputs, is not counted as a stream. Blank lines in the middle still count
-            // and are sent as empty URLs.
-            lines -= string.IsNullOrWhiteSpace(textBox_url.Lines.Last()) ? 1 : 0;
+            // and are sent as empty URLs. An empty box opens no window.
+            lines -= string.IsNullOrWhiteSpace(textBox_url.Lines.LastOrDefault()) ? 1 : 0;
             
             // The server is cleared only after the desktop size has been read, so a failed -INFO
             // reply leaves the existing wall in place.
@@ -520,7 +521,9 @@ namespace NorroVo
 
         private void button_send_cmd_Click(object sender, EventArgs e)
         {
-            // Only the top line is sent. It is not echoed, since it is already in the box.
+            // Only the top line is sent, none from an empty box. It is not echoed, since it is already in the box.
+            if (textBox_cmd.Lines.Length == 0)
+                return;
             string cmd = textBox_cmd.Lines[0];
             cmd = sendTCPcmd(cmd,false);
         }

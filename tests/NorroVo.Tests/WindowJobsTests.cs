@@ -115,6 +115,34 @@ namespace NorroVo.Tests
             Assert.Null(Decoder("RTSP://127.0.0.1:8554/two"));
         }
 
+        /// <summary>Empty boxes send nothing, a wall of no URLs only clears, and a port past int's range keeps the last.</summary>
+        [Fact]
+        public void EmptyBoxesSendNothingAndAPortPastIntsRangeKeepsTheLast()
+        {
+            Ui.Run(() =>
+            {
+                using (Window w = new Window(_host.TcpPort))
+                {
+                    TextBox cmds = Ui.Get<TextBox>(w, "textBox_cmd");
+                    Ui.Get<TextBox>(w, "textBox_url").Text = "";
+                    cmds.Text = "";
+                    Ui.Get<RadioButton>(w, "radioCreateWindow").Checked = true;
+                    Ui.Click(w, "button_Launch_Click");
+                    Ui.Click(w, "button_send_cmd_Click");
+                    Assert.Equal("", cmds.Text);
+
+                    Ui.Get<RadioButton>(w, "radioCreateWall").Checked = true;
+                    Ui.Click(w, "button_Launch_Click");
+                    Assert.Equal(new[] { "-CLEAR", "-INFO=-desktop" }, cmds.Lines.Where(l => l.Length > 0));
+
+                    Ui.Get<TextBox>(w, "textBoxPort").Text = "9999999999";
+                    cmds.Text = "-INFO=-desktop";
+                    Ui.Click(w, "button_send_cmd_Click");
+                    Assert.StartsWith("x=0\r\n", Response(w));
+                }
+            });
+        }
+
         [Fact]
         public void ClearClosesTheServerWindows()
         {
