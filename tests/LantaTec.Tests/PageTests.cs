@@ -51,6 +51,45 @@ namespace LantaTec.Tests
             Assert.Contains(marker.Replace("{guid}", H.Guid).Replace("{port}", H.Port.ToString()), r.Content.ReadAsStringAsync().Result);
         }
 
+        /// <summary>
+        /// In a browser, a dialog opened, closed and opened again sends its request once, and the
+        /// defined region's text reaches the server whole. The Ajax requests are answered here with an error.
+        /// </summary>
+        [Fact]
+        public async Task Dialogs_opened_twice_send_once_and_the_region_text_goes_whole()
+        {
+            var launch = new PuppeteerSharp.LaunchOptions { ExecutablePath = "/usr/bin/chromium", Headless = true, Args = new[] { "--no-sandbox" } };
+            await using var browser = await PuppeteerSharp.Puppeteer.LaunchAsync(launch);
+            var page = await browser.NewPageAsync();
+            var sent = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            await page.SetRequestInterceptionAsync(true);
+            page.Request += async (s, e) =>
+            {
+                if (!e.Request.Url.Contains("/Ajax/"))
+                {
+                    await e.Request.ContinueAsync();
+                    return;
+                }
+                sent.Enqueue(e.Request.Url);
+                await e.Request.RespondAsync(new PuppeteerSharp.ResponseData { Status = HttpStatusCode.OK, ContentType = "application/json", Body = "{\"mmStatus\":1,\"mmMessage\":\"no\"}" });
+            };
+            async Task<string[]> Sent(string open, string submit, string job, string before = "")
+            {
+                await page.EvaluateExpressionAsync($"$('{open}').click(); $('{open}').click(); {before} $('{submit}').submit();");
+                await Task.Delay(1500);
+                return sent.Where(u => u.Contains("/Ajax/" + job)).ToArray();
+            }
+            string origin = "http://127.0.0.1:" + H.Port;
+            await page.GoToAsync(origin + "/");
+            Assert.Single(await Sent("#addappliance_button_id", "#upload_addapp_form_id", "AddAppliance"));
+            await page.GoToAsync(origin + "/Settings");
+            Assert.Single(await Sent("#firmware_button_id", "#upload_firmware_form_id", "UploadInternalFile"));
+            string region = "{\"mmRegionID\":\"A&B #1+2\"}";
+            string[] regions = await Sent("#region_button_id", "#upload_region_form_id", "UpdateDevConfig",
+                "$('#region_combo_id').val(3); $('#region_text_id').val(" + JsonConvert.SerializeObject(region) + ");");
+            Assert.Equal(region, System.Web.HttpUtility.ParseQueryString(new Uri(Assert.Single(regions)).Query)["devconfig"]);
+        }
+
         [Fact]
         public void Layout_screen_lists_the_layouts_with_their_regions()
         {
